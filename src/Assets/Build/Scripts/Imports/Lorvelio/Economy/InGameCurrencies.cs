@@ -1,0 +1,8 @@
+public enum InGameCurrencies
+{
+    None = -1,
+    Coins = 0,
+    Badges,
+            
+    Count,
+}

@@ -1,0 +1,4 @@
+public interface IPoisonExplosionApplyer
+{
+    int PoisonDamage { get; }
+}

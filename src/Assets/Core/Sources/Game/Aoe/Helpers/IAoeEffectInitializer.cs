@@ -1,0 +1,4 @@
+public interface IAoeEffectInitializer : IAoeEffectSubscriber
+{
+    void AoeEffectInit(AoeOptions<Aoe.EffectOption> options);
+}

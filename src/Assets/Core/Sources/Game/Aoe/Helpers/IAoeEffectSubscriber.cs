@@ -1,0 +1,4 @@
+public interface IAoeEffectSubscriber
+{
+    void AoeSubscribe(AoeObject aoe);
+}

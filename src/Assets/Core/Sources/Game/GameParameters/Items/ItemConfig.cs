@@ -1,0 +1,5 @@
+public enum ItemType
+{
+    CommonItem = 0,
+    RareItem = 1
+}

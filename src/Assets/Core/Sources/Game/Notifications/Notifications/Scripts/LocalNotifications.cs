@@ -1,0 +1,11 @@
+public enum NotificationType
+{
+    None = -1,
+    
+    StaminaFull,
+    ClaimTimeBox,
+    
+    EventStarted,
+    EventFinished,
+    NoOneEventTry,
+}

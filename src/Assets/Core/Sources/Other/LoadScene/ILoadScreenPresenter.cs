@@ -1,0 +1,6 @@
+public interface ILoadScreenPresenter
+{
+    ILoadScreen View { get; }
+
+    void OnButtonClicked();
+}

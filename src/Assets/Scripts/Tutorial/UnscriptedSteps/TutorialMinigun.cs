@@ -1,0 +1,8 @@
+public class TutorialMinigun : UnscriptedStep
+{
+    #region Overrides
+
+    public override string TutorialName { get { return "TutorialMinigun"; } }
+
+    #endregion
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BusSlotButtonShieldPanel : MonoBehaviour
+{
+    [SerializeField] private TextV2 label;
+
+    public void UpdateValue(string shieldValue)
+    {
+        label.text = shieldValue;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ZombiepediaPageElement : MonoBehaviour
+{
+	public virtual void Init(ZombiepediaInitInfo info)
+	{
+
+	}
+}

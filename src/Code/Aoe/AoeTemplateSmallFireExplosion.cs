@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class AoeTemplateSmallFireExplosion : IHardcodedTemplateLoader
+{
+    public void AddEffects(List<Aoe.Effect> effects, AoeOptions<Aoe.TemplateOption> templateOptions)
+    {
+        effects.Add(Aoe.Effect.DamageOnce_SmallExplosion);
+        effects.Add(Aoe.Effect.Igniter_SmallExplosion);
+        effects.Add(Aoe.Effect.ZoneFireDamage_SmallExplosion);
+
+        effects.Add(Aoe.Effect.Visual_SmallExplosionAnimation);
+        effects.Add(Aoe.Effect.Visual_FireZoneSmall);
+        effects.Add(Aoe.Effect.Visual_DustExplosion);
+        effects.Add(Aoe.Effect.Visual_RoadCrack);
+    }
+
+    public Vector2 GetHalfSize()
+    {
+        return new Vector2(18, 12); //маленький взрыв в зоне 36х24
+    }
+
+    public TimeSpan GetLifeTime()
+    {
+        return TimeSpan.FromSeconds(8);
+    }
+
+    public Aoe.Template GetTemplate()
+    {
+        return Aoe.Template.SmallFireExplosion;
+    }
+
+    public bool IsTrakingUnits()
+    {
+        return true;
+    }
+}

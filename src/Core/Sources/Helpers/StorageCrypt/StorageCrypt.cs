@@ -1,0 +1,8 @@
+namespace Crypt
+{
+    public enum CryptMode
+    {
+        Decrypt,
+        Crypt,
+    }
+}

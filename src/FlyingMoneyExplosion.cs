@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class FlyingMoneyExplosion : MonoBehaviour {
+	public void OnAnimationFinished() {
+		Destroy(gameObject);
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace UI.Blockers
+{
+    public interface IBlocker
+    {
+	    event Action BlockRemovedManually;
+
+	    bool IsBlocked { get; set; }
+    }
+}

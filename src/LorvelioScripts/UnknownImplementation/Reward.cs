@@ -1,0 +1,12 @@
+public enum RewardType
+{
+	Coins = 0,
+	Experience,
+	Badges,
+	Stamina,
+	Packs,
+	Items,
+	Buffs,
+	BuffEnhancedTeam,
+	BuffImprovedGenerator,
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AndroidEmptyCamera : MonoBehaviour
+{
+    private void Awake()
+    {
+    }
+}

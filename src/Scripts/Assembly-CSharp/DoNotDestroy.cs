@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class DoNotDestroy : MonoBehaviour
+{
+    private DoNotDestroy instance;
+
+    private void Awake()
+    {
+        if (instance != null)
+        {
+            Object.Destroy(base.gameObject);
+            return;
+        }
+        instance = this;
+        Object.DontDestroyOnLoad(base.gameObject);
+    }
+}
