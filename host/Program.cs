@@ -1,5 +1,189 @@
-// The start: does Unity's part for the game's scripts (filled in below).
+// The start: does Unity's part for the game's scripts. Registers the scenes, loads "Starter", runs frames at 60 a
+// second, and passes the player's input on; commands come as lines on standard input or from a file (the argument).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
 public static class HostProgram
 {
-    public static int Main(string[] args) { return 0; }
+    private const int DragFrames = 6;
+    private static Assembly game;
+
+    // A scene: its root objects, one a controller (type name) each, and the EventSystem of a scene with UI;
+    // the engine fills their serialized fields.
+    private static readonly string[][] Scenes =
+    {
+        new[] { "Starter", "StarterSceneController" },
+        new[] { "Splash", "SplashSceneController" },
+        new[] { "Empty" },
+        new[] { "Map", "EventSystem", "Game", "MenuManager", "MapController", "WarningMessageManager", "HelpShiftHandler", "DpiManager" },
+        new[] { "Battle", "EventSystem", "Game", "MenuManager", "GameController", "ExtraCarsManager", "WarningMessageManager", "DpiManager" },
+        new[] { "AdBreak", "EventSystem", "AdBreakSceneController" },
+    };
+
+    public static int Main(string[] args)
+    {
+        game = Assembly.Load("Assembly-CSharp");
+        foreach (string[] scene in Scenes) Register(scene);
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        Engine.Start("Starter");
+        string line;
+        while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+        {
+            string[] words = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) continue;
+            if (words[0] == "quit") break;
+            try { Run(words); }
+            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+            Console.Out.Flush();
+        }
+        Engine.Quit();
+        Console.WriteLine("quit");
+        return 0;
+    }
+
+    private static void Register(string[] scene)
+    {
+        string name = scene[0];
+        Engine.RegisterScene(name, () =>
+        {
+            for (int i = 1; i < scene.Length; i++)
+            {
+                Type type = scene[i] == "EventSystem" ? typeof(EventSystem) : game.GetType(scene[i]);
+                if (type == null)
+                {
+                    Debug.LogWarning("[host] scene " + name + ": " + scene[i] + " is not compiled in yet, left out");
+                    continue;
+                }
+                Component c = new GameObject(scene[i]).AddComponent(type);
+                // MenuManager.IsMap is "rankBar != null": the battle scene has no rank bar.
+                if (name == "Battle" && scene[i] == "MenuManager") Engine.LeaveEmpty(c, "rankBar");
+            }
+        });
+    }
+
+    private static void Run(string[] w)
+    {
+        switch (w[0])
+        {
+            case "wait":
+                Engine.RunSeconds(Number(w[1]));
+                Console.WriteLine("time " + Time.unscaledTime.ToString("0.00", CultureInfo.InvariantCulture) + " scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                break;
+            case "click":
+                {
+                    GameObject go = Find(w[1]);
+                    Vector2 p = w.Length >= 4 ? new Vector2(Number(w[2]), Number(w[3])) : Center(go);
+                    Engine.SetMouse(p.x, p.y);
+                    Engine.SetMouseButton(true);
+                    PointerEventData data = PointerInput.Press(go, p);
+                    if (data == null) throw new Exception("can't be reached: " + w[1]);
+                    Engine.RunFrames(1);
+                    Engine.SetMouseButton(false);
+                    PointerInput.Release(data);
+                    Engine.RunFrames(1);
+                    Console.WriteLine("clicked " + PathOf(go));
+                    break;
+                }
+            case "drag":
+                {
+                    GameObject go = Find(w[1]);
+                    Vector2 from = new Vector2(Number(w[2]), Number(w[3])), to = new Vector2(Number(w[4]), Number(w[5]));
+                    Engine.SetMouse(from.x, from.y);
+                    Engine.SetMouseButton(true);
+                    PointerEventData data = PointerInput.Press(go, from);
+                    if (data == null) throw new Exception("can't be reached: " + w[1]);
+                    Engine.RunFrames(1);
+                    for (int i = 1; i <= DragFrames; i++)
+                    {
+                        Vector2 p = from + (to - from) * ((float)i / DragFrames);
+                        Engine.SetMouse(p.x, p.y);
+                        PointerInput.Move(data, p);
+                        Engine.RunFrames(1);
+                    }
+                    Engine.SetMouseButton(false);
+                    PointerInput.Release(data);
+                    Engine.RunFrames(1);
+                    Console.WriteLine("dragged " + PathOf(go));
+                    break;
+                }
+            case "tap":
+                Engine.SetMouse(Number(w[1]), Number(w[2]));
+                Engine.SetMouseButton(true);
+                Engine.RunFrames(1);
+                Engine.SetMouseButton(false);
+                Engine.RunFrames(1);
+                Console.WriteLine("tapped");
+                break;
+            case "key":
+                Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
+                Engine.RunFrames(1);
+                Console.WriteLine("key " + w[1]);
+                break;
+            case "show":
+                foreach (GameObject root in Engine.RootObjects()) Show(root, root.name);
+                Console.WriteLine("end");
+                break;
+            default:
+                throw new Exception("unknown command: " + w[0]);
+        }
+    }
+
+    private static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+    // The screen stand-in: every active object with a text, a button or a toggle, one a line, with its path.
+    private static void Show(GameObject go, string path)
+    {
+        if (!go.activeInHierarchy) return;
+        StringBuilder sb = new StringBuilder();
+        foreach (Text t in go.GetComponents<Text>())
+            if (t.enabled && t.text.Length > 0) sb.Append(" text=\"").Append(t.text.Replace("\n", "\\n")).Append('"');
+        Button b = go.GetComponent<Button>();
+        if (b != null && b.enabled) sb.Append(b.interactable ? " [button]" : " [button, disabled]");
+        Toggle tg = go.GetComponent<Toggle>();
+        if (tg != null && tg.enabled) sb.Append(tg.isOn ? " [toggle on]" : " [toggle off]");
+        if (sb.Length > 0) Console.WriteLine(path + sb);
+        foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
+    }
+
+    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it.
+    private static GameObject Find(string path)
+    {
+        List<GameObject> found = new List<GameObject>();
+        foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path, found);
+        if (found.Count == 1) return found[0];
+        foreach (GameObject go in found)
+            if (PathOf(go) == path) return go;
+        throw new Exception(found.Count == 0 ? "no active object " + path : found.Count + " active objects match " + path);
+    }
+
+    private static void Collect(GameObject go, string current, string path, List<GameObject> found)
+    {
+        if (!go.activeInHierarchy) return;
+        if (current == path || current.EndsWith("/" + path, StringComparison.Ordinal)) found.Add(go);
+        foreach (Transform child in go.transform) Collect(child.gameObject, current + "/" + child.name, path, found);
+    }
+
+    private static string PathOf(GameObject go)
+    {
+        string path = go.name;
+        for (Transform t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+        return path;
+    }
+
+    // The middle of the object on the screen (an overlay canvas has world units in pixels).
+    private static Vector2 Center(GameObject go)
+    {
+        RectTransform rt = go.transform as RectTransform;
+        if (rt == null) return new Vector2(go.transform.position.x, go.transform.position.y);
+        Vector3[] corners = new Vector3[4];
+        rt.GetWorldCorners(corners);
+        return new Vector2((corners[0].x + corners[2].x) / 2f, (corners[0].y + corners[2].y) / 2f);
+    }
 }
