@@ -479,7 +479,7 @@ public class Shop : CommonReader, ISaveable
             }
         }
 
-        IsTutorialCompleted = loaderServer.LoadItem<bool>("Shop.IsTutorialCompleted", false);
+        IsTutorialCompleted = loaderServer.LoadItem("Shop.IsTutorialCompleted", false);
 
         string data2 = loaderServer.LoadItem("Shop.boughtShopBundles", string.Empty);
         ParseBundleList(data2, boughtShopBundles);
@@ -495,7 +495,7 @@ public class Shop : CommonReader, ISaveable
             }
         }
 
-        var starterPackWasBought = loaderServer.LoadItem<bool>("Shop.StarterPackWasBought", false);
+        var starterPackWasBought = loaderServer.LoadItem("Shop.StarterPackWasBought", false);
         if (starterPackWasBought && !boughtShopBundles.Contains(ShopBundleType.Starter))
         {
             boughtShopBundles.Add(ShopBundleType.Starter);

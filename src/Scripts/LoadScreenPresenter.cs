@@ -6,7 +6,11 @@ public interface ILoadScreenPresenter
 {
     event Action Finished;
 
+    ILoadScreen View { get; }
+
     void BeginLoading(bool withProgressBar);
+
+    void OnButtonClicked();
 
     void OnApplicationPaused();
 }
@@ -100,7 +104,7 @@ public class LoadScreenPresenter : ILoadScreenPresenter
             View.SetDebugText("Loaded");
             yield return null;
 
-            var e = SetManager.Instance.CoChangeSet(SetManager.Instance.ActiveSet, null, skipReset: !didLoadOnce);
+            var e = SetManager.Instance.CoChangeSet(SetManager.Instance.ActiveSet, null, force: !didLoadOnce);
             while (e.MoveNext())
             {
                 var progress = e.Current;

@@ -36,7 +36,7 @@ public abstract class BaseTutorialStep : MonoBehaviour {
 
     protected virtual void Awake()
     {
-        DriverMoveFromBus = GameController.Instance.LeftTeam.Spawner.CarController.DriverMoveFromBus;
+        DriverMoveFromBus = ((HumanSpawner)GameController.Instance.LeftTeam.Spawner).CarController.DriverMoveFromBus;
     }
 
     protected virtual void OnEnable()

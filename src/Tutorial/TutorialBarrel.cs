@@ -71,7 +71,7 @@ public class TutorialBarrel : BaseTutorialStep {
         float posX = (baseX - 197f) / 2f + offset;
         float posZ = GameController.RoadMiddleZ;
         CreatureTemplate.CreatureType zombieCreatureType = CreatureTemplate.CreatureType.z_naked;
-        GameController.Instance.ZombieSpawner.SpawnUnit(zombieCreatureType, posX, posZ);
+        GameController.Instance.ZombieSpawner.SpawnUnit(zombieCreatureType, posX, posZ, 1, Colors.DefaultUnitColor);
     }
 
     protected override void OnDisable()

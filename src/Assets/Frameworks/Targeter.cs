@@ -73,7 +73,7 @@ public class UnitTargeter
 	}
 
 	public ICommonBehaviour GetMeleeTarget(IEnumerable<ICommonBehaviour> targetsList, ICommonBehaviour activeTarget,
-		float reduceZoneForCurrentTarget, float reduceZoneForOtherTargets)
+		float reduceZoneForCurrentTarget, float reduceZoneForOtherTargets = 0f)
 	{
 		int maxPriority = Int32.MinValue;
 		ICommonBehaviour resultTarget = null;
@@ -107,7 +107,7 @@ public class UnitTargeter
 	}
 
 	public ICommonBehaviour GetMeleeTarget(ICommonBehaviour activeTarget,
-		float reduceZoneForCurrentTarget, float reduceZoneForOtherTargets)
+		float reduceZoneForCurrentTarget = 0f, float reduceZoneForOtherTargets = 0f)
 	{
 		return this.GetMeleeTarget(this.targets, activeTarget, 
 			reduceZoneForCurrentTarget, reduceZoneForOtherTargets);
@@ -364,7 +364,7 @@ public class UnitTargeter
 		return false;
 	}
 
-	public bool IsTargetInMeleeZone(ICommonBehaviour target, float reduceZoneByX)
+	public bool IsTargetInMeleeZone(ICommonBehaviour target, float reduceZoneByX = 0f)
 	{
 		if (target == null) return false;
 		

@@ -83,7 +83,7 @@ public class BuffActionsManager : IDisposable
 	#region Private Methods
 	private bool IsBuffStartAvailable()
 	{
-		if (GameController.Instance.BattleState != GameController.States.Started ||
+		if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress ||
 		    ActiveBuff != BuffManager.Type.None)
 		{
 			return false;
@@ -184,7 +184,7 @@ public class BuffActionsManager : IDisposable
 		foreach (var unit in units)
 		{
 			// check battle ended
-			if (GameController.Instance.BattleState != GameController.States.Started)
+			if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
 			{
 				break;
 			}

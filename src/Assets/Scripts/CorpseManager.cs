@@ -315,7 +315,7 @@ public class CorpseManager : IDisposable
             decal.transform.position = position;
             decal.Scale = new Vector3(direction, 1, 1);
             CreatureTemplate.ApplyAnimOffsetY(unitType, decal.SpriteRenderer.transform);
-            decal.Init(sprite, DecalLifeTime: 5.0f, FadeInDuration: 2.0f, FadeOutDuration: 10.0f);
+            decal.Init(sprite, 5.0f, 10.0f);
         }
     }
 
@@ -341,7 +341,7 @@ public class CorpseManager : IDisposable
         for (int i = corpses.Count - 1; i >= 0; i--)
         {
             var corpse = corpses[i];
-            corpse.Hide(animated: true);
+            corpse.Hide(fade: true);
         }
         corpses.Clear();
     }

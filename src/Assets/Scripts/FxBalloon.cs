@@ -30,7 +30,7 @@ public class FxBalloon : BaseBattleUI
         if(!ignoreCooldown && Time.fixedTime - lastBalloonSpawnTime < BalloonSpawnInterval)
             return false;
 
-        if (GameController.Instance.BattleState != BattleState.WaitingForStart)
+        if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
             return false;
 
         return true;
@@ -46,7 +46,7 @@ public class FxBalloon : BaseBattleUI
 
     void Start()
     {
-        if (GameController.Instance.BattleState == BattleState.WaitingForStart)
+        if (GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress)
             Animate();
         else
             Destroy(gameObject);

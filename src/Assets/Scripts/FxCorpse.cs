@@ -61,7 +61,7 @@ public class FxCreatureCorpse : MonoBehaviour
         CorpseLifeTimeEnded(this);
     }
 
-    public void Hide(bool fade)
+    public void Hide(bool fade = false)
     {
         if (destroyed)
             return;

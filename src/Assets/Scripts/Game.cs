@@ -206,7 +206,7 @@ public class Game : MonoBehaviour
         DOTween.Init(true, true, LogBehaviour.Verbose);
         DOTween.SetTweensCapacity(200, 125);
 
-        ZipConstants.DefaultCodePage = 0;
+        ZipStrings.CodePage = 0;
 
         Amazon.UnityInitializer.AttachToGameObject(unityInitializer.gameObject);
         unityInitializer.gameObject.SetActive(true);

@@ -58,7 +58,7 @@ public class PauseController : MonoBehaviour
 
     private void ActivatePauseMenu()
     {
-        if (gameController.BattleState == GameController.State.Started 
+        if (gameController.BattleState == GameController.BattleStateEnum.InProgress 
             && !TutorialManager.IsStripesAreShown 
             && MenuManager.Instance != null)
         {

@@ -32,12 +32,12 @@ public abstract class CommonReader
 		return true; //Return true if we want to get value directly, false if we want to get the whole dictionary
 	}
 
-	protected object GetPrefixedValue(Dictionary<string, object> dict, string keyToPrefix, object defaultValue, bool warn = true)
+	protected object GetPrefixedValue(Dictionary<string, object> dict, string keyToPrefix, object defaultValue = null, bool warn = true)
 	{
 		return GetValue(dict, ItemPrefix + keyToPrefix, defaultValue, warn);
 	}
 
-	public object GetValue(Dictionary<string, object> dict, string key, object defaultValue, bool warn = true)
+	public object GetValue(Dictionary<string, object> dict, string key, object defaultValue = null, bool warn = true)
 	{
 		object value;
 		if (TryGetDictionaryValue(dict, key, out value))

@@ -489,7 +489,7 @@ public class SyncManager : ISaveable
 		SetUIBlocked (true, raiseEvent: true);
 
 		// save game data to immediately load it after syncing
-		SaveGameService.Instance.SaveUserData ("SyncManager.OnSwitchingIdentity", SaveGameService.SaveMode.OnlyServer, saveToPlayerPrefs: false);
+		SaveGameService.Instance.SaveUserData ("SyncManager.OnSwitchingIdentity", SaveGameService.SaveMode.OnlyServer);
 		SaveGameService.Instance.IsServerModeSaveBlocked = true;
 	}
 
@@ -519,7 +519,7 @@ public class SyncManager : ISaveable
 		if (isSwitchingIdentity) {
 			return IsAllowedToWriteLocalOnSync;
 		}
-		SaveGameService.Instance.SaveUserData ("SyncManager.OnRemoteRecordsReceived", SaveGameService.SaveMode.OnlyServer, saveToPlayerPrefs: false);
+		SaveGameService.Instance.SaveUserData ("SyncManager.OnRemoteRecordsReceived", SaveGameService.SaveMode.OnlyServer);
 		if (remoteRecords.Count > 0) {
 			SaveGameService.Instance.IsServerModeSaveBlocked = true;
 			SetUIBlocked (true, raiseEvent: true);
@@ -553,12 +553,12 @@ public class SyncManager : ISaveable
 		if (result != AWSCognito.SyncResult.Failed) {
 			SetLastSyncAccData (cognito.IdentityId, newSyncAccData);
 			if (result == AWSCognito.SyncResult.SuccessWithReloadNeeded) {
-				SaveGameService.Instance.SaveUserData ("SyncManager.OnSyncFinished " + result, SaveGameService.SaveMode.OnlyLocal, saveToPlayerPrefs: false);
+				SaveGameService.Instance.SaveUserData ("SyncManager.OnSyncFinished " + result, SaveGameService.SaveMode.OnlyLocal);
 				LoadMapScene ();
 				return;
 			}
 			if (result == AWSCognito.SyncResult.SuccessNoReloadNeeded) {
-				SaveGameService.Instance.SaveUserData ("SyncManager.OnSyncFinished " + result, SaveGameService.SaveMode.OnlyLocal, saveToPlayerPrefs: false);
+				SaveGameService.Instance.SaveUserData ("SyncManager.OnSyncFinished " + result, SaveGameService.SaveMode.OnlyLocal);
 			}
 		}
 		SaveGameService.Instance.IsServerModeSaveBlocked = false;
@@ -581,7 +581,7 @@ public class SyncManager : ISaveable
 			var serverLoader = CreateServerProfileLoader (null);
 			SaveGameService.Instance.LoadWithCustomServerLoader (SaveGameService.Instance.Saveables, serverLoader);
 			Plugins.IOSLogger.Log ("SceneManager.LoadScene Map");
-		}, inBackgroundBeforeLoad: true);
+		});
 	}
 
 	public ILoader CreateServerProfileLoader (ILoader localLoader)

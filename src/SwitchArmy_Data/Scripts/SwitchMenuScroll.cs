@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public class SwitchMenuScroll : MonoBehaviour, ISwipeHandler
+public class SwitchMenuScroll : MonoBehaviour, ISwipeHandler, IInitializePotentialDragHandler, IDragHandler, IEndDragHandler
 {
     public event Action<Vector2, Vector2> OnFlick = delegate { };
     public event Action OnFlickEnded = delegate { };

@@ -21,7 +21,7 @@ public class ZP_unitParams : ZombiepediaPageElement
 		bool leftContent = info.PageSide == ZombiepediaMenu.PageSideType.Right;
 		var textColor = leftContent && info.ContentType == ZombiepediaPageContent.ContentType.Unit
 			? UnitParamPanel.TextColor.Red
-			: UnitParamPanel.TextColor.Dark;
+			: UnitParamPanel.TextColor.DarkGrayYelow;
 
 		AddPanel(creature, UnitUpgradeManager.UpgradeType.Melee, textColor);
 		AddPanel(creature, UnitUpgradeManager.UpgradeType.Health, textColor);

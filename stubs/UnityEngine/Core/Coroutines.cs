@@ -35,6 +35,10 @@ namespace UnityEngine
     {
     }
 
+    public sealed class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -147,6 +151,7 @@ namespace UnityEngine
                     return;
                 }
                 if (y is WaitForFixedUpdate) { co.wait = Wait.Fixed; return; }
+                if (y is WaitForEndOfFrame) { co.wait = Wait.EndOfFrame; return; }
                 Coroutine other = y as Coroutine;
                 if (other != null)
                 {
@@ -176,6 +181,7 @@ namespace UnityEngine
                     case Wait.Frame: ready = phase == Phase.Update && Time.frame > co.frame; break;
                     case Wait.Seconds: ready = phase == Phase.Update && Time.frame > co.frame && Time.timeExact >= co.until - 1e-6; break;
                     case Wait.Fixed: ready = phase == Phase.Fixed; break;
+                    case Wait.EndOfFrame: ready = phase == Phase.EndOfFrame; break;
                     case Wait.Operation: ready = phase == Phase.Update && co.operation.isDone; break;
                     default: ready = false; break;
                 }

@@ -20,7 +20,7 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, null) { }
 
-        internal GameObject(string name, params Type[] components)
+        public GameObject(string name, params Type[] components)
         {
             this.name = name;
             bool rect = false;

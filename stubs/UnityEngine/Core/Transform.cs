@@ -135,6 +135,8 @@ namespace UnityEngine
 
         public void Rotate(Vector3 eulers) { localRot = Mul(localRot, Euler(eulers.x, eulers.y, eulers.z)); }
 
+        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
+
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             Quaternion q = AngleAxis(angle, axis);

@@ -51,6 +51,7 @@ public class GameController : SceneController
     #region Constants
 
     public const float MaxBattleSpeed = 100f;
+    public const float DefaultMeleeTargetingRadius = 20;
 
     private static GameControllerSettings settings = new GameControllerSettings();
 

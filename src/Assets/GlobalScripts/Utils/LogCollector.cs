@@ -18,7 +18,7 @@ public class LogCollector : IDisposable
     }
 
     private static LogCollector instance = new LogCollector();
-    private const string Url = "http://internal.torralio.example/upload_log_file";
+    private static readonly string Url = Environment.GetEnvironmentVariable("GAME_LOG_UPLOAD_URL") ?? "http://internal.torralio.example/upload_log_file";
     private const string LogDirName = "daqlogs";
     private const string LogFileFormat = "log{0}.log";
     private const string ZipFilename = "logs.zip";

@@ -18,7 +18,7 @@ public class LocalizationManager: ISaveable
         private void OnLoad(ILoader loaderLocal)
         {
             string str;
-            if (loaderLocal.LoadItem("LocalizationManager.CurrentLanguage", out str))
+            if (loaderLocal.LoadItem("LocalizationManager.CurrentLanguage", out str, null))
                 CurrentLanguage = (LocalizationManager.LanguageCode)Enum.Parse(typeof(LocalizationManager.LanguageCode), str);
             else
                 CurrentLanguage = LocalizationManager.GetDefaultLanguage();

@@ -6,7 +6,7 @@ public class AoeEffect_freeze : AoeEffectEvents {
         }
 
         foreach (var fired in aoe.TargetsInArea) {
-            GameController.Instance.FreezeManager.AddZoneFreeze(fired, BattleItemUpgradeManager.Instance.GetParameterValue(CreatureTemplate.CreatureType.item_nitrogen, BattleItemUpgradeManager.UpgradeType.Radius));
+            GameController.Instance.FreezeManager.AddZoneFreeze(fired, BattleItemUpgradeManager.Instance.GetParameterValue(CreatureTemplate.CreatureType.item_nitrogen, BattleItemUpgradeManager.UpgradeType.Duration));
         }
     }
 }

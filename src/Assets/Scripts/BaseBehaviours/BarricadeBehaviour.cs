@@ -284,7 +284,7 @@ public class BarricadeBehaviour : CommonBaseBehaviour
         List<DeckItem> deckItems = Spawner.ParseDeckFromString(mission.ZombieMainWave);
         foreach (DeckItem item in deckItems)
         {
-            if (item.Type == DeckItem.UnitType.Zombie && UnitsManager.IsBandit(item.CreatureType))
+            if (item.Type == DeckItem.ItemType.Creature && UnitsManager.IsBandit(item.CreatureType))
             {
                 return true;
             }

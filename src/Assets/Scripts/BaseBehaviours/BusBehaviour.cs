@@ -81,7 +81,7 @@ public class BusBehaviour : CommonBaseBehaviour
             }
         }
         parts.Reverse();
-        HealthBar.Init(shields, parts, global::HealthPoints.ValueType.HP, global::HealthPoints.ValueType.HP);
+        HealthBar.Init(shields, parts, global::HealthPoints.ValueType.HP, global::HealthPoints.ValueType.HP, true);
         Bus.CarSlowsFinished += OnBusSlowsFinished;
         Type = UnitType.Base;
         GameController.Instance.UnitRegister.RegisterUnit(this);

@@ -37,9 +37,9 @@ public class GeneratorBehaviour : CommonBaseBehaviour
     {
         base.Init(team);
 
-        spawnWaterIntervalInSeconds = BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.Item);
+        spawnWaterIntervalInSeconds = BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.SpawnSpeed);
         animator.Play(ClipIdle);
-        int health = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.Health);
+        int health = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.HitPoints);
         HealthPoints = new HealthPoints(health);
         HealthBar.Init(HealthPoints, false);
         Type = UnitType.Support;
@@ -92,7 +92,7 @@ public class GeneratorBehaviour : CommonBaseBehaviour
 
     private IEnumerator CoSpawn()
     {
-        if (IsDead || GameController.Instance.BattleState != BattleController.State.Started)
+        if (IsDead || GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
         {
             yield break;
         }

@@ -6,6 +6,16 @@ public class AttackOptions
     private static bool optionsCreated;
     
     private Dictionary<AttackOption, object> savedOptions;
+
+    public bool isSniperAttack;
+    public bool isBrickAttack;
+    public bool isPossessed;
+
+    public bool IsPossessed
+    {
+        get { return isPossessed; }
+        set { isPossessed = value; }
+    }
         
     public AttackOptions()
     {
@@ -30,7 +40,7 @@ public class AttackOptions
         savedOptions = new Dictionary<AttackOption, object>();
     }
     
-    public T TryGet<T>(AttackOption option, T defaultValue, bool exceptionOnInvalidType = true)
+    public T TryGet<T>(AttackOption option, T defaultValue = default(T), bool exceptionOnInvalidType = true)
     {
         object findValue;
         if (savedOptions.TryGetValue(option, out findValue))

@@ -154,7 +154,7 @@ public class BattleLoot : MonoBehaviour
     private void SpawnBattleLoot(CommonUnitBehaviour unit)
     {
         var controller = GameController.Instance;
-        if (controller.BattleState != GameController.States.Battle)
+        if (controller.BattleState != GameController.BattleStateEnum.InProgress)
         {
             return;
         }

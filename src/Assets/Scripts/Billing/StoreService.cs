@@ -636,8 +636,6 @@ namespace Billing
                 case SyncManager.SyncState.Failed:
                 case SyncManager.SyncState.Idle:
                     break;
-                case SyncManager.SyncState.Pending:
-                case SyncManager.SyncState.InProgress:
                 default:
                     return false;
             }

@@ -8,7 +8,7 @@ using UnityEngine;
 
 public class AndroidIAPValidator: IIOSIAPValidator, Billing.IAndroidStoreValidator
 {
-    private const string ValidationURL = "https://iap-validation.example/prod/c";
+    private static readonly string ValidationURL = Environment.GetEnvironmentVariable("GAME_IAP_VALIDATION_URL") ?? "https://iap-validation.example/prod/c";
 
     private const string CheckProductID = "check";
 

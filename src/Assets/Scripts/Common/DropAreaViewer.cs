@@ -215,7 +215,7 @@ public class DropAreaViewer : MonoBehaviour
 
         transform.position = battlePoint;
         
-        if (GameController.Instance.BattleState != GameController.BattleStates.Battle)
+        if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
         {
             Hide();
         }

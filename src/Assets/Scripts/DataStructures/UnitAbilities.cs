@@ -62,10 +62,10 @@ public class UnitAbilitiesManager
         Attack
     }
 
-    public string GetSpriteHolderKey(AbilityId id, bool tap)
+    public string GetSpriteHolderKey(AbilityId id, bool isButtonPressed)
     {
         var key = id.ToString();
-        if (tap)
+        if (isButtonPressed)
             key += "Tap";
         return key;
     }

@@ -51,12 +51,12 @@ public class IOSIAPValidator : IIOSIAPValidator
 
     private static string GetReachabilityURL()
     {
-        return "https://v2.torralio.example";
+        return Environment.GetEnvironmentVariable("GAME_IOS_IAP_URL") ?? "https://v2.torralio.example";
     }
 
     private static string GetValidationURL()
     {
-        return "https://v2.torralio.example/prilevio";
+        return GetReachabilityURL() + "/prilevio";
     }
     
     public void CheckReachability(Action<bool> onCompleted)

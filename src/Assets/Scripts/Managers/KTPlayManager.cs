@@ -581,7 +581,7 @@ public class KTPlayManager : SaveGame.ISaveable
 
     public void OnLoad(SaveGame.ILoader loaderLocal, SaveGame.ILoader loaderServer)
 	{
-		JArray rewardsArray = loaderServer.LoadItem<JArray>("KTPlayManager.rewards", null);
+		JArray rewardsArray = loaderServer.LoadItem("KTPlayManager.rewards", (JArray)null);
 		if (rewardsArray != null)
 		{
 			rewards = rewardsArray.ToObject<List<string>>();

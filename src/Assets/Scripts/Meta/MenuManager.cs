@@ -339,7 +339,7 @@ public class MenuManager : MonoBehaviour
 
             bool needRestoreMenus = false;
             bool willShowParentMenuFadeAfterHidingMenus = false;
-            if (reason == CommonMenu.CloseOptions.None)
+            if (reason == CommonMenu.CloseOptions.Default)
             {
                 // default close (not forced)
                 if (savedMenuStates.ContainsKey(type))

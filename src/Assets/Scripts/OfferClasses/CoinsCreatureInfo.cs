@@ -26,7 +26,7 @@ public class CoinsCreatureInfo
 		if (!CreatureTemplate.ParseUnit(unitStr, out this.creature, true))
             throw new Exception("Failed to parse unit for rank offer: " + unitStr);
 		var template = UnitsManager.Instance.GetCreature(this.creature);
-		if (template.BuyCondition == null || template.BuyCondition.Currency != CreatureTemplate.BuyConditionInfo.CurrencyType.Coin)
+		if (template.BuyCondition == null || template.BuyCondition.Currency != InGameCurrencies.Coins)
 			throw new Exception("Can't use unit, coins unlock is null. " + this.creature);
     }
 

@@ -70,7 +70,7 @@ public class BuffButton : MonoBehaviour
         lightImage.sprite = BuffManager.GetBuffLight(buffType, lightsHolder);
     }
 
-    public void SetAsActive(bool isActive)
+    public void SetAsActive(bool isActive = true)
     {
         gameObject.SetActive(isActive);
 

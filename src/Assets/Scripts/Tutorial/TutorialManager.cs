@@ -130,7 +130,7 @@ public class TutorialManager : MonoBehaviour
             var showTutorial = false;
             foreach (var unit in GameController.Instance.UnitRegister.LeftUnits)
             {
-                if (unit.Type != GameUnitType.Human)
+                if (unit.Type != UnitType.Human)
                     continue;
 
                 var human = unit as CommonHumanBehaviour;

@@ -216,7 +216,7 @@ public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEnti
         }
 
         SpawnBalloon(UnitsManager.IsHumanPerson(CreatureType) ?
-            UnitReplics.ReplicType.HumanMeleeAttack : UnitReplics.ReplicType.ZombieMeleeAttack);
+            UnitReplics.ReplicType.HumanMelee : UnitReplics.ReplicType.BanditMelee);
 
         if (clipMeleeLoopStart != 0)
         {
@@ -422,7 +422,7 @@ public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEnti
         StartCoroutine(CoDie(clipDeath));
 
         SpawnBalloon(UnitsManager.IsHumanPerson(CreatureType) ? UnitReplics.ReplicType.HumanDead :
-            UnitReplics.ReplicType.ZombieDead);
+            UnitReplics.ReplicType.BanditDead);
     }
 
     public override void Heal(int healValue)
@@ -596,7 +596,7 @@ public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEnti
     {
         IsMoraleLow = debuffApplied;
 
-        if (debuffApplied && GameController.Instance.BattleState == BattleController.State.InProgress)
+        if (debuffApplied && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress)
         {
             BattleUnit.StartMoraleIndication(FearAndRageAnimation.AnimationType.Fear);
         }

@@ -28,7 +28,7 @@ namespace Utils {
             return true;
         }
 
-        public static string ByteArrayToHexString(byte[] array) {
+        public static string ByteArrayToHexString(this byte[] array) {
             StringBuilder sb = new StringBuilder(array.Length * 2);
             foreach (byte b in array) {
                 sb.AppendFormat("{0:x2}", b);

@@ -1,21 +1,6 @@
 using System;
 using UnityEngine;
 
-public struct AttackOptions
-{
-    public bool isSniperAttack;
-    public bool isBrickAttack;
-    public bool isPossessed;
-
-    public bool IsPossessed
-    {
-        get { return isPossessed; }
-        set { isPossessed = value; }
-    }
-}
-
-public delegate void WasAttackedDelegate(ICommonBehaviour dealer, ICommonBehaviour target, int damage, DamageType dmgType, int dmgDirX, AttackOptions options);
-
 public delegate void WasAttackedDelegateMul(ICommonBehaviour dealer, ICommonBehaviour target, int damage, float att_mul, DamageType dmgType, int dmgDirX, AttackOptions options);
 
 public abstract class CommonBehaviour : MonoBehaviour, ICommonBehaviour

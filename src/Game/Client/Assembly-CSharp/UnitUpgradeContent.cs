@@ -269,7 +269,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 	private BalloonMessage TutorialBalloonSpawner()
 	{
 		string message = LocalizationManager.Instance.Get("gui.balloon.buyUnitTutorial.unitCard");
-		return MapController.Instance.BalloonMsgManager.SpawnBalloon(message, buttonHire.transform, Corners.CornerType.bottom);
+		return MapController.Instance.BalloonMsgManager.SpawnBalloon(message, buttonHire.transform, Corners.CornerType.bottom, false);
 	}
 
 	private void RefreshAsAvailableToHire()
@@ -343,7 +343,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 		case UnitUpgradeContent.MiddleButtonType.Hire:
 		{
 			int cost = UnitsManager.Instance.GetCost(creature.UnitId);
-			SetCostForButtonWithGlow(creature.BuyCondition.Currency, hireButton, buttonHire, glowHireButton, cost, hideIfNotEnough: false);
+			SetCostForButtonWithGlow(creature.BuyCondition.Currency, hireButton, buttonHire, glowHireButton, cost, false);
 			textHire.text = LocalizationManager.Instance.Get("gui.menu.upgrade.hire");
 			break;
 		}
@@ -450,17 +450,17 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 
 	private void InitHumanParamPanels(CreatureTemplate creature, ref int unitParamPanelIndex)
 	{
-		ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Armor, null);
+		ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Health, null);
 		if (creature.Weapon != null)
 		{
-			ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Power, null);
+			ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Ranged, null);
 		}
 		else
 		{
-			ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Health, null);
+			ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Melee, null);
 		}
 		ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Speed, null);
-		ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Range, null);
+		ParamPanels[unitParamPanelIndex++].Init(creature, UnitUpgradeManager.UpgradeType.Fortune, null);
 		ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
 	}
 
@@ -471,13 +471,13 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 		{
 		case CreatureTemplate.CreatureType.item_barrel:
 			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Damage, canUpgradeItem);
-			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Radius, canUpgradeItem);
+			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Explosive, canUpgradeItem);
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
 			break;
 		case CreatureTemplate.CreatureType.item_medkit:
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.Radius);
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
-			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.UnitHp, canUpgradeItem);
+			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Healing, canUpgradeItem);
 			break;
 		case CreatureTemplate.CreatureType.item_generator:
 			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Damage, canUpgradeItem);
@@ -485,20 +485,20 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
 			break;
 		case CreatureTemplate.CreatureType.item_molotov:
-			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Interval, canUpgradeItem);
+			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.FireDamage, canUpgradeItem);
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.Duration);
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.Radius);
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
 			break;
 		case CreatureTemplate.CreatureType.item_red_barrel:
-			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Radius, canUpgradeItem);
-			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.DamagePerSec, canUpgradeItem);
-			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Interval, canUpgradeItem);
+			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Explosive, canUpgradeItem);
+			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.FireDamage, canUpgradeItem);
+			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Duration, canUpgradeItem);
 			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Damage, canUpgradeItem);
 			ParamPanels[unitParamPanelIndex++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
 			break;
 		case CreatureTemplate.CreatureType.item_nitrogen:
-			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.RadiusOfExposure, canUpgradeItem);
+			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Duration, canUpgradeItem);
 			ParamPanels[unitParamPanelIndex++].Init(creature, BattleItemUpgradeManager.UpgradeType.Damage, canUpgradeItem);
 			break;
 		default:
@@ -555,7 +555,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 		{
 			dictionary.Add(UnitUpgradeManager.GetUpgradeTypeForSlot(i, creature), smallCharPanels[i].Text);
 		}
-		AnimateUpgrade(willNextLevelBeImmediate: true, value, dictionary);
+		AnimateUpgrade(true, value, dictionary);
 	}
 
 	private void OnUpgradeItemButtonClicked()
@@ -611,7 +611,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 			return;
 		}
 		UnitsManager.UnitBuyMethod method = UnitsManager.Instance.IGCToUBM(creature.BuyCondition.Currency);
-		if (UnitsManager.Instance.SetUnitBought(UnitId, forced: true, method))
+		if (UnitsManager.Instance.SetUnitBought(UnitId, claimed: true, method))
 		{
 			MoneyManager.Instance.RemoveCurrency(creature.BuyCondition.Currency, cost);
 			if (UnitsManager.IsHumanPerson(UnitId))
@@ -664,7 +664,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 			return false;
 		}
 		UnitUpgradeManager.UpgradeType upgradeTypeForSlot = UnitUpgradeManager.GetUpgradeTypeForSlot(slotIndex, creature);
-		uint value = item.GetValue(upgradeTypeForSlot);
+		int value = item.GetValue(upgradeTypeForSlot);
 		return value != 0;
 	}
 

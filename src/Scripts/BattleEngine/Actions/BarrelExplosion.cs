@@ -16,7 +16,7 @@ public class BarrelExplosion : MonoBehaviour
       (int)
         BattleItemUpgradeManager.Instance.GetParameterValue(
           itemId,
-          BattleItemUpgradeManager.UpgradeType.BarrelDamage);
+          BattleItemUpgradeManager.UpgradeType.Explosive);
     
     StartCoroutine(CoDestroy());
 

@@ -13,7 +13,7 @@ public class HealExplosion : MonoBehaviour
   {
     healValue =(int)BattleItemUpgradeManager.Instance.GetParameterValue(
         CreatureTemplate.CreatureType.item_medkit,
-        BattleItemUpgradeManager.UpgradeType.MedkitHealPerSecond);
+        BattleItemUpgradeManager.UpgradeType.Healing);
         
     var capsuleCollider = GetComponent<CapsuleCollider>();
     capsuleCollider.radius = ColliderRadius;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class HealthPoints
 {
-  public HealthPoints(Int32 max, Int32 shieldMax)
+  public HealthPoints(Int32 max, Int32 shieldMax = 0)
   {
     Max = max;
     Current = max;

@@ -336,7 +336,7 @@ public class SoundManager : MonoBehaviour
 
 	public void MeleeHit(bool isCritical, ICommonBehaviour dealer)
 	{
-		if(dealer != null && (dealer.Type == BattleUnitType.Soldier))
+		if(dealer != null && (dealer.Type == UnitType.Human))
 		{
 			var clip = isCritical ? meleeCritAttack : null;
 			meleeAttacksHumans.PlaySound(clip);

@@ -101,7 +101,7 @@ public class TimeBoxesMenuPanel : BaseTimeBoxesMenuPanel
             boxSections.ActiveSectionIndex = 0;
 
         }
-        else if (BoxInfo.State == TimeBoxes.BoxState.Locked)
+        else if (BoxInfo.State == TimeBoxes.BoxState.Opening)
         {
             boxSections.ActiveSectionIndex = Index < 2 ? 1 : 2;
             if (Index < 2)

@@ -195,7 +195,7 @@ public class DebugUnitActions : MonoBehaviour
 					case Mode.Push:
 						if (GameController.Instance.PushManager.IsCanApplyPushTo(target))
 						{
-							GameController.Instance.PushManager.ApplyPushTo(target, 5, movementSide);
+							GameController.Instance.PushManager.ApplyPushTo(target, 5, movementSide, PushManager.PushTime);
 						}
 						break;
 

@@ -9,12 +9,12 @@ public class BusUpgradeScriptable: CommonBundleScriptableMenu {
     [SerializeField] private BusSlotButtonShieldPanel shieldPanel;
     
     public CarPartSlot GetSlot(int slotId) {
-        BusStorage.Model model = busStorage.GetModel(BusManager.Instance.CurrentBus);
+        BusModel model = busStorage.GetModel(BusManager.Instance.CurrentBus);
         return model.SlotStorage.GetSlot(slotId);
     }
 
     public List<CarPartSlot> GetAllSlots() {
-        BusStorage.Model model = busStorage.GetModel(BusManager.Instance.CurrentBus);
+        BusModel model = busStorage.GetModel(BusManager.Instance.CurrentBus);
         return model.SlotStorage.Slots;
     } 
     

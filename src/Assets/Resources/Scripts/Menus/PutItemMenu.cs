@@ -86,7 +86,7 @@ public class PutItemMenu : CommonMenu
 	}
 
 	public void Init(IEnumerable<InventoryItem> items, Vector3 arrowPosition,
-		Predicate<CollectableItem> isItemFromBattleNeeded, Corners.CornerType corner, string headerText = null)
+		Predicate<CollectableItem> isItemFromBattleNeeded = null, Corners.CornerType corner = Corners.CornerType.bottom, string headerText = null)
 	{
 		var panelItems = items.Select(x => new PutItemPanel.CollectableItemsWrapper(x.Item, x.Count, itemsHolder));
 		

@@ -108,7 +108,7 @@ public class ZombieSpawner : Spawner
 
         if (! string.IsNullOrEmpty(BattleParams.Instance.ZombieStartGroup))
         {
-            InitWaves(BattleParams.Instance.ZombieStartGroup);
+            InitWaves(BattleParams.Instance.ZombieStartGroup, -1, null);
         }
         else
         {
@@ -202,7 +202,7 @@ public class ZombieSpawner : Spawner
 
     public void SpawnFromRoad(CreatureTemplate.CreatureType creature)
     {
-        if (State == SpawnerState.NotStarted)
+        if (State == SpawnerState.Stopped)
         {
             return;
         }

@@ -20,7 +20,7 @@ public class AssetBundleLoader<K, V> : IDisposable where V : UnityEngine.Object
 		}
 	}
 
-	public virtual V LoadBundle(K key, bool unloadCompressedData)
+	public virtual V LoadBundle(K key, bool unloadCompressedData = true)
 	{
 		string value = key.ToString();
 		string key2 = value.ToLowerInvariant();

@@ -34,7 +34,7 @@ public class BarrelBehaviour : CommonBaseBehaviour {
 		if (creatureTemplate == null) {
 			throw new UnityException(CreatureType + " barrel failed to init");
 		}
-		int hp = (int) BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.Hp);
+		int hp = (int) BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.HitPoints);
 		HealthPoints = new HealthPoints(hp, 0);
 
 		HealthBar.Init(HealthPoints, false);

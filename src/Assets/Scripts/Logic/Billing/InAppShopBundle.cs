@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ChestPlace;
+using static ChestPlace;
 using UnityEngine;
 
 namespace Billing

@@ -1,4 +1,4 @@
-using ChestPlace;
+using static ChestPlace;
 using UnityEngine;
 
 namespace Billing

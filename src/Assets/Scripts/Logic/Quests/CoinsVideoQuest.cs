@@ -45,7 +45,7 @@ public class CoinsVideoQuest : VideoQuest
 		CheckVideoAvailability(true);
 	}
 
-	public override bool CheckVideoAvailability(bool log)
+	public override bool CheckVideoAvailability(bool log = false)
 	{
 		return IsVideoAvailable = CheckIsVideoAvailable(log);
 	}

@@ -66,7 +66,7 @@ public class SkipTimeBoxCoinsVideoQuest : VideoQuest
 		}
 
 		var box = TimeBoxes.Instance.BoxInfoWithSpeedUp;
-		if (box == null || box.State != TimeBoxState.Opening)
+		if (box == null || box.State != TimeBoxes.BoxState.Opening)
 		{
 			LogFormatIf(log, "box is not opening");
 			return false;

@@ -73,7 +73,7 @@ public class StaminaVideoQuest : VideoQuest
 		CheckVideoAvailability(true);
 	}
 
-	public override bool CheckVideoAvailability(bool log)
+	public override bool CheckVideoAvailability(bool log = false)
 	{
 		return IsVideoAvailable = CheckIsVideoAvailable(log);
 	}

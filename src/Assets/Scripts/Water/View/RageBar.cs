@@ -45,7 +45,7 @@ public class RageBar : WaterBar
 
 	private void OnRageButtonClicked()
 	{
-		if(GameController.Instance.BattleState != BattleState.WaitingBattle)
+		if(GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
 			return;
 
 		if(ResourceInfo.Resource == ResourceInfo.MaxValue)

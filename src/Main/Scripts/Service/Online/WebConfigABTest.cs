@@ -59,7 +59,7 @@ public class WebConfigABTest : ISaveable
 
     private const string BackendUrlDev = "https://api.example/dev/ab-config";
     private const string BackendUrlProduction = "https://api.example/prod/ab-config";
-    private string BackendUrl { get { return Game.IsAppStore ? BackendUrlProduction : BackendUrlDev; } }
+    private string BackendUrl { get { return Environment.GetEnvironmentVariable("GAME_ABTEST_URL") ?? (Game.IsAppStore ? BackendUrlProduction : BackendUrlDev); } }
 
     public string Url { get { return LocalSave.Url; } }
     public string ConfigName { get { return LocalSave.ConfigName; } }

@@ -326,7 +326,7 @@ public class DebugMenu : WindowMenu
 			Shop.Instance.NeedCheckActiveShopBundle();
 			this.shopDebugText.text = Shop.Instance.ActiveShopBundle.ToString();
 			this.shopDebugText.text += Environment.NewLine;
-			if (Shop.Instance.ActiveShopBundle == ShopBundleType.Shop)
+			if (Shop.Instance.ActiveShopBundle == Shop.ShopBundleType.None)
 			{
 				double num = (Shop.Instance.LastShopBundleEnd + Shop.Instance.ShopBundleCurrentCooldown - ConfigAndDateLoader.Instance.NTPBasedDate).TotalSeconds;
 				if (num > 0.0)

@@ -180,7 +180,7 @@ public class DebugManager : MonoBehaviour
     private void ToggleDebugMode()
     {
         IsActive = !IsActive;
-        if (IsActive && GameController.Instance.RightTeam.Spawner.State != Spawner.SpawnerState.Disabled)
+        if (IsActive && GameController.Instance.RightTeam.Spawner.State != Spawner.SpawnerState.Stopped)
         {
             GameController.Instance.RightTeam.Spawner.Stop();
         }

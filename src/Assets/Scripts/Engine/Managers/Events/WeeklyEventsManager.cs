@@ -76,7 +76,7 @@ public class WeeklyEventsManager : CommonReader, ISaveable
 
     private string ServerURL
     {
-        get { return Game.IsProduction ? ProductionServerURL : TestServerURL; }
+        get { return Environment.GetEnvironmentVariable("GAME_WEEKLY_EVENTS_URL") ?? (Game.IsProduction ? ProductionServerURL : TestServerURL); }
     }
 
     public static WeeklyEventsManager Instance

@@ -62,7 +62,7 @@ public class TeamMenuPanelUnitToUse : MonoBehaviour
 
 
 		TweenUtils.KillAndNull(ref tweenScale);
-		TweenUtils.KillAndNull(ref tweenMoveIcon, destroyTarget: false);
+		TweenUtils.KillAndNull(ref tweenMoveIcon, false);
 
 		FpsManager.Instance.PopFps(GetType().Name);
 
@@ -102,7 +102,7 @@ public class TeamMenuPanelUnitToUse : MonoBehaviour
 	private void OnBeginDrag(PointerEventData eventData)
 	{
 		// Stop any ongoing animation
-		TweenUtils.KillAndNull(ref tweenMoveIcon, destroyTarget: false);
+		TweenUtils.KillAndNull(ref tweenMoveIcon, false);
 
 		FpsManager.Instance.PushHighFps(GetType().Name);
 
@@ -165,7 +165,7 @@ public class TeamMenuPanelUnitToUse : MonoBehaviour
 	{
 		// Stop any other animation
 		if (IsAnimating)
-			TweenUtils.KillAndNull(ref tweenMoveIcon, destroyTarget: false);
+			TweenUtils.KillAndNull(ref tweenMoveIcon, false);
 
 		// Report exception after that
 		ThrowIfAnimating();

@@ -66,7 +66,7 @@ public class VictoryLootPresenter
             spawnPos.x += UnityEngine.Random.Range(-20, 21);
             spawnPos.z += UnityEngine.Random.Range(-45, 46);
             loot.transform.position = spawnPos; // position should be set before calling Init
-            loot.Init(item, amount:1, openDelay:timeUntilLastItemSpawn + openDelayOffset + i * itemsSpawnInterval);
+            loot.Init(item, 1, timeUntilLastItemSpawn + openDelayOffset + i * itemsSpawnInterval, false);
             loot.Opened += OnLootOpened;
 
             i++;

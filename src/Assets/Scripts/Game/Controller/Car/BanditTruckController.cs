@@ -289,7 +289,7 @@ public class BanditTruckController : CommonCar {
 		BanditBill.SpawnBalloon(UnitReplics.ReplicType.BanditTruckSpawner, true);
 		Spawner.ActivateSpawner();
 
-		while (!Spawner.FreezeOnFirstCard && Spawner.State != BanditSpawner.SpawnerState.Waiting) {
+		while (!Spawner.FreezeOnFirstCard && Spawner.State != BanditSpawner.SpawnerState.Stopped) {
 			yield return new WaitForFixedUpdate();
 		}
 

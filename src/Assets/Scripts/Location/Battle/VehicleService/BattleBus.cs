@@ -110,9 +110,9 @@ public class BattleBus : CommonCar
         base.OnDestroy();
     }
 
-    public void Show(bool animate)
+    public void Show(bool enableTimer = false)
     {
-        if (animate)
+        if (enableTimer)
         {
             CreateBill();
             CarSlowsFinished += OnCarSlowsFinished;
@@ -147,7 +147,7 @@ public class BattleBus : CommonCar
 
     private void OnBusHPChanged()
     {
-        int currentHP = GameController.Instance.HumanBase.HealthPoints;
+        var currentHP = GameController.Instance.HumanBase.HealthPoints;
         damageEffects.UpdateEffects(currentHP);
     }
 

@@ -12,8 +12,8 @@ using System.Text;
 
 public class WebConfigLoader
 {
-	private const string ConfigUrlUncrypted = "http://testcfg.example:8080/dat";
-	private const string ConfigUrlCrypted = "http://config.example/DAZW/Android/{0}.cfg";
+	private static readonly string ConfigUrlUncrypted = Environment.GetEnvironmentVariable("GAME_WEBCONFIG_DEV_URL") ?? "http://testcfg.example:8080/dat";
+	private static readonly string ConfigUrlCrypted = Environment.GetEnvironmentVariable("GAME_WEBCONFIG_URL") ?? "http://config.example/DAZW/Android/{0}.cfg";
 
 	private static readonly UTF8Encoding UTF8NoBOM = new UTF8Encoding ( false, true );
 

@@ -48,7 +48,7 @@ public class BanditTruckBehaviour : CommonBaseBehaviour
 	{
 		while (!this.IsDead)
 		{
-			if (this.Truck.CarState == CommonCar.State.Waiting && GameController.Instance.BattleState == Content.BattleState.Fight)
+			if (this.Truck.CarState == CommonCar.State.Waiting && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress)
 			{
 				this.AttackTimer += Time.fixedDeltaTime;
 
@@ -71,7 +71,7 @@ public class BanditTruckBehaviour : CommonBaseBehaviour
 		if (this.IsDead) return false;
 		
 		// Если идет атака всех союзников, удар не засчитываем.
-		if (GameController.Instance.BattleState != Content.BattleState.Fight)
+		if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
 			return false;
 		
 		// Если отъезжаем, удар не засчитываем.

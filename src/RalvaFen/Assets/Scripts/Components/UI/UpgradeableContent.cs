@@ -576,7 +576,7 @@ public partial class UpgradeableContent<T> : CommonContent where T : IFormattabl
             string message = this.GetButtonInfoDescription();
             balloonInfoMessage = MapController.Instance.BalloonMsgManager.SpawnBalloon(
                     message, ButtonInfo.transform.GetChild(ButtonInfo.transform.childCount - 1),
-                    Corners.CornerType.top, showOnlyIfScrolledToButton: true, minScrollableHeight: 3);
+                    Corners.CornerType.top, true, 3);
             balloonInfoMessage.SetTextAlignment(TextAnchor.UpperLeft);
             balloonInfoMessage.Closed += () => buttonInfo.isOn = false;
         } else if(!isOn) {

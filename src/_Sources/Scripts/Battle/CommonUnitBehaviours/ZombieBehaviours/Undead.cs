@@ -16,6 +16,6 @@ public class UndeadBehaviour : ZombieBehaviour {
         if (hp < 1) {
             hp = 1;
         }
-        Creature.HealthPoints.Subtract(Creature.HealthPoints.Current - hp, flashBar:false);
+        Creature.HealthPoints.Subtract(Creature.HealthPoints.Current - hp, false);
     }
 }

@@ -19,7 +19,7 @@ public class LinksMenuPanel : MonoBehaviour
         openDeadahead = 8,
     }
 
-    public event System.Action ButtonClicked = () => { };
+    public System.Action ButtonClicked = () => { };
 
     [SerializeField]
     private TextV2 desc;

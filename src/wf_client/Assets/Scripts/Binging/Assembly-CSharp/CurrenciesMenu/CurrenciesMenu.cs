@@ -52,7 +52,7 @@ public class CurrenciesMenu : LinksMenu
     {
         MenuManager.Instance.Present<QuestUnitMenu>(delegate (QuestUnitMenu m)
         {
-            m.InitVideo(BaseQuestButton.QuestType.CoinsVideo, isTimerVisible: false);
+            m.InitVideo(BaseQuestButton.QuestType.CoinsVideo, false);
         });
     }
 }

@@ -37,7 +37,7 @@ public class StaminaMenu : LinksMenu
     {
         MenuManager.Instance.Present<QuestUnitMenu>(delegate (QuestUnitMenu m)
         {
-            m.InitVideo(BaseQuestButton.QuestType.StaminaVideo, isTimerVisible: false);
+            m.InitVideo(BaseQuestButton.QuestType.StaminaVideo, false);
         });
     }
 

@@ -78,7 +78,7 @@ public class WeeklyEventRewardMenu : CommonMenu
     public override void Show()
     {
         base.Show();
-        rewardPanel.Set(WeeklyEventsManager.Instance.WeeklyEvent.Reward, animate: true);
+        rewardPanel.Set(WeeklyEventsManager.Instance.WeeklyEvent.Reward);
         HideElements();
         StartCoroutine(CoAnimations());
     }

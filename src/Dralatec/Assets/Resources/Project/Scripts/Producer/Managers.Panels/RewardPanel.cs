@@ -220,7 +220,7 @@ public class RewardPanel : MonoBehaviour
 		toggleInfo.gameObject.SetActive(true);
 	}
 
-	public void Set(QuestReward reward, bool showInfoButton, bool showPlusSign = false)
+	public void Set(QuestReward reward, bool showInfoButton = false, bool showPlusSign = false)
 	{
 		Reset();
 		this.showPlusSign = showPlusSign;
