@@ -22,7 +22,7 @@ public static class HostProgram
         new[] { "Starter", "StarterSceneController" },
         new[] { "Splash", "SplashSceneController" },
         new[] { "Empty" },
-        new[] { "Map", "EventSystem", "Game", "MenuManager", "MapController", "WarningMessageManager", "HelpShiftHandler", "DpiManager" },
+        new[] { "Map", "EventSystem", "Game", "MenuManager", "MapController", "MapLoader", "WarningMessageManager", "HelpShiftHandler", "DpiManager" },
         new[] { "Battle", "EventSystem", "Game", "MenuManager", "GameController", "ExtraCarsManager", "WarningMessageManager", "DpiManager" },
         new[] { "AdBreak", "EventSystem", "AdBreakSceneController" },
     };
@@ -31,6 +31,33 @@ public static class HostProgram
     {
         game = Assembly.Load("Assembly-CSharp");
         foreach (string[] scene in Scenes) Register(scene);
+        // Designer data the code can't do without: the sound manager prefab's mixer asset has the group "Battle" under "Master".
+        Engine.Author(game.GetType("SoundManager"), "mainAudioMixer", () => Engine.AudioMixer("MainMixer", "Battle"));
+        // A sound list's object carries the audio sources it plays through.
+        Engine.AuthorCompanions(game.GetType("SoundList"), typeof(AudioSource));
+        // The map's loading effect is an image (its mask) that it scales and fades.
+        Engine.AuthorCompanions(game.GetType("LoadingMapEffect"), typeof(Image));
+        // The battle's explosions are prefabs that the units instantiate; the heal explosion's prefab carries its trigger capsule.
+        Engine.AuthorPrefabs(game.GetType("Explosions"), "barrelExplosion", "damageExplosion", "healExplosion");
+        Engine.AuthorCompanions(game.GetType("HealExplosion"), typeof(CapsuleCollider));
+        // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
+        Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
+        Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));
+        // The bus prefab: its body's collider and behaviour; the driver stays in the bus until a tutorial step shows him.
+        Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"));
+        Engine.SavedInactive(game.GetType("BattleBus"), "driverMoveFromBus");
+        // The bus storage's model prefab is the bus's (Bus1).
+        Engine.AuthorValue(game.GetType("BusModel"), "busId", Enum.Parse(game.GetType("CarId"), "Bus1"));
+        // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.
+        Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
+        Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));
+        Engine.SavedInactive(game.GetType("UnitsPanel"), "dropAreaViewer");
+        // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
+        Engine.ExecutionOrder(game.GetType("GameController"), -100);
+        // GameController.Awake shows the fade and the tutorial manager; the tutorial manager shows one step at a time.
+        Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController");
+        Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
+            "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -53,6 +80,7 @@ public static class HostProgram
         string name = scene[0];
         Engine.RegisterScene(name, () =>
         {
+            Canvas hud = null;
             for (int i = 1; i < scene.Length; i++)
             {
                 Type type = scene[i] == "EventSystem" ? typeof(EventSystem) : game.GetType(scene[i]);
@@ -61,9 +89,30 @@ public static class HostProgram
                     Debug.LogWarning("[host] scene " + name + ": " + scene[i] + " is not compiled in yet, left out");
                     continue;
                 }
-                Component c = new GameObject(scene[i]).AddComponent(type);
+                GameObject go = new GameObject(scene[i]);
+                // The map waits hidden under its load screen: MapController.ActivateMap shows the loader when loading is done.
+                if (scene[i] == "MapLoader") go.SetActive(false);
+                // So does MenuManager: MapController.ActivateMap and GameController.Awake activate it when the scene is ready.
+                if (scene[i] == "MenuManager") go.SetActive(false);
+                Component c = go.AddComponent(type);
                 // MenuManager.IsMap is "rankBar != null": the battle scene has no rank bar.
-                if (name == "Battle" && scene[i] == "MenuManager") Engine.LeaveEmpty(c, "rankBar");
+                // Nor the map's bottom buttons and set button (they work with MapController, which the battle has not).
+                if (name == "Battle" && scene[i] == "MenuManager") Engine.LeaveEmpty(c, "rankBar", "bottomButtonsPanel", "setChangeButton");
+                // The menu prefabs were saved hidden: MenuManager shows a menu by activating its instance; the event zombie
+                // counter too: GameController shows it in an event battle.
+                if (scene[i] == "MenuManager") Engine.SavedInactive(c, "menuPrefabs", "zombiesCounter");
+                // The map's HUD canvas, under MenuManager, holds its bars and bottom panel; MenuManager and MapController share it
+                // (MapController.Awake hides it, MapLoader.Start shows it, so the bars wake when the map is loaded).
+                if (name == "Map" && scene[i] == "MenuManager")
+                {
+                    GameObject canvas = new GameObject("CanvasHUD", typeof(RectTransform));
+                    canvas.transform.SetParent(go.transform, false);
+                    hud = canvas.AddComponent<Canvas>();
+                    Engine.Place(c, "canvasHUD", hud);
+                    Engine.PlaceUnder(c, canvas.transform, "bottomButtonsPanel", "setChangeButton", "coinsBar", "staminaBar", "buffBar",
+                        "rankBar", "waterBar", "rageBar", "starBar", "zombiesCounter", "badgesBar");
+                }
+                if (name == "Map" && scene[i] == "MapController" && hud != null) Engine.Place(c, "canvasHUD", hud);
             }
         });
     }

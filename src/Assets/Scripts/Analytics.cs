@@ -208,8 +208,8 @@ public class Analytics : ISaveable
 
 	void ISaveable.OnSave(ISaver saverLocal, ISaver saverServer)
 	{
-		// the sessions of earlier launches; this one is counted again on every launch
-		saverLocal.SaveItem(SessionsCountKey, sessionsCount - (sessionCounted ? 1 : 0));
+		// the sessions so far, this one included: the earlier sessions of the next launch
+		saverLocal.SaveItem(SessionsCountKey, sessionsCount);
 		saverLocal.SaveItem(BattlesCountKey, battlesCount);
 	}
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.AndroidJavaObject, AndroidJavaClass and AndroidJavaProxy (Unity engine): the Java bridge,
-// which does nothing off Android (Application.platform is never Android here): calls return the type's default.
+// whose Java side isn't here: calls do nothing and return the type's default, and a
+// Java object asked for is a blank one whose calls do nothing.
 using System;
 
 namespace UnityEngine
@@ -15,7 +16,11 @@ namespace UnityEngine
 	{
 		public AndroidJavaClass(string className) { }
 
-		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
+		{
+			if (typeof(AndroidJavaObject).IsAssignableFrom(typeof(ReturnType))) return (ReturnType)(object)new AndroidJavaObject();
+			return default(ReturnType);
+		}
 	}
 
 	public class AndroidJavaProxy

@@ -1,16 +1,25 @@
 // Stand-in for UnityEngine.AssetBundle and AssetBundleCreateRequest (Unity engine): there are no bundle files here;
-// a bundle hands out blank assets of the asked type (see GUIDE.md "Scene data").
+// a bundle hands out blank assets of the asked type (see GUIDE.md "Scene data"), and the named assets its holders
+// list come from the artists' inventory, shipped data: Resources/AssetBundles/<bundle>.txt (see Inventory).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 
 namespace UnityEngine
 {
     public class AssetBundle : Object
     {
+        private const string BundlesFolder = "AssetBundles/";
         private readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+        private string bundlePath = "";
 
-        public static AssetBundle LoadFromFile(string path) { return new AssetBundle { name = Path.GetFileName(path) }; }
+        public static AssetBundle LoadFromFile(string path)
+        {
+            int at = path.Replace('\\', '/').LastIndexOf(BundlesFolder, StringComparison.Ordinal);
+            return new AssetBundle { name = Path.GetFileName(path), bundlePath = at < 0 ? Path.GetFileName(path) : path.Substring(at + BundlesFolder.Length) };
+        }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest(LoadFromFile(path)); }
 
@@ -18,7 +27,11 @@ namespace UnityEngine
         {
             Object asset;
             string key = typeof(T).FullName + ":" + name;
-            if (!assets.TryGetValue(key, out asset) || asset == null) assets[key] = asset = Filler.MakeAsset(typeof(T), name);
+            if (!assets.TryGetValue(key, out asset) || asset == null)
+            {
+                assets[key] = asset = Filler.MakeAsset(typeof(T), name);
+                if (asset != null) Inventory(asset, bundlePath, name);
+            }
             return asset as T;
         }
 
@@ -27,6 +40,52 @@ namespace UnityEngine
             if (unloadAllLoadedObjects)
                 foreach (Object o in assets.Values) Engine.DestroyNow(o);
             assets.Clear();
+        }
+
+        // The inventory of a bundle: Resources/AssetBundles/<bundle>.txt, a line "OWNER.field[.field...]: name name ...":
+        // the list (or array) at that field path of the owner gets a blank asset of its element type for each name, in order.
+        // OWNER is a bundle asset's name, or, in a scene's bundle ("bundles/map"), the type of a scene component whose field
+        // holds the asset. '#' starts a comment line.
+        internal static void Inventory(object owned, string bundle, string owner)
+        {
+            TextAsset text = Resources.Load<TextAsset>(BundlesFolder + bundle);
+            if (text == null) return;
+            foreach (string raw in text.text.Split('\n'))
+            {
+                string line = raw.Trim();
+                int colon = line.IndexOf(':');
+                if (line.Length == 0 || line[0] == '#' || colon < 0 || !line.StartsWith(owner + ".", StringComparison.Ordinal)) continue;
+                string[] path = line.Substring(owner.Length + 1, colon - owner.Length - 1).Trim().Split('.');
+                string[] names = line.Substring(colon + 1).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (!FillList(owned, path, names)) Debug.LogWarning("[AssetBundle] " + bundle + ": no list at " + line.Substring(0, colon));
+            }
+        }
+
+        private static bool FillList(object target, string[] path, string[] names)
+        {
+            for (int i = 0; target != null && i < path.Length; i++)
+            {
+                FieldInfo field = Array.Find(SerializedData.Authored(target.GetType()), f => f.Name == path[i]);
+                if (field == null) return false;
+                if (i < path.Length - 1)
+                {
+                    target = field.GetValue(target);
+                    continue;
+                }
+                Type type = field.FieldType;
+                Type e = type.IsArray ? type.GetElementType() : SerializedData.IsList(type) ? type.GetGenericArguments()[0] : null;
+                if (e == null || !typeof(Object).IsAssignableFrom(e)) return false;
+                IList items = type.IsArray ? (IList)Array.CreateInstance(e, names.Length) : (IList)Activator.CreateInstance(type);
+                for (int n = 0; n < names.Length; n++)
+                {
+                    Object blank = Filler.MakeAsset(e, names[n]);
+                    if (type.IsArray) items[n] = blank;
+                    else items.Add(blank);
+                }
+                field.SetValue(target, items);
+                return true;
+            }
+            return false;
         }
     }
 

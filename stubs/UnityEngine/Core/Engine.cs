@@ -24,6 +24,7 @@ namespace UnityEngine
         private static readonly List<Object> destroyQueue = new List<Object>();
         private static readonly List<KeyValuePair<Object, double>> delayedDestroy = new List<KeyValuePair<Object, double>>();
         private static readonly Dictionary<Component, HashSet<string>> leaveEmpty = new Dictionary<Component, HashSet<string>>();
+        private static readonly Dictionary<Component, HashSet<string>> savedInactive = new Dictionary<Component, HashSet<string>>();
 
         /// <summary>True once Application.Quit was called; the host then ends with Quit().</summary>
         public static bool QuitRequested { get; private set; }
@@ -45,6 +46,126 @@ namespace UnityEngine
             return leaveEmpty.TryGetValue(c, out set) && set.Contains(field);
         }
 
+        /// <summary>The objects (or prefabs) the engine makes for these serialized fields were saved inactive (hidden until the code shows them).</summary>
+        public static void SavedInactive(Component component, params string[] fields)
+        {
+            HashSet<string> set;
+            if (!savedInactive.TryGetValue(component, out set)) savedInactive[component] = set = new HashSet<string>();
+            foreach (string f in fields) set.Add(f);
+        }
+
+        internal static bool IsSavedInactive(Component c, string field)
+        {
+            HashSet<string> set;
+            return (savedInactive.TryGetValue(c, out set) && set.Contains(field)) || authoredInactive.Contains(c.GetType().FullName + "." + field);
+        }
+
+        private static readonly HashSet<string> authoredInactive = new HashSet<string>();
+        private static readonly HashSet<string> authoredPrefabs = new HashSet<string>();
+
+        /// <summary>Prefab data: the objects made for these fields of every component of a type were saved inactive.</summary>
+        public static void SavedInactive(Type componentType, params string[] fields)
+        {
+            foreach (string f in fields) authoredInactive.Add(componentType.FullName + "." + f);
+        }
+
+        /// <summary>Scene or prefab data: these fields of every component of a type hold prefabs (assets that only Instantiate brings to life).</summary>
+        public static void AuthorPrefabs(Type componentType, params string[] fields)
+        {
+            foreach (string f in fields) authoredPrefabs.Add(componentType.FullName + "." + f);
+        }
+
+        internal static bool IsAuthoredPrefab(Type componentType, string field) { return authoredPrefabs.Contains(componentType.FullName + "." + field); }
+
+        private static readonly Dictionary<string, Type> authoredTypes = new Dictionary<string, Type>();
+
+        /// <summary>Scene or prefab data: a field of every component of a type, declared with a base type, holds an object of this type.</summary>
+        public static void AuthorType(Type componentType, string field, Type concrete) { authoredTypes[componentType.FullName + "." + field] = concrete; }
+
+        internal static Type AuthoredType(Type componentType, string field, Type declared)
+        {
+            Type t;
+            return authoredTypes.TryGetValue(componentType.FullName + "." + field, out t) ? t : declared;
+        }
+
+        private static readonly Dictionary<string, object> authoredValues = new Dictionary<string, object>();
+
+        /// <summary>A plain value (number, enum) the designers set in a serialized field of every object of a type (scene or prefab data).</summary>
+        public static void AuthorValue(Type type, string field, object value) { authoredValues[type.FullName + "." + field] = value; }
+
+        internal static bool AuthoredValue(Type type, string field, out object value) { return authoredValues.TryGetValue(type.FullName + "." + field, out value); }
+
+        private static readonly Dictionary<string, Func<Object>> authored = new Dictionary<string, Func<Object>>();
+
+        /// <summary>What the designers set in a serialized field of every component of a type (scene or prefab data):
+        /// the engine fills the field with the made object instead of a blank.</summary>
+        public static void Author(Type componentType, string field, Func<Object> make) { authored[componentType.FullName + "." + field] = make; }
+
+        internal static Object Authored(Type componentType, string field)
+        {
+            Func<Object> make;
+            return authored.TryGetValue(componentType.FullName + "." + field, out make) ? make() : null;
+        }
+
+        private static readonly Dictionary<Type, List<Type>> companions = new Dictionary<Type, List<Type>>();
+
+        /// <summary>Scene or prefab data: an object the engine makes for a component of a type also carries these components.</summary>
+        public static void AuthorCompanions(Type componentType, params Type[] with)
+        {
+            List<Type> list;
+            if (!companions.TryGetValue(componentType, out list)) companions[componentType] = list = new List<Type>();
+            list.AddRange(with);
+        }
+
+        internal static IEnumerable<Type> Companions(Type componentType)
+        {
+            List<Type> list;
+            return companions.TryGetValue(componentType, out list) ? list : (IEnumerable<Type>)Type.EmptyTypes;
+        }
+
+        private static readonly Dictionary<Component, Dictionary<string, Object>> placed = new Dictionary<Component, Dictionary<string, Object>>();
+        private static readonly Dictionary<Component, Dictionary<string, Transform>> placedUnder = new Dictionary<Component, Dictionary<string, Transform>>();
+
+        /// <summary>Scene data: a serialized field of a component of the scene being built holds this scene object
+        /// (one that fields of other components may hold too).</summary>
+        public static void Place(Component component, string field, Object value)
+        {
+            Dictionary<string, Object> map;
+            if (!placed.TryGetValue(component, out map)) placed[component] = map = new Dictionary<string, Object>();
+            map[field] = value;
+        }
+
+        internal static Object Placed(Component c, string field)
+        {
+            Dictionary<string, Object> map;
+            Object value;
+            return placed.TryGetValue(c, out map) && map.TryGetValue(field, out value) ? value : null;
+        }
+
+        /// <summary>Scene data: the objects made for these serialized fields of a component of the scene sit under that parent.</summary>
+        public static void PlaceUnder(Component component, Transform parent, params string[] fields)
+        {
+            Dictionary<string, Transform> map;
+            if (!placedUnder.TryGetValue(component, out map)) placedUnder[component] = map = new Dictionary<string, Transform>();
+            foreach (string f in fields) map[f] = parent;
+        }
+
+        internal static Transform ParentFor(Component c, string field)
+        {
+            Dictionary<string, Transform> map;
+            Transform parent;
+            return placedUnder.TryGetValue(c, out map) && map.TryGetValue(field, out parent) ? parent : null;
+        }
+
+        /// <summary>An audio mixer asset as authored: its root group "Master" and the named groups.</summary>
+        public static Audio.AudioMixer AudioMixer(string name, params string[] groups)
+        {
+            Audio.AudioMixer mixer = new Audio.AudioMixer();
+            mixer.name = name;
+            foreach (string g in groups) mixer.AddGroup(g);
+            return mixer;
+        }
+
         /// <summary>Loads the first scene, as the player does at start.</summary>
         public static void Start(string firstScene) { LoadSceneNow(firstScene); }
 
@@ -55,9 +176,17 @@ namespace UnityEngine
 
         public static void RunSeconds(float seconds) { RunFrames((int)Math.Round(seconds / FrameTime)); }
 
-        /// <summary>OnApplicationQuit to every live script, then the objects are destroyed and PlayerPrefs saved.</summary>
+        /// <summary>The player leaves the app: on a phone it loses focus and pauses first (OnApplicationFocus(false),
+        /// OnApplicationPause(true)), then OnApplicationQuit to every live script, the objects are destroyed and PlayerPrefs saved.</summary>
         public static void Quit()
         {
+            if (Application.isMobilePlatform)
+            {
+                foreach (Component c in live.ToArray())
+                    if (!c.isDestroyed) Messages.Send(c, "OnApplicationFocus", false);
+                foreach (Component c in live.ToArray())
+                    if (!c.isDestroyed) Messages.Send(c, "OnApplicationPause", true);
+            }
             foreach (Component c in live.ToArray())
                 if (!c.isDestroyed) Messages.Send(c, "OnApplicationQuit");
             foreach (GameObject go in roots.ToArray()) DestroyNow(go);
@@ -161,6 +290,9 @@ namespace UnityEngine
             foreach (GameObject go in roots.ToArray())
                 if (!go.dontDestroyOnLoad) DestroyNow(go);
             leaveEmpty.Clear();
+            savedInactive.Clear();
+            placed.Clear();
+            placedUnder.Clear();
             activeSceneName = name;
             activeSceneHandle = ++lastSceneHandle;
             BeginBatch();
@@ -206,7 +338,24 @@ namespace UnityEngine
             }
             List<Component> order = new List<Component>(batch.Count);
             foreach (Component c in tops) AddPartsFirst(c, parts, order);
-            return order;
+            if (executionOrder.Count == 0) return order;
+            // The project's script execution order: scripts with an earlier order wake first, the rest keep their order.
+            List<Component> sorted = new List<Component>(order.Count);
+            foreach (int o in new SortedSet<int>(order.ConvertAll(OrderOf)))
+                foreach (Component c in order)
+                    if (OrderOf(c) == o) sorted.Add(c);
+            return sorted;
+        }
+
+        private static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
+
+        /// <summary>Project settings (Script Execution Order): when a scene or prefab wakes, scripts of a lower order wake first (default 0).</summary>
+        public static void ExecutionOrder(Type componentType, int order) { executionOrder[componentType] = order; }
+
+        private static int OrderOf(Component c)
+        {
+            int o;
+            return executionOrder.TryGetValue(c.GetType(), out o) ? o : 0;
         }
 
         private static void AddPartsFirst(Component c, Dictionary<Component, List<Component>> parts, List<Component> order)

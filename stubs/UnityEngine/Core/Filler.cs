@@ -28,14 +28,24 @@ namespace UnityEngine
             foreach (FieldInfo f in SerializedData.Authored(type))
             {
                 if (owner != null && target == owner && Engine.IsLeftEmpty(owner, f.Name)) continue;
+                object authoredValue;
+                if (Engine.AuthoredValue(type, f.Name, out authoredValue)) { f.SetValue(target, authoredValue); continue; }
                 Type ft = f.FieldType;
                 object value = f.GetValue(target);
                 if (typeof(Object).IsAssignableFrom(ft))
                 {
                     if (Object.IsNull((Object)value))
                     {
-                        Object made = Make(ft, owner, f.Name, IsPrefabName(f.Name), depth);
+                        Object made = (owner != null && target == owner ? Engine.Placed(owner, f.Name) ?? Engine.Authored(type, f.Name) : null)
+                            ?? Make(Engine.AuthoredType(type, f.Name, ft), owner, f.Name, IsPrefabName(f.Name) || Engine.IsAuthoredPrefab(type, f.Name), depth);
                         if (made != null) f.SetValue(target, made);
+                        // The scene data may put the made object under another object of the scene.
+                        Transform under = owner != null && target == owner ? Engine.ParentFor(owner, f.Name) : null;
+                        GameObject madeObject = made is Component ? ((Component)made).gameObject : made as GameObject;
+                        if (under != null && madeObject != null && madeObject.filledFor == f.Name) madeObject.transformComponent.SetParent(under, false);
+                        // An asset a scene component holds comes with the scene's bundle: its inventory names what it lists.
+                        if (made is ScriptableObject && owner != null && target == owner)
+                            AssetBundle.Inventory(made, "bundles/" + Engine.activeSceneName.ToLowerInvariant(), type.Name + "." + f.Name);
                     }
                 }
                 else if (ft == typeof(string))
@@ -74,6 +84,20 @@ namespace UnityEngine
                     FillObject(value, ft, owner, depth, nesting + 1);
                     f.SetValue(target, value);
                 }
+                if (owner != null && target == owner && Engine.IsSavedInactive(owner, f.Name)) SaveInactive(f.GetValue(target));
+            }
+        }
+
+        // Objects the scene's data says were saved inactive (a prefab's instances too) stay hidden until the code shows them.
+        private static void SaveInactive(object value)
+        {
+            IList items = value as IList;
+            if (items == null) items = new[] { value };
+            foreach (object item in items)
+            {
+                GameObject go = item as GameObject;
+                if (go == null && item is Component) go = ((Component)item).gameObject;
+                if (go != null) go.activeSelfFlag = false;
             }
         }
 
@@ -130,6 +154,7 @@ namespace UnityEngine
                 }
                 GameObject go = NewObject(name, owner, prefab);
                 Component c = go.AddComponent(t);
+                foreach (Type with in Engine.Companions(t)) go.AddComponent(with);
                 foreach (Component added in go.components)
                 {
                     added.fillDepth = depth + 1;
