@@ -52,6 +52,7 @@ public static class HostProgram
         Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));
         Engine.SavedInactive(game.GetType("UnitsPanel"), "dropAreaViewer");
+        Engine.AuthorCompanions(game.GetType("UnitsPanel"), typeof(HorizontalLayoutGroup));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
         Engine.ExecutionOrder(game.GetType("GameController"), -100);
         // GameController.Awake shows the fade and the tutorial manager; the tutorial manager shows one step at a time.

@@ -257,6 +257,7 @@ public class Game : MonoBehaviour
         SaveGameService.Instance.RegisterSaveable(KTPlayManager.Instance);
         SaveGameService.Instance.RegisterSaveable(BadgeBarShowingController.Instance);
         SaveGameService.Instance.RegisterSaveable(WeeklyEventsManager.Instance);
+        SaveGameService.Instance.RegisterSaveable(PVPManager.Instance);
 
         LocalizationManager.Instance.Init();
         AdManager.Instance.Init();

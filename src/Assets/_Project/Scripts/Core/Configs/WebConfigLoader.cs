@@ -49,7 +49,8 @@ public class WebConfigLoader
 			TimeBoxes.Instance,
 			OffersManager.Instance,
 			TilesStorage.Instance,
-			WeeklyEventsManager.Instance
+			WeeklyEventsManager.Instance,
+			PVPManager.Instance
 		};
 	}
 
