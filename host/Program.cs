@@ -46,8 +46,21 @@ public static class HostProgram
         // The bus prefab: its body's collider and behaviour; the driver stays in the bus until a tutorial step shows him.
         Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"));
         Engine.SavedInactive(game.GetType("BattleBus"), "driverMoveFromBus");
-        // The bus storage's model prefab is the bus's (Bus1).
-        Engine.AuthorValue(game.GetType("BusModel"), "busId", Enum.Parse(game.GetType("CarId"), "Bus1"));
+        // The bus's explosion on death: four animated explosions, hidden until the bus dies.
+        Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
+        {
+            GameObject explosion = new GameObject("explosionOnDeath");
+            explosion.SetActive(false);
+            for (int i = 1; i <= 4; i++) new GameObject("explosion" + i, game.GetType("AnimationEventHandler")).transform.SetParent(explosion.transform, false);
+            return explosion;
+        });
+        // A unit's health bar is a prefab instance of the battle's health bar prefab.
+        Engine.Author(game.GetType("CommonBaseBehaviour"), "healthBar", () =>
+        {
+            Component bar = new GameObject("healthBar", typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
+            Engine.Place(bar, "prefab", Engine.Prefab("FxHealthBar", game.GetType("FxHealthBar")));
+            return bar;
+        });
         // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.
         Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));

@@ -45,7 +45,9 @@ namespace UnityEngine
         // The inventory of a bundle: Resources/AssetBundles/<bundle>.txt, a line "OWNER.field[.field...]: name name ...":
         // the list (or array) at that field path of the owner gets a blank asset of its element type for each name, in order.
         // OWNER is a bundle asset's name, or, in a scene's bundle ("bundles/map"), the type of a scene component whose field
-        // holds the asset. '#' starts a comment line.
+        // holds the asset. '#' starts a comment line. A line "OWNER: Type Type ..." (no field) names the components that the
+        // GameObject asset OWNER (a prefab) carries, by full type name, as the prefab's data would. A listed asset is an OWNER
+        // of its own lines in the same file; a field path that ends in a number, enum or text field takes the one value given.
         internal static void Inventory(object owned, string bundle, string owner)
         {
             TextAsset text = Resources.Load<TextAsset>(BundlesFolder + bundle);
@@ -54,17 +56,36 @@ namespace UnityEngine
             {
                 string line = raw.Trim();
                 int colon = line.IndexOf(':');
+                if (colon > 0 && line.Substring(0, colon).Trim() == owner && owned is GameObject)
+                {
+                    foreach (string typeName in line.Substring(colon + 1).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
+                        ((GameObject)owned).AddComponent(ComponentType(typeName));
+                    continue;
+                }
                 if (line.Length == 0 || line[0] == '#' || colon < 0 || !line.StartsWith(owner + ".", StringComparison.Ordinal)) continue;
                 string[] path = line.Substring(owner.Length + 1, colon - owner.Length - 1).Trim().Split('.');
                 string[] names = line.Substring(colon + 1).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                if (!FillList(owned, path, names)) Debug.LogWarning("[AssetBundle] " + bundle + ": no list at " + line.Substring(0, colon));
+                if (!FillList(owned, path, names, bundle)) Debug.LogWarning("[AssetBundle] " + bundle + ": no list at " + line.Substring(0, colon));
             }
         }
 
-        private static bool FillList(object target, string[] path, string[] names)
+        private static Type ComponentType(string fullName)
+        {
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = a.GetType(fullName);
+                if (t != null && typeof(Component).IsAssignableFrom(t)) return t;
+            }
+            throw new ArgumentException("[AssetBundle] no component type " + fullName);
+        }
+
+        private static bool FillList(object target, string[] path, string[] names, string bundle)
         {
             for (int i = 0; target != null && i < path.Length; i++)
             {
+                // A blank made in this batch gets its own fields filled before the inventory goes into them.
+                Component made = target as Component;
+                if (made != null && made.needsFill) { made.needsFill = false; Filler.Fill(made); }
                 FieldInfo field = Array.Find(SerializedData.Authored(target.GetType()), f => f.Name == path[i]);
                 if (field == null) return false;
                 if (i < path.Length - 1)
@@ -73,12 +94,18 @@ namespace UnityEngine
                     continue;
                 }
                 Type type = field.FieldType;
+                if (names.Length == 1 && (type.IsEnum || type.IsPrimitive || type == typeof(string)))
+                {
+                    field.SetValue(target, type.IsEnum ? Enum.Parse(type, names[0]) : Convert.ChangeType(names[0], type, System.Globalization.CultureInfo.InvariantCulture));
+                    return true;
+                }
                 Type e = type.IsArray ? type.GetElementType() : SerializedData.IsList(type) ? type.GetGenericArguments()[0] : null;
                 if (e == null || !typeof(Object).IsAssignableFrom(e)) return false;
                 IList items = type.IsArray ? (IList)Array.CreateInstance(e, names.Length) : (IList)Activator.CreateInstance(type);
                 for (int n = 0; n < names.Length; n++)
                 {
                     Object blank = Filler.MakeAsset(e, names[n]);
+                    Inventory(blank, bundle, names[n]);
                     if (type.IsArray) items[n] = blank;
                     else items.Add(blank);
                 }

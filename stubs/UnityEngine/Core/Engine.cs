@@ -97,14 +97,26 @@ namespace UnityEngine
 
         private static readonly Dictionary<string, Func<Object>> authored = new Dictionary<string, Func<Object>>();
 
-        /// <summary>What the designers set in a serialized field of every component of a type (scene or prefab data):
+        /// <summary>What the designers set in a serialized field of every component of a type or its subtypes (scene or prefab data):
         /// the engine fills the field with the made object instead of a blank.</summary>
         public static void Author(Type componentType, string field, Func<Object> make) { authored[componentType.FullName + "." + field] = make; }
 
         internal static Object Authored(Type componentType, string field)
         {
             Func<Object> make;
-            return authored.TryGetValue(componentType.FullName + "." + field, out make) ? make() : null;
+            for (Type t = componentType; t != null; t = t.BaseType)
+                if (authored.TryGetValue(t.FullName + "." + field, out make)) return make();
+            return null;
+        }
+
+        /// <summary>Designer data: a prefab asset (detached, brought to life only by Instantiate; a rect transform, as the engine's
+        /// blanks) carrying these components.</summary>
+        public static GameObject Prefab(string name, params Type[] components)
+        {
+            GameObject go;
+            using (AssetScope()) go = new GameObject(name, typeof(RectTransform));
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
         }
 
         private static readonly Dictionary<Type, List<Type>> companions = new Dictionary<Type, List<Type>>();
