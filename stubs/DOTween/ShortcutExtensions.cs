@@ -13,12 +13,7 @@ namespace DG.Tweening
 
         public static Tweener DOMoveX(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            return Targeted(new ValueTweener<float>(() => target.position.x, x =>
-            {
-                Vector3 p = target.position;
-                p.x = Lerps.Snap(x, snapping);
-                target.position = p;
-            }, endValue, duration, Lerps.Float), target);
+            return AxisMove(target, false, () => target.position, p => target.position = p, endValue, duration, snapping);
         }
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
@@ -29,22 +24,12 @@ namespace DG.Tweening
 
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            return Targeted(new ValueTweener<float>(() => target.localPosition.x, x =>
-            {
-                Vector3 p = target.localPosition;
-                p.x = Lerps.Snap(x, snapping);
-                target.localPosition = p;
-            }, endValue, duration, Lerps.Float), target);
+            return AxisMove(target, false, () => target.localPosition, p => target.localPosition = p, endValue, duration, snapping);
         }
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            return Targeted(new ValueTweener<float>(() => target.localPosition.y, y =>
-            {
-                Vector3 p = target.localPosition;
-                p.y = Lerps.Snap(y, snapping);
-                target.localPosition = p;
-            }, endValue, duration, Lerps.Float), target);
+            return AxisMove(target, true, () => target.localPosition, p => target.localPosition = p, endValue, duration, snapping);
         }
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
@@ -66,6 +51,18 @@ namespace DG.Tweening
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             return new RotationTweener(target, true, endValue, duration, mode);
+        }
+
+        // One axis (x, or y) of a position, the others left as they are at each step.
+        internal static Tweener AxisMove(Transform target, bool y, System.Func<Vector3> get, System.Action<Vector3> set,
+            float endValue, float duration, bool snapping)
+        {
+            return Targeted(new ValueTweener<float>(() => y ? get().y : get().x, a =>
+            {
+                Vector3 p = get();
+                if (y) p.y = Lerps.Snap(a, snapping); else p.x = Lerps.Snap(a, snapping);
+                set(p);
+            }, endValue, duration, Lerps.Float), target);
         }
 
         internal static Tweener Targeted(Tweener t, object target)

@@ -37,22 +37,14 @@ namespace DG.Tweening
 
         public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false)
         {
-            return ShortcutExtensions.Targeted(new ValueTweener<float>(() => target.anchoredPosition.x, x =>
-            {
-                Vector2 p = target.anchoredPosition;
-                p.x = Lerps.Snap(x, snapping);
-                target.anchoredPosition = p;
-            }, endValue, duration, Lerps.Float), target);
+            return ShortcutExtensions.AxisMove(target, false, () => target.anchoredPosition, p => target.anchoredPosition = p,
+                endValue, duration, snapping);
         }
 
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
         {
-            return ShortcutExtensions.Targeted(new ValueTweener<float>(() => target.anchoredPosition.y, y =>
-            {
-                Vector2 p = target.anchoredPosition;
-                p.y = Lerps.Snap(y, snapping);
-                target.anchoredPosition = p;
-            }, endValue, duration, Lerps.Float), target);
+            return ShortcutExtensions.AxisMove(target, true, () => target.anchoredPosition, p => target.anchoredPosition = p,
+                endValue, duration, snapping);
         }
     }
 }
