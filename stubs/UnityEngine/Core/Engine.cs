@@ -88,12 +88,6 @@ namespace UnityEngine
             return authoredTypes.TryGetValue(componentType.FullName + "." + field, out t) ? t : declared;
         }
 
-        private static readonly Dictionary<string, object> authoredValues = new Dictionary<string, object>();
-
-        /// <summary>A plain value (number, enum) the designers set in a serialized field of every object of a type (scene or prefab data).</summary>
-        public static void AuthorValue(Type type, string field, object value) { authoredValues[type.FullName + "." + field] = value; }
-
-        internal static bool AuthoredValue(Type type, string field, out object value) { return authoredValues.TryGetValue(type.FullName + "." + field, out value); }
 
         private static readonly Dictionary<string, Func<Object>> authored = new Dictionary<string, Func<Object>>();
 

@@ -28,8 +28,6 @@ namespace UnityEngine
             foreach (FieldInfo f in SerializedData.Authored(type))
             {
                 if (owner != null && target == owner && Engine.IsLeftEmpty(owner, f.Name)) continue;
-                object authoredValue;
-                if (Engine.AuthoredValue(type, f.Name, out authoredValue)) { f.SetValue(target, authoredValue); continue; }
                 Type ft = f.FieldType;
                 object value = f.GetValue(target);
                 if (typeof(Object).IsAssignableFrom(ft))
