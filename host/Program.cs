@@ -43,8 +43,8 @@ public static class HostProgram
         // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
         Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
         Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));
-        // The bus prefab: its body's collider and behaviour; the driver stays in the bus until a tutorial step shows him.
-        Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"));
+        // The bus prefab: its body's collider, behaviour and the spawner of its fighters; the driver stays in the bus until a tutorial step shows him.
+        Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"), game.GetType("HumanSpawner"));
         Engine.SavedInactive(game.GetType("BattleBus"), "driverMoveFromBus");
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.
         Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
@@ -61,6 +61,34 @@ public static class HostProgram
             Engine.Place(bar, "prefab", Engine.Prefab("FxHealthBar", game.GetType("FxHealthBar")));
             return bar;
         });
+        // The menus' flying rewards are a prefab instance of the flying money prefab.
+        Engine.Author(game.GetType("MenuManager"), "prefabInstanceFlyingMoney", () =>
+        {
+            Component flying = new GameObject("prefabInstanceFlyingMoney", typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
+            Engine.Place(flying, "prefab", Engine.Prefab("FlyingMoney", game.GetType("FlyingMoney")));
+            return flying;
+        });
+        // The update menu's reward panel is a prefab instance of the reward panel prefab, a laid-out row
+        // whose counters each sit in a laid-out group that it shows and fades.
+        Engine.Author(game.GetType("NewUpdateMenu"), "rewardPanelInstance", () =>
+        {
+            GameObject prefab = Engine.Prefab("RewardPanel", typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter), game.GetType("RewardPanel"));
+            Component rewardPanel = prefab.GetComponent(game.GetType("RewardPanel"));
+            foreach (string text in new[] { "textCoins", "textExp", "textStamina", "textBuffs", "textBuffET", "textBuffIG", "textPacks", "textItems", "textBadges" })
+            {
+                GameObject group = Engine.Prefab(text.Substring(4).ToLowerInvariant(), typeof(CanvasGroup), typeof(HorizontalLayoutGroup));
+                group.transform.SetParent(prefab.transform, false);
+                Engine.PlaceUnder(rewardPanel, group.transform, text);
+            }
+            Component panel = new GameObject("rewardPanelInstance", typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
+            Engine.Place(panel, "prefab", prefab);
+            return panel;
+        });
+        // The battle's animators play sprite animations: an animator's object carries the sprite renderer it animates and
+        // the handler that its clips' events call.
+        Engine.AuthorCompanions(typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
+        // A battle balloon fades in and out as a whole: its object carries a canvas group.
+        Engine.AuthorCompanions(game.GetType("FxBalloon"), typeof(CanvasGroup));
         // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.
         Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));

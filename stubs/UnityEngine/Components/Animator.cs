@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.Animator, AnimatorStateInfo, RuntimeAnimatorController and AnimationClip (Unity engine):
-// states played by name or hash whose normalized time runs with the game clock; nothing is drawn.
+// Stand-in for UnityEngine.Animator, AnimatorStateInfo, RuntimeAnimatorController, AnimationClip and AnimationEvent (Unity
+// engine): states played by name or hash whose normalized time runs with the game clock; nothing is drawn. A controller's
+// states are its clips (a state is named as its clip); a clip's length, looping and events are the artists' data (bundle
+// inventories fill them), and each frame the animator sends the events its state passed to its object's scripts.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,6 +16,8 @@ namespace UnityEngine
 			public int hash;
 			public float normalizedTime;
 			public float length = DefaultStateLength;
+			// Where the events were sent up to (normalized time).
+			public float eventsFrom;
 		}
 
 		private readonly Dictionary<int, LayerState> layers = new Dictionary<int, LayerState>();
@@ -46,8 +50,8 @@ namespace UnityEngine
 			}
 		}
 
-		// The states of the designers' state machine are not known here: every state is taken to exist.
-		public bool HasState(int layerIndex, int stateID) { return stateID != 0; }
+		// The controller's states are its clips.
+		public bool HasState(int layerIndex, int stateID) { return stateID != 0 && ClipOf(stateID) != null; }
 
 		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
 		public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime, stateName); }
@@ -64,17 +68,50 @@ namespace UnityEngine
 				state.normalizedTime = normalizedTime;
 			else if (!same)
 				state.normalizedTime = 0f;
+			if (!same || !float.IsNegativeInfinity(normalizedTime))
+				state.eventsFrom = state.normalizedTime == 0f ? -1e-6f : state.normalizedTime;
 			if (!same)
 				state.length = LengthOf(hash);
 		}
 
-		private float LengthOf(int hash)
+		private AnimationClip ClipOf(int hash)
 		{
 			if (runtimeAnimatorController != null)
 				foreach (AnimationClip clip in runtimeAnimatorController.animationClips)
-					if (clip != null && StringToHash(clip.name) == hash && clip.length > 0f)
-						return clip.length;
-			return DefaultStateLength;
+					if (clip != null && StringToHash(clip.name) == hash)
+						return clip;
+			return null;
+		}
+
+		private float LengthOf(int hash)
+		{
+			AnimationClip clip = ClipOf(hash);
+			return clip != null && clip.length > 0f ? clip.length : DefaultStateLength;
+		}
+
+		// Once a frame, after the scripts' Update: the events of the base layer's clip between the last frame and now go out
+		// as messages to the scripts of the animator's object (a looping clip's every round, another's first only).
+		private void LateUpdate()
+		{
+			Sync();
+			LayerState state;
+			if (!layers.TryGetValue(0, out state) || state.hash == 0) return;
+			AnimationClip clip = ClipOf(state.hash);
+			float from = state.eventsFrom, to = state.normalizedTime;
+			state.eventsFrom = to;
+			if (clip == null || clip.events == null || to <= from) return;
+			int hash = state.hash;
+			int last = clip.loop ? (int)System.Math.Floor(to) : 0;
+			for (int round = (int)System.Math.Floor(System.Math.Max(from, 0f)); round <= last; round++)
+				foreach (AnimationEvent e in clip.events)
+				{
+					float at = round + e.time / clip.length;
+					if (at <= from || at > to || string.IsNullOrEmpty(e.functionName)) continue;
+					foreach (Component c in gameObject.GetComponents<Component>())
+						if (!c.isDestroyed) Messages.Send(c, e.functionName);
+					// A script that plays another state from the event ends this clip's events.
+					if (state.hash != hash || state.eventsFrom != to) return;
+				}
 		}
 
 		private LayerState Layer(int index)
@@ -156,15 +193,25 @@ namespace UnityEngine
 	public class RuntimeAnimatorController : Object
 	{
 		// A blank controller (what the stand-in puts where scene data would give one) has no clips.
-		internal AnimationClip[] clips = new AnimationClip[0];
+		[SerializeField] internal AnimationClip[] clips = new AnimationClip[0];
 
 		public AnimationClip[] animationClips { get { return clips; } }
 	}
 
 	public class AnimationClip : Object
 	{
-		internal float clipLength;
+		[SerializeField] internal float clipLength;
+		[SerializeField] internal bool loop;
+		[SerializeField] internal List<AnimationEvent> events = new List<AnimationEvent>();
 
 		public float length { get { return clipLength; } }
+	}
+
+	// An event of a clip: at that time (seconds) the function of that name is called on the animator's object.
+	[System.Serializable]
+	internal class AnimationEvent
+	{
+		[SerializeField] internal float time;
+		[SerializeField] internal string functionName = "";
 	}
 }

@@ -46,20 +46,29 @@ namespace UnityEngine
         // the list (or array) at that field path of the owner gets a blank asset of its element type for each name, in order.
         // OWNER is a bundle asset's name, or, in a scene's bundle ("bundles/map"), the type of a scene component whose field
         // holds the asset. '#' starts a comment line. A line "OWNER: Type Type ..." (no field) names the components that the
-        // GameObject asset OWNER (a prefab) carries, by full type name, as the prefab's data would. A listed asset is an OWNER
-        // of its own lines in the same file; a field path that ends in a number, enum or text field takes the one value given.
+        // GameObject asset OWNER (a prefab) carries, by full type name, as the prefab's data would; "OWNER/child/child: Type ..."
+        // names a child object of the prefab (made if missing) and its components. A listed asset is an OWNER of its own lines
+        // in the same file; a field path that ends in a number, enum or text field takes the one value given, one that ends in
+        // an engine-object field the named blank asset (a prefab, say: an OWNER of its own lines); a list of plain
+        // serializable items gets a blank item for each name (the name only labels it, as OWNER of its own lines).
         internal static void Inventory(object owned, string bundle, string owner)
         {
             TextAsset text = Resources.Load<TextAsset>(BundlesFolder + bundle);
             if (text == null) return;
+            GameObject prefab = owned is Component ? ((Component)owned).gameObject : owned as GameObject;
             foreach (string raw in text.text.Split('\n'))
             {
                 string line = raw.Trim();
                 int colon = line.IndexOf(':');
-                if (colon > 0 && line.Substring(0, colon).Trim() == owner && owned is GameObject)
+                string head = colon > 0 ? line.Substring(0, colon).Trim() : null;
+                if (prefab != null && (head == owner || (head != null && head.StartsWith(owner + "/", StringComparison.Ordinal))))
                 {
+                    GameObject go = prefab;
+                    if (head != owner)
+                        foreach (string child in head.Substring(owner.Length + 1).Split('/'))
+                            go = Child(go, child);
                     foreach (string typeName in line.Substring(colon + 1).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-                        ((GameObject)owned).AddComponent(ComponentType(typeName));
+                        go.AddComponent(ComponentType(typeName));
                     continue;
                 }
                 if (line.Length == 0 || line[0] == '#' || colon < 0 || !line.StartsWith(owner + ".", StringComparison.Ordinal)) continue;
@@ -67,6 +76,16 @@ namespace UnityEngine
                 string[] names = line.Substring(colon + 1).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 if (!FillList(owned, path, names, bundle)) Debug.LogWarning("[AssetBundle] " + bundle + ": no list at " + line.Substring(0, colon));
             }
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            Transform found = parent.transform.Find(name);
+            if (found != null) return found.gameObject;
+            GameObject go;
+            using (Engine.AssetScope()) go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
         }
 
         private static Type ComponentType(string fullName)
@@ -99,12 +118,19 @@ namespace UnityEngine
                     field.SetValue(target, type.IsEnum ? Enum.Parse(type, names[0]) : Convert.ChangeType(names[0], type, System.Globalization.CultureInfo.InvariantCulture));
                     return true;
                 }
+                if (names.Length == 1 && typeof(Object).IsAssignableFrom(type))
+                {
+                    Object asset = Filler.MakeAsset(type, names[0]);
+                    Inventory(asset, bundle, names[0]);
+                    field.SetValue(target, asset);
+                    return true;
+                }
                 Type e = type.IsArray ? type.GetElementType() : SerializedData.IsList(type) ? type.GetGenericArguments()[0] : null;
-                if (e == null || !typeof(Object).IsAssignableFrom(e)) return false;
+                if (e == null || !(typeof(Object).IsAssignableFrom(e) || SerializedData.IsSerializable(e, 1))) return false;
                 IList items = type.IsArray ? (IList)Array.CreateInstance(e, names.Length) : (IList)Activator.CreateInstance(type);
                 for (int n = 0; n < names.Length; n++)
                 {
-                    Object blank = Filler.MakeAsset(e, names[n]);
+                    object blank = typeof(Object).IsAssignableFrom(e) ? Filler.MakeAsset(e, names[n]) : Cloner.New(e);
                     Inventory(blank, bundle, names[n]);
                     if (type.IsArray) items[n] = blank;
                     else items.Add(blank);

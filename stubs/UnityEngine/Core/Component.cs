@@ -15,6 +15,8 @@ namespace UnityEngine
         internal bool needsFill;
         internal int fillDepth;
         internal Component filledBy;
+        // Added by the filling beside the component an object was made for (scene or prefab data: Engine.AuthorCompanions).
+        internal bool companion;
 
         public GameObject gameObject { get { return owner; } }
 

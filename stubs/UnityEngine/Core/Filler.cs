@@ -41,8 +41,8 @@ namespace UnityEngine
                         Transform under = owner != null && target == owner ? Engine.ParentFor(owner, f.Name) : null;
                         GameObject madeObject = made is Component ? ((Component)made).gameObject : made as GameObject;
                         if (under != null && madeObject != null && madeObject.filledFor == f.Name) madeObject.transformComponent.SetParent(under, false);
-                        // An asset a scene component holds comes with the scene's bundle: its inventory names what it lists.
-                        if (made is ScriptableObject && owner != null && target == owner)
+                        // An asset or prefab a scene component holds comes with the scene's bundle: its inventory names what it lists.
+                        if ((made is ScriptableObject || made is Component) && owner != null && target == owner)
                             AssetBundle.Inventory(made, "bundles/" + Engine.activeSceneName.ToLowerInvariant(), type.Name + "." + f.Name);
                     }
                 }
@@ -152,7 +152,7 @@ namespace UnityEngine
                 }
                 GameObject go = NewObject(name, owner, prefab);
                 Component c = go.AddComponent(t);
-                foreach (Type with in Engine.Companions(t)) go.AddComponent(with);
+                foreach (Type with in Engine.Companions(t)) go.AddComponent(with).companion = true;
                 foreach (Component added in go.components)
                 {
                     added.fillDepth = depth + 1;
@@ -183,12 +183,17 @@ namespace UnityEngine
         }
 
         // A component already there: one made for a field of the same name in the same tree, or, for the game's own
-        // scripts, one on an object the scene or the code made (not the filling), in the same tree, then in the scene.
+        // scripts, one on the tree's root or an object the scene or the code made (not the filling), in the same tree, then in the scene.
         private static Component FindExisting(Type type, Component owner, string name)
         {
             if (owner == null) return null;
             bool script = !SerializedData.IsEngineType(type);
-            Component found = FindInTree(Engine.RootOf(owner.transform).gameObject, type, owner, name, script);
+            GameObject root = Engine.RootOf(owner.transform).gameObject;
+            // The root of a prefab made for a field is the prefab itself: its scripts are the prefab's own.
+            if (script && root.filledFor != null)
+                foreach (Component c in root.components)
+                    if (c != owner && !c.isDestroyed && type.IsInstanceOfType(c)) return c;
+            Component found = FindInTree(root, type, owner, name, script);
             if (found != null || !script) return found;
             foreach (GameObject r in Engine.roots.ToArray())
             {
@@ -200,9 +205,9 @@ namespace UnityEngine
 
         private static Component FindInTree(GameObject go, Type type, Component owner, string name, bool script)
         {
-            if (go.filledFor == name || (script && go.filledFor == null))
-                foreach (Component c in go.components)
-                    if (c != owner && !c.isDestroyed && type.IsInstanceOfType(c)) return c;
+            foreach (Component c in go.components)
+                if ((go.filledFor == name || (script && (go.filledFor == null || c.companion))) && c != owner && !c.isDestroyed && type.IsInstanceOfType(c))
+                    return c;
             foreach (Transform child in go.transformComponent.children)
             {
                 Component c = FindInTree(child.gameObject, type, owner, name, script);
