@@ -68,22 +68,19 @@ public static class HostProgram
             Engine.Place(flying, "prefab", Engine.Prefab("FlyingMoney", game.GetType("FlyingMoney")));
             return flying;
         });
-        // The update menu's reward panel is a prefab instance of the reward panel prefab, a laid-out row
-        // whose counters each sit in a laid-out group that it shows and fades.
-        Engine.Author(game.GetType("NewUpdateMenu"), "rewardPanelInstance", () =>
-        {
-            GameObject prefab = Engine.Prefab("RewardPanel", typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter), game.GetType("RewardPanel"));
-            Component rewardPanel = prefab.GetComponent(game.GetType("RewardPanel"));
-            foreach (string text in new[] { "textCoins", "textExp", "textStamina", "textBuffs", "textBuffET", "textBuffIG", "textPacks", "textItems", "textBadges" })
-            {
-                GameObject group = Engine.Prefab(text.Substring(4).ToLowerInvariant(), typeof(CanvasGroup), typeof(HorizontalLayoutGroup));
-                group.transform.SetParent(prefab.transform, false);
-                Engine.PlaceUnder(rewardPanel, group.transform, text);
-            }
-            Component panel = new GameObject("rewardPanelInstance", typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
-            Engine.Place(panel, "prefab", prefab);
-            return panel;
-        });
+        // The update menu's and the victory menus' reward panels are prefab instances of the reward panel prefab, a laid-out
+        // row whose counters each sit in a laid-out group that it shows and fades.
+        Engine.Author(game.GetType("NewUpdateMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        Engine.Author(game.GetType("VictoryMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstThreeStars",
+            () => PrefabInstance("rewardPanelInstanceFirstThreeStars", RewardPanelPrefab()));
+        Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstVictory",
+            () => PrefabInstance("rewardPanelInstanceFirstVictory", RewardPanelPrefab()));
+        // The victory menu's mission complexity text and its video bonus button are prefab instances too.
+        Engine.Author(game.GetType("VictoryMenu"), "missionComplexityText",
+            () => PrefabInstance("missionComplexityText", Engine.Prefab("MissionComplexityText", game.GetType("TextV2"), game.GetType("OutlineV2"), game.GetType("MissionComplexityText"))));
+        Engine.Author(game.GetType("VictoryVideoRewardPanel"), "buttonWatchVideoInstance",
+            () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
         // The battle's animators play sprite animations: an animator's object carries the sprite renderer it animates and
         // the handler that its clips' events call.
         Engine.AuthorCompanions(typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
@@ -94,6 +91,10 @@ public static class HostProgram
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));
         Engine.SavedInactive(game.GetType("UnitsPanel"), "dropAreaViewer");
         Engine.AuthorCompanions(game.GetType("UnitsPanel"), typeof(HorizontalLayoutGroup));
+        // The driver menu: the driver and his balloon wait hidden until a tutorial step shows them.
+        // The driver is a character that a tap anywhere sends away.
+        Engine.AuthorType(game.GetType("DriverMenu"), "driver", game.GetType("CharacterAppear"));
+        Engine.SavedInactive(game.GetType("DriverMenu"), "driver", "balloon");
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
         Engine.ExecutionOrder(game.GetType("GameController"), -100);
         // GameController.Awake shows the fade and the tutorial manager; the tutorial manager shows one step at a time.
@@ -115,6 +116,26 @@ public static class HostProgram
         Engine.Quit();
         Console.WriteLine("quit");
         return 0;
+    }
+
+    private static Component PrefabInstance(string name, GameObject prefab)
+    {
+        Component instance = new GameObject(name, typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
+        Engine.Place(instance, "prefab", prefab);
+        return instance;
+    }
+
+    private static GameObject RewardPanelPrefab()
+    {
+        GameObject prefab = Engine.Prefab("RewardPanel", typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter), game.GetType("RewardPanel"));
+        Component rewardPanel = prefab.GetComponent(game.GetType("RewardPanel"));
+        foreach (string text in new[] { "textCoins", "textExp", "textStamina", "textBuffs", "textBuffET", "textBuffIG", "textPacks", "textItems", "textBadges" })
+        {
+            GameObject group = Engine.Prefab(text.Substring(4).ToLowerInvariant(), typeof(CanvasGroup), typeof(HorizontalLayoutGroup));
+            group.transform.SetParent(prefab.transform, false);
+            Engine.PlaceUnder(rewardPanel, group.transform, text);
+        }
+        return prefab;
     }
 
     private static void Register(string[] scene)
@@ -154,7 +175,14 @@ public static class HostProgram
                     Engine.PlaceUnder(c, canvas.transform, "bottomButtonsPanel", "setChangeButton", "coinsBar", "staminaBar", "buffBar",
                         "rankBar", "waterBar", "rageBar", "starBar", "zombiesCounter", "badgesBar");
                 }
-                if (name == "Map" && scene[i] == "MapController" && hud != null) Engine.Place(c, "canvasHUD", hud);
+                if (name == "Map" && scene[i] == "MapController" && hud != null)
+                {
+                    Engine.Place(c, "canvasHUD", hud);
+                    // The map's camera, which the HUD canvas names as its camera (the map's flying rewards go from a tile to the HUD through it).
+                    Camera camera = new GameObject("MainCamera").AddComponent<Camera>();
+                    Engine.Place(c, "mainCamera", camera);
+                    hud.worldCamera = camera;
+                }
             }
         });
     }

@@ -13,6 +13,9 @@ public class StartTests
         Assert.Contains("crypted file 14600.sav not found", run.Log);
         Assert.Contains("ConfigAndDateLoader, user data loaded", run.Log);
         Assert.Contains("scene Battle", run.Output);
+        Assert.Contains("IsTutorialStepInProgress = true", run.Log);
+        Assert.DoesNotContain("[Exception]", run.Log);
+        Assert.Contains("written file 14600.sav", run.Log);
     }
 
     // Quitting saves (the app pauses first); the next start opens the save that the first one wrote.

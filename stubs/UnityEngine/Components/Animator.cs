@@ -26,7 +26,10 @@ namespace UnityEngine
 		private float speedValue = 1f;
 		private float lastSync = float.NaN;
 
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		// The controller the prefab's data gives it (its clips the artists' data).
+		[SerializeField] private RuntimeAnimatorController controller;
+
+		public RuntimeAnimatorController runtimeAnimatorController { get { return controller; } set { controller = value; } }
 
 		public float speed
 		{
@@ -94,6 +97,11 @@ namespace UnityEngine
 		private void LateUpdate()
 		{
 			Sync();
+			SendEvents();
+		}
+
+		private void SendEvents()
+		{
 			LayerState state;
 			if (!layers.TryGetValue(0, out state) || state.hash == 0) return;
 			AnimationClip clip = ClipOf(state.hash);
@@ -142,11 +150,13 @@ namespace UnityEngine
 					state.normalizedTime += seconds / state.length;
 		}
 
-		// Steps the animator by deltaTime seconds (scaled by speed) at once.
+		// Steps the animator by deltaTime seconds (scaled by speed) at once, with the events the step passes (a disabled
+		// animator that a script steps itself gets no frame of its own).
 		public void Update(float deltaTime)
 		{
 			Sync();
 			Advance(deltaTime * speedValue);
+			SendEvents();
 		}
 
 		public void StopPlayback() { }

@@ -50,7 +50,8 @@ namespace UnityEngine
         // names a child object of the prefab (made if missing) and its components. A listed asset is an OWNER of its own lines
         // in the same file; a field path that ends in a number, enum or text field takes the one value given, one that ends in
         // an engine-object field the named blank asset (a prefab, say: an OWNER of its own lines); a list of plain
-        // serializable items gets a blank item for each name (the name only labels it, as OWNER of its own lines).
+        // serializable items gets a blank item for each name (the name only labels it, as OWNER of its own lines); a list of
+        // numbers, enums or texts takes the values given.
         internal static void Inventory(object owned, string bundle, string owner)
         {
             TextAsset text = Resources.Load<TextAsset>(BundlesFolder + bundle);
@@ -105,6 +106,13 @@ namespace UnityEngine
                 // A blank made in this batch gets its own fields filled before the inventory goes into them.
                 Component made = target as Component;
                 if (made != null && made.needsFill) { made.needsFill = false; Filler.Fill(made); }
+                // A prefab (GameObject) owner: the field is its component's that has one of that name.
+                if (target is GameObject)
+                    target = Array.Find(((GameObject)target).GetComponents<Component>(),
+                        c => Array.Exists(SerializedData.Authored(c.GetType()), f => f.Name == path[i]));
+                if (target == null) return false;
+                made = target as Component;
+                if (made != null && made.needsFill) { made.needsFill = false; Filler.Fill(made); }
                 FieldInfo field = Array.Find(SerializedData.Authored(target.GetType()), f => f.Name == path[i]);
                 if (field == null) return false;
                 if (i < path.Length - 1)
@@ -126,6 +134,19 @@ namespace UnityEngine
                     return true;
                 }
                 Type e = type.IsArray ? type.GetElementType() : SerializedData.IsList(type) ? type.GetGenericArguments()[0] : null;
+                if (e != null && (e.IsEnum || e.IsPrimitive || e == typeof(string)))
+                {
+                    // A list of values (frame numbers, say): the names are the values, in order.
+                    IList values = type.IsArray ? (IList)Array.CreateInstance(e, names.Length) : (IList)Activator.CreateInstance(type);
+                    for (int n = 0; n < names.Length; n++)
+                    {
+                        object v = e.IsEnum ? Enum.Parse(e, names[n]) : Convert.ChangeType(names[n], e, System.Globalization.CultureInfo.InvariantCulture);
+                        if (type.IsArray) values[n] = v;
+                        else values.Add(v);
+                    }
+                    field.SetValue(target, values);
+                    return true;
+                }
                 if (e == null || !(typeof(Object).IsAssignableFrom(e) || SerializedData.IsSerializable(e, 1))) return false;
                 IList items = type.IsArray ? (IList)Array.CreateInstance(e, names.Length) : (IList)Activator.CreateInstance(type);
                 for (int n = 0; n < names.Length; n++)

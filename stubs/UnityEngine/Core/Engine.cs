@@ -110,6 +110,9 @@ namespace UnityEngine
             GameObject go;
             using (AssetScope()) go = new GameObject(name, typeof(RectTransform));
             foreach (Type t in components) go.AddComponent(t);
+            // Its scripts' data come with the scene's bundle, as a prefab's the filling makes (lines for the script's type name).
+            foreach (Type t in components)
+                if (!SerializedData.IsEngineType(t)) AssetBundle.Inventory(go.GetComponent(t), "bundles/" + activeSceneName.ToLowerInvariant(), t.Name);
             return go;
         }
 

@@ -34,12 +34,20 @@ namespace UnityEngine
                 {
                     if (Object.IsNull((Object)value))
                     {
-                        Object made = (owner != null && target == owner ? Engine.Placed(owner, f.Name) ?? Engine.Authored(type, f.Name) : null)
+                        Object placed = owner != null && target == owner ? Engine.Placed(owner, f.Name) : null;
+                        Object authored = placed == null && owner != null && target == owner ? Engine.Authored(type, f.Name) : null;
+                        Object made = placed ?? authored
                             ?? Make(Engine.AuthoredType(type, f.Name, ft), owner, f.Name, IsPrefabName(f.Name) || Engine.IsAuthoredPrefab(type, f.Name), depth);
                         if (made != null) f.SetValue(target, made);
                         // The scene data may put the made object under another object of the scene.
                         Transform under = owner != null && target == owner ? Engine.ParentFor(owner, f.Name) : null;
                         GameObject madeObject = made is Component ? ((Component)made).gameObject : made as GameObject;
+                        // A live object the designers made for the field sits in the component's tree, as one the filling makes.
+                        if (authored != null && madeObject != null && !madeObject.isAsset && madeObject.transformComponent.parent == null)
+                        {
+                            madeObject.filledFor = f.Name;
+                            madeObject.transformComponent.SetParent(owner.transform, false);
+                        }
                         if (under != null && madeObject != null && madeObject.filledFor == f.Name) madeObject.transformComponent.SetParent(under, false);
                         // An asset or prefab a scene component holds comes with the scene's bundle: its inventory names what it lists.
                         if ((made is ScriptableObject || made is Component) && owner != null && target == owner)
@@ -133,7 +141,7 @@ namespace UnityEngine
         private static bool IsPrefabName(string name)
         {
             string n = name.ToLowerInvariant();
-            return n.Contains("prefab") || n.Contains("template");
+            return n.Contains("prefab") || n.Contains("template") || n.EndsWith("pref", StringComparison.Ordinal);
         }
 
         private static Object Make(Type type, Component owner, string name, bool prefab, int depth)
@@ -158,6 +166,8 @@ namespace UnityEngine
                     added.fillDepth = depth + 1;
                     added.filledBy = owner;
                 }
+                // A prefab made blank comes with the scene's bundle: the inventory's lines for its script's type name are its data.
+                if (prefab && !SerializedData.IsEngineType(t)) AssetBundle.Inventory(c, "bundles/" + Engine.activeSceneName.ToLowerInvariant(), t.Name);
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(t))

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class TutorialTests
+{
+    // A new player's first mission: the driver asks to send fighters, the player hires them, the battle is won,
+    // the victory menu gives its reward and OK goes back to the map.
+    [Fact]
+    public void NewPlayerWinsTheTutorialMissionAndReturnsToTheMap()
+    {
+        var commands = new List<string> { "wait 10", "show", "tap 400 300", "wait 2", "click unitHireBtnPref(Clone)", "wait 13", "show" };
+        for (int i = 0; i < 6; i++) commands.AddRange(new[] { "tap 400 300", "wait 2", "click unitHireBtnPref(Clone)", "wait 8" });
+        commands.AddRange(new[] { "wait 10", "show", "click buttonOk", "wait 5", "show", "quit" });
+        GameRun run = GameRun.Play(GameRun.NewDataDir(), commands.ToArray());
+
+        Assert.Contains("text=\"Tap the fighter to send him out\"", run.Output);
+        Assert.Contains("BaseTutorialStep.MakePassed TutorialStep1", run.Log);
+        Assert.Contains("result=Win", run.Log);
+        Assert.Contains("text=\"Victory!\"", run.Output);
+        Assert.Contains("scene Map", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+}
