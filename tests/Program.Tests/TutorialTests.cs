@@ -4,14 +4,15 @@ using Xunit;
 public class TutorialTests
 {
     // A new player's first mission: the driver asks to send fighters, the player hires them, the battle is won,
-    // the victory menu gives its reward and OK goes back to the map.
+    // the victory menu gives its reward and OK goes back to the map; the next start opens the map with that reward saved.
     [Fact]
-    public void NewPlayerWinsTheTutorialMissionAndReturnsToTheMap()
+    public void NewPlayerWinsTheTutorialMissionAndTheNextStartOpensTheMap()
     {
         var commands = new List<string> { "wait 10", "show", "tap 400 300", "wait 2", "click unitHireBtnPref(Clone)", "wait 13", "show" };
         for (int i = 0; i < 6; i++) commands.AddRange(new[] { "tap 400 300", "wait 2", "click unitHireBtnPref(Clone)", "wait 8" });
         commands.AddRange(new[] { "wait 10", "show", "click buttonOk", "wait 5", "show", "quit" });
-        GameRun run = GameRun.Play(GameRun.NewDataDir(), commands.ToArray());
+        string data = GameRun.NewDataDir();
+        GameRun run = GameRun.Play(data, commands.ToArray());
 
         Assert.Contains("text=\"Tap the fighter to send him out\"", run.Output);
         Assert.Contains("BaseTutorialStep.MakePassed TutorialStep1", run.Log);
@@ -19,5 +20,11 @@ public class TutorialTests
         Assert.Contains("text=\"Victory!\"", run.Output);
         Assert.Contains("scene Map", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
+
+        GameRun next = GameRun.Play(data, "wait 10", "show", "quit");
+        Assert.Contains("time 10.00 scene Map", next.Output);
+        Assert.Matches("coinsBar/counter text=\"[1-9][0-9]*\"", next.Output);
+        Assert.Contains("staminaBar/fuelCount text=\"30/30\"", next.Output);
+        Assert.Contains("bottomButtonsPanel/teamButton [button]", next.Output);
     }
 }
