@@ -72,13 +72,23 @@ public static class HostProgram
         // row whose counters each sit in a laid-out group that it shows and fades.
         Engine.Author(game.GetType("NewUpdateMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        Engine.Author(game.GetType("EnterTheTileMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstThreeStars",
             () => PrefabInstance("rewardPanelInstanceFirstThreeStars", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstVictory",
             () => PrefabInstance("rewardPanelInstanceFirstVictory", RewardPanelPrefab()));
-        // The victory menu's mission complexity text and its video bonus button are prefab instances too.
-        Engine.Author(game.GetType("VictoryMenu"), "missionComplexityText",
-            () => PrefabInstance("missionComplexityText", Engine.Prefab("MissionComplexityText", game.GetType("TextV2"), game.GetType("OutlineV2"), game.GetType("MissionComplexityText"))));
+        // The mission menus' mission complexity text and the victory's video bonus button are prefab instances too.
+        foreach (string menu in new[] { "EnterTheBattleMenu", "VictoryMenu", "DefeatMenu", "PauseMenu" })
+            Engine.Author(game.GetType(menu), "missionComplexityText",
+                () => PrefabInstance("missionComplexityText", Engine.Prefab("MissionComplexityText", game.GetType("TextV2"), game.GetType("OutlineV2"), game.GetType("MissionComplexityText"))));
+        // The defeat and pause menus' retry buttons (for fuel, for a video) are prefab instances.
+        foreach (string menu in new[] { "DefeatMenu", "PauseMenu" })
+        {
+            Engine.Author(game.GetType(menu), "retryStaminaButtonHolder",
+                () => PrefabInstance("retryStaminaButtonHolder", Engine.Prefab("RetryStaminaButton", game.GetType("RetryStaminaButton"))));
+            Engine.Author(game.GetType(menu), "retryVideoButtonHolder",
+                () => PrefabInstance("retryVideoButtonHolder", Engine.Prefab("RetryVideoButton", game.GetType("RetryVideoButton"))));
+        }
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "buttonWatchVideoInstance",
             () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
         // The battle's animators play sprite animations: an animator's object carries the sprite renderer it animates and
@@ -86,10 +96,15 @@ public static class HostProgram
         Engine.AuthorCompanions(typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
         // A battle balloon fades in and out as a whole: its object carries a canvas group.
         Engine.AuthorCompanions(game.GetType("FxBalloon"), typeof(CanvasGroup));
+        // A map tile's cost icon fades out as a whole when the tile is opened: its prefab carries a canvas group.
+        Engine.AuthorCompanions(game.GetType("CellCostIcon"), typeof(CanvasGroup));
         // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.
         Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));
         Engine.SavedInactive(game.GetType("UnitsPanel"), "dropAreaViewer");
+        // The barrel drop leaves a barrel.
+        Engine.AuthorType(game.GetType("BarrelDrop"), "barrelInstance", game.GetType("BarrelBehaviour"));
+        Engine.AuthorPrefabs(game.GetType("BarrelDrop"), "barrelInstance");
         Engine.AuthorCompanions(game.GetType("UnitsPanel"), typeof(HorizontalLayoutGroup));
         // The driver menu: the driver and his balloon wait hidden until a tutorial step shows them.
         // The driver is a character that a tap anywhere sends away.
@@ -182,6 +197,13 @@ public static class HostProgram
                     Camera camera = new GameObject("MainCamera").AddComponent<Camera>();
                     Engine.Place(c, "mainCamera", camera);
                     hud.worldCamera = camera;
+                    // The map's scroll view, which MapController and MapViewer name (mapScroller, scrollMap): it moves that camera,
+                    // and MapViewer reads the tapped tile through it.
+                    GameObject scroller = new GameObject("mapScroller", typeof(RectTransform));
+                    scroller.transform.SetParent(go.transform, false);
+                    Component scroll = scroller.AddComponent(game.GetType("ScrollMap"));
+                    Engine.Place(scroll, "mainCamera", camera);
+                    Engine.Place(c, "mapScroller", scroll);
                 }
             }
         });

@@ -41,6 +41,7 @@ public sealed class GameRun
             RedirectStandardInput = true,
         };
         info.Environment["UNITY_DATA_DIR"] = dataDir;
+        info.Environment["UNITY_RANDOM_SEED"] = "1";
         info.Environment["GAME_SERVERS_LOG"] = Path.Combine(dataDir, "servers.log");
         using (Process p = Process.Start(info))
         {

@@ -120,7 +120,8 @@ namespace UnityEngine
                     target = field.GetValue(target);
                     continue;
                 }
-                Type type = field.FieldType;
+                // A field declared with a base type holds the type the designers put there (Engine.AuthorType).
+                Type type = Engine.AuthoredType(target.GetType(), field.Name, field.FieldType);
                 if (names.Length == 1 && (type.IsEnum || type.IsPrimitive || type == typeof(string)))
                 {
                     field.SetValue(target, type.IsEnum ? Enum.Parse(type, names[0]) : Convert.ChangeType(names[0], type, System.Globalization.CultureInfo.InvariantCulture));
