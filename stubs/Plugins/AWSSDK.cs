@@ -1,4 +1,4 @@
-// Stand-in for the AWS Mobile SDK for Unity (AWSSDK.Core, AWSSDK.CognitoIdentity, AWSSDK.CognitoSync): main-thread plumbing, config, logging, exceptions and Cognito Sync's local dataset store (a JSON file under Application.persistentDataPath); no network, the identity and sync services are not rebuilt.
+// Stand-in for the AWS Mobile SDK for Unity (AWSSDK.Core, AWSSDK.CognitoIdentity, AWSSDK.CognitoSync): main-thread plumbing, config, logging, exceptions, Cognito Sync's local dataset store (a JSON file under Application.persistentDataPath), and the clients of the Cognito Identity and Sync services, whose remote side is a folder on this machine named by the setting GAME_COGNITO_DIR (shared by the installs that sync; unset: the services are not reachable, as without a network).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -201,9 +201,179 @@ namespace Amazon.CognitoIdentity
 
 namespace Amazon.CognitoIdentity.Model
 {
-	// Temporary AWS credentials of an identity; nothing in src uses it beyond the namespace.
+	// Temporary AWS credentials of an identity.
 	public class Credentials
 	{
+		public DateTime Expiration { get; set; }
+	}
+}
+
+namespace Amazon.CognitoServiceFolder
+{
+	// The remote side of Cognito Identity and Sync: one JSON file in the folder GAME_COGNITO_DIR names, read and
+	// written under a lock (runs of the game that share the folder share the identities and datasets).
+	internal class RemoteData
+	{
+		// "provider|token" -> identity id
+		public Dictionary<string, string> Logins = new Dictionary<string, string>();
+		public List<string> Identities = new List<string>();
+		// "identityId/datasetName" -> dataset
+		public Dictionary<string, RemoteDataset> Datasets = new Dictionary<string, RemoteDataset>();
+
+		public class RemoteDataset
+		{
+			public long SyncCount;
+			public List<Amazon.CognitoSync.SyncManager.Internal.LocalStoreData.StoredRecord> Records = new List<Amazon.CognitoSync.SyncManager.Internal.LocalStoreData.StoredRecord>();
+		}
+
+		private static readonly object processLock = new object();
+
+		// Runs the change on the folder's data and writes it back; throws as without a network when no folder is set.
+		public static T Change<T>(string service, Func<RemoteData, T> change)
+		{
+			string dir = Environment.GetEnvironmentVariable("GAME_COGNITO_DIR");
+			if (string.IsNullOrEmpty(dir))
+			{
+				throw new Amazon.Runtime.AmazonServiceException(service + ": the service is not reachable, no network (GAME_COGNITO_DIR not set)");
+			}
+			Directory.CreateDirectory(dir);
+			string path = Path.Combine(dir, "cognito.json");
+			lock (processLock)
+			{
+				using (var guard = OpenExclusive(Path.Combine(dir, "cognito.lock")))
+				{
+					RemoteData data = File.Exists(path) ? JsonConvert.DeserializeObject<RemoteData>(File.ReadAllText(path)) : new RemoteData();
+					T result = change(data);
+					File.WriteAllText(path + ".tmp", JsonConvert.SerializeObject(data, Formatting.Indented));
+					File.Move(path + ".tmp", path, true);
+					return result;
+				}
+			}
+		}
+
+		// Another process holding the lock file: wait for it.
+		private static FileStream OpenExclusive(string path)
+		{
+			for (int i = 0; ; i++)
+			{
+				try
+				{
+					return new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+				}
+				catch (IOException) when (i < 200)
+				{
+					Thread.Sleep(50);
+				}
+			}
+		}
+	}
+}
+
+namespace Amazon.CognitoIdentity
+{
+	// Client of the Cognito Identity service (GetId, GetCredentialsForIdentity).
+	public class AmazonCognitoIdentityClient
+	{
+		// The identity the logins belong to: the one any of them is linked to, else a new one; the others are linked to it.
+		// No logins: a new unauthenticated identity.
+		public string GetId(string identityPoolId, RegionEndpoint region, IDictionary<string, string> logins)
+		{
+			return Amazon.CognitoServiceFolder.RemoteData.Change("Cognito Identity GetId", data =>
+			{
+				var keys = logins.Select(l => l.Key + "|" + l.Value).ToList();
+				string identityId = keys.Where(k => data.Logins.ContainsKey(k)).Select(k => data.Logins[k]).FirstOrDefault();
+				if (identityId == null)
+				{
+					identityId = region.SystemName + ":" + Guid.NewGuid().ToString();
+					data.Identities.Add(identityId);
+				}
+				foreach (var key in keys)
+				{
+					data.Logins[key] = identityId;
+				}
+				return identityId;
+			});
+		}
+
+		public Amazon.CognitoIdentity.Model.Credentials GetCredentialsForIdentity(string identityId)
+		{
+			return Amazon.CognitoServiceFolder.RemoteData.Change("Cognito Identity GetCredentialsForIdentity", data =>
+			{
+				if (!data.Identities.Contains(identityId))
+				{
+					throw new Amazon.Runtime.AmazonServiceException("Identity '" + identityId + "' not found.") { ErrorCode = "ResourceNotFoundException:" };
+				}
+				return new Amazon.CognitoIdentity.Model.Credentials { Expiration = DateTime.UtcNow.AddHours(1) };
+			});
+		}
+	}
+}
+
+namespace Amazon.CognitoSync
+{
+	using Amazon.CognitoServiceFolder;
+
+	// Client of the Cognito Sync service (ListRecords, UpdateRecords): the datasets of each identity, each with a sync
+	// count that every update raises by one; a record keeps the dataset's count of its last change.
+	public class AmazonCognitoSyncClient
+	{
+		public class ListRecordsResult
+		{
+			public List<Amazon.CognitoSync.SyncManager.Record> Records;
+			public long DatasetSyncCount;
+		}
+
+		// The records changed after lastSyncCount.
+		public ListRecordsResult ListRecords(string identityId, string datasetName, long lastSyncCount)
+		{
+			return Amazon.CognitoServiceFolder.RemoteData.Change("Cognito Sync ListRecords", data =>
+			{
+				RemoteData.RemoteDataset dataset;
+				data.Datasets.TryGetValue(identityId + "/" + datasetName, out dataset);
+				dataset = dataset ?? new RemoteData.RemoteDataset();
+				return new ListRecordsResult
+				{
+					Records = dataset.Records.Where(r => r.SyncCount > lastSyncCount)
+						.Select(r => new Amazon.CognitoSync.SyncManager.Record(r.Key, r.Value, r.SyncCount, r.LastModifiedDate, false)).ToList(),
+					DatasetSyncCount = dataset.SyncCount
+				};
+			});
+		}
+
+		// Writes the patches, each made on the record's current sync count (else a ResourceConflictException, nothing written);
+		// answers the records as stored.
+		public List<Amazon.CognitoSync.SyncManager.Record> UpdateRecords(string identityId, string datasetName, List<Amazon.CognitoSync.SyncManager.Record> patches)
+		{
+			return Amazon.CognitoServiceFolder.RemoteData.Change("Cognito Sync UpdateRecords", data =>
+			{
+				string key = identityId + "/" + datasetName;
+				RemoteData.RemoteDataset dataset;
+				if (!data.Datasets.TryGetValue(key, out dataset))
+				{
+					data.Datasets[key] = dataset = new RemoteData.RemoteDataset();
+				}
+				foreach (var patch in patches)
+				{
+					var stored = dataset.Records.Find(r => r.Key == patch.Key);
+					if ((stored == null ? 0 : stored.SyncCount) != patch.SyncCount)
+					{
+						throw new Amazon.Runtime.AmazonServiceException("Current SyncCount for: " + patch.Key + " is: " + (stored == null ? 0 : stored.SyncCount) + " not: " + patch.SyncCount) { ErrorCode = "ResourceConflictException" };
+					}
+				}
+				dataset.SyncCount++;
+				var result = new List<Amazon.CognitoSync.SyncManager.Record>();
+				foreach (var patch in patches)
+				{
+					dataset.Records.RemoveAll(r => r.Key == patch.Key);
+					dataset.Records.Add(new Amazon.CognitoSync.SyncManager.Internal.LocalStoreData.StoredRecord
+					{
+						Key = patch.Key, Value = patch.Value, SyncCount = dataset.SyncCount, LastModifiedDate = patch.LastModifiedDate
+					});
+					result.Add(new Amazon.CognitoSync.SyncManager.Record(patch.Key, patch.Value, dataset.SyncCount, patch.LastModifiedDate, false));
+				}
+				return result;
+			});
+		}
 	}
 }
 

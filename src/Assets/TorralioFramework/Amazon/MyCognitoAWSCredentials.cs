@@ -1,4 +1,4 @@
-// Stand-in for the project's copy of the AWS SDK's CognitoAWSCredentials (Cognito Identity sign-in service): logins, the identity id kept in the save game, identity change events; the service is not rebuilt, so asking it for an identity or credentials fails as without a network.
+// Stand-in for the project's copy of the AWS SDK's CognitoAWSCredentials (Cognito Identity sign-in service): logins, the identity id kept in the save game, identity change events; the identity and credentials come from the service's client (AmazonCognitoIdentityClient, whose remote side the setting GAME_COGNITO_DIR names; unset, it fails as without a network).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -65,6 +65,7 @@ namespace Amazon.CognitoIdentity
 		private readonly Dictionary<string, string> logins = new Dictionary<string, string>();
 		private readonly object identityLock = new object();
 		private volatile string identityId;
+		private readonly AmazonCognitoIdentityClient client = new AmazonCognitoIdentityClient();
 
 		// Raised before and after the identity id changes (to null when cleared), on the thread that changed it.
 		public event EventHandler<IdentityChangingArgs> IdentityChangingEvent = delegate { };
@@ -170,7 +171,7 @@ namespace Amazon.CognitoIdentity
 			{
 				return new IdentityState(identityId, null, null, true);
 			}
-			throw Offline("GetId");
+			return new IdentityState(client.GetId(identityPoolId, region, CloneLogins), null, null, false);
 		}
 
 		// Refreshes the identity, then asks the service for its credentials (GetCredentialsForIdentity).
@@ -180,13 +181,8 @@ namespace Amazon.CognitoIdentity
 			{
 				ApplyIdentityState(RefreshIdentity());
 			}
-			throw Offline("GetCredentialsForIdentity");
-		}
-
-		private AmazonCognitoIdentityException Offline(string operation)
-		{
-			return new AmazonCognitoIdentityException(string.Format(
-				"Cognito Identity {0} failed: the service ({1}, pool {2}) is not reachable, no network", operation, region, identityPoolId));
+			var credentials = client.GetCredentialsForIdentity(identityId);
+			return new CredentialsRefreshState(credentials, credentials.Expiration);
 		}
 
 		private void ApplyIdentityState(IdentityState state)

@@ -1,4 +1,5 @@
-// Stand-in for the project's client of the Cognito Sync service (remote dataset storage): a request needs the identity's credentials, and the sign-in and sync services are not rebuilt, so every request fails as without a network.
+// Stand-in for the project's client of the Cognito Sync service (remote dataset storage): each request first gets the identity's credentials, then asks the service's client (AmazonCognitoSyncClient, whose remote side the setting GAME_COGNITO_DIR names; unset, it fails as without a network).
+using System.Collections.Generic;
 using Amazon.CognitoIdentity;
 using Amazon.Runtime;
 
@@ -8,6 +9,7 @@ namespace Amazon.CognitoSync.SyncManager.Internal
 	{
 		private readonly MyCognitoAWSCredentials credentials;
 		private readonly AmazonCognitoSyncConfig config;
+		private readonly AmazonCognitoSyncClient client = new AmazonCognitoSyncClient();
 
 		public MyCognitoSyncStorage(MyCognitoAWSCredentials credentials, AmazonCognitoSyncConfig config)
 		{
@@ -17,12 +19,17 @@ namespace Amazon.CognitoSync.SyncManager.Internal
 
 		// The first request of a sync: the records of the dataset changed remotely since lastSyncCount.
 		// Blocks (background thread only); throws an AmazonServiceException when the service can't be reached.
-		public void ListUpdates(string identityId, string datasetName, long lastSyncCount)
+		public AmazonCognitoSyncClient.ListRecordsResult ListUpdates(string identityId, string datasetName, long lastSyncCount)
 		{
 			credentials.GetCredentials();
-			throw new AmazonServiceException(string.Format(
-				"Cognito Sync ListRecords of {0}/{1} since {2} failed: the service ({3}) is not reachable, no network",
-				identityId, datasetName, lastSyncCount, config.RegionEndpoint));
+			return client.ListRecords(identityId, datasetName, lastSyncCount);
+		}
+
+		// Writes the locally changed records; a record changed remotely meanwhile throws (ResourceConflictException).
+		public List<Record> PutRecords(string identityId, string datasetName, List<Record> records)
+		{
+			credentials.GetCredentials();
+			return client.UpdateRecords(identityId, datasetName, records);
 		}
 	}
 }

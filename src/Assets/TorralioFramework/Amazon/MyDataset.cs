@@ -1,9 +1,10 @@
-// Stand-in for the project's copy of the Cognito Sync SDK's Dataset (sync service): the records really live in the local store (SQLiteLocalStorage); the sync service is not rebuilt, so a sync fails as without a network.
+// Stand-in for the project's copy of the Cognito Sync SDK's Dataset (sync service): the records live in the local store (SQLiteLocalStorage); a sync pulls the remote changes, hands conflicts to the callbacks, and pushes the local changes through MyCognitoSyncStorage.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Amazon.CognitoSync.SyncManager.Internal;
+using Amazon.Runtime;
 using Amazon.Runtime.Internal;
 
 namespace Amazon.CognitoSync.SyncManager
@@ -97,23 +98,119 @@ namespace Amazon.CognitoSync.SyncManager
 			delayedSyncConflictCallback = callback;
 		}
 
-		// Syncs on a background thread (the requests may wait for the service and for the main thread). The first
-		// request asks the service for the remote changes; the service is not rebuilt, so it throws and the sync ends
-		// with OnSyncFailure: no remote records arrive, so no conflict, merge or deletion callback is asked.
+		// Syncs on a background thread (the requests may wait for the service and for the main thread): asks the
+		// service for the changes since the last sync, hands them to OnRemoteRecordsReceived, hands the records
+		// changed on both sides to the conflict callback (the delayed one may answer later), stores the other remote
+		// records, then pushes the local changes. Success and failure are raised on the main thread.
 		public void SynchronizeAsync()
 		{
+			ThreadPool.QueueUserWorkItem(state => Run(() => Pull(0)));
+		}
+
+		private void Pull(int retries)
+		{
 			long lastSyncCount = GetRecords().Select(r => r.SyncCount).DefaultIfEmpty(0).Max();
-			ThreadPool.QueueUserWorkItem(state =>
+			var updates = remote.ListUpdates(identityId, datasetName, lastSyncCount);
+			List<Record> remoteRecords = updates.Records;
+
+			if (OnRemoteRecordsReceived != null && !OnMainThread(() => OnRemoteRecordsReceived(remoteRecords)))
+			{
+				throw new OperationCanceledException("remote records not accepted");
+			}
+
+			var conflicts = new List<SyncConflict>();
+			foreach (var remoteRecord in remoteRecords)
+			{
+				Record localRecord = GetRecords().Find(r => r.Key == remoteRecord.Key);
+				if (localRecord != null && localRecord.IsModified && (!CompareStringsOnConflict || localRecord.Value != remoteRecord.Value))
+				{
+					conflicts.Add(new SyncConflict(remoteRecord, localRecord));
+				}
+			}
+			List<Record> others = remoteRecords.Where(r => !conflicts.Any(c => c.Key == r.Key)).ToList();
+
+			if (conflicts.Count == 0)
+			{
+				Push(others, retries);
+			}
+			else if (delayedSyncConflictCallback != null)
+			{
+				OnMainThread(() =>
+				{
+					delayedSyncConflictCallback(this, conflicts, continueSync => ThreadPool.QueueUserWorkItem(state => Run(() =>
+					{
+						if (!continueSync)
+						{
+							throw new OperationCanceledException("conflict resolution cancelled the sync");
+						}
+						Push(others, retries);
+					})));
+					return true;
+				});
+			}
+			else
+			{
+				if (OnSyncConflict == null || !OnMainThread(() => OnSyncConflict(this, conflicts)))
+				{
+					throw new OperationCanceledException("conflict resolution cancelled the sync");
+				}
+				Push(others, retries);
+			}
+		}
+
+		// Stores the remote records that were not in conflict, then sends the local changes; a record changed
+		// remotely meanwhile starts the sync again.
+		private void Push(List<Record> remoteRecords, int retries)
+		{
+			local.PutRecords(identityId, datasetName, remoteRecords);
+			List<Record> changes = GetRecords().Where(r => r.IsModified).ToList();
+			if (changes.Count > 0)
 			{
 				try
 				{
-					remote.ListUpdates(identityId, datasetName, lastSyncCount);
+					local.PutRecords(identityId, datasetName, remote.PutRecords(identityId, datasetName, changes));
 				}
-				catch (Exception e)
+				catch (AmazonServiceException e) when (e.ErrorCode == "ResourceConflictException" && retries < 3)
 				{
-					UnityRequestQueue.Instance.ExecuteOnMainThread(() => OnSyncFailure(this, new MySyncFailureEventArgs(e)));
+					Pull(retries + 1);
+					return;
 				}
-			});
+			}
+			UnityRequestQueue.Instance.ExecuteOnMainThread(() => OnSyncSuccess(this, new MySyncSuccessEventArgs(remoteRecords)));
+		}
+
+		private void Run(Action step)
+		{
+			try
+			{
+				step();
+			}
+			catch (Exception e)
+			{
+				UnityRequestQueue.Instance.ExecuteOnMainThread(() => OnSyncFailure(this, new MySyncFailureEventArgs(e)));
+			}
+		}
+
+		// Runs the callback on the main thread and waits for its answer.
+		private static T OnMainThread<T>(Func<T> callback)
+		{
+			T result = default(T);
+			Exception error = null;
+			using (var done = new ManualResetEventSlim(false))
+			{
+				UnityRequestQueue.Instance.ExecuteOnMainThread(() =>
+				{
+					try { result = callback(); }
+					catch (Exception e) { error = e; }
+					finally { done.Set(); }
+				});
+				done.Wait();
+			}
+			if (error != null)
+			{
+				throw error;
+			}
+			return result;
 		}
 
 		private List<Record> GetRecords()

@@ -1,4 +1,4 @@
-// Stand-in for the Google Play Games bridge (Google's player-account and sign-in service): not rebuilt, the player is never signed in, so there is no id token (see OfflineLeaderboard).
+// Stand-in for the Google Play Games bridge (Google's player-account and sign-in service): not rebuilt, the player is signed in only as the test player of GAME_SIGNED_IN_PLAYER (see OfflineLeaderboard), whose id token is the stand-in's own (Cognito's stand-in links it to an identity).
 using System;
 
 namespace Leaderboards
@@ -13,13 +13,13 @@ namespace Leaderboards
         // The id token of the signed-in player while still valid, else empty.
         public string CachedLocalPlayerIdToken
         {
-            get { return string.Empty; }
+            get { return IsAuthenticated ? "test-google-id-token:" + LocalPlayerId : string.Empty; }
         }
 
-        // Asks for a fresh id token of the signed-in player; answers null on the main thread, nobody being signed in.
+        // Asks for a fresh id token of the signed-in player; answers it (null when nobody is signed in) on the main thread.
         public void GetIdToken(Action<string> callback)
         {
-            InvokeOnMainThread(() => callback(null));
+            InvokeOnMainThread(() => callback(IsAuthenticated ? CachedLocalPlayerIdToken : null));
         }
     }
 }

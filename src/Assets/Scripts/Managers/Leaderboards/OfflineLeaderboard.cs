@@ -1,4 +1,4 @@
-// Stand-in base for the platform player-account services (Game Center, Google Play Games sign-in): the services are not rebuilt, so the player is never signed in: a sign-in attempt fails as offline and no identity signature is given.
+// Stand-in base for the platform player-account services (Game Center, Google Play Games sign-in): the services are not rebuilt, so the player is not signed in: a sign-in attempt fails as offline and no identity signature is given; only the setting GAME_SIGNED_IN_PLAYER (a test player's id) makes a sign-in succeed as that player.
 using System;
 using UnityEngine;
 
@@ -16,9 +16,14 @@ namespace Leaderboards
             this.invokeOnMainThread = invokeOnMainThread;
         }
 
+        // The test player the setting names, or null: nobody can sign in.
+        private static readonly string testPlayer = Environment.GetEnvironmentVariable("GAME_SIGNED_IN_PLAYER");
+
+        private bool isSignedIn;
+
         public override bool IsAuthenticated
         {
-            get { return false; }
+            get { return isSignedIn; }
         }
 
         public bool HasLoginView
@@ -28,17 +33,17 @@ namespace Leaderboards
 
         public string LocalPlayerId
         {
-            get { return string.Empty; }
+            get { return isSignedIn ? testPlayer : string.Empty; }
         }
 
         public string LocalPlayerDisplayName
         {
-            get { return string.Empty; }
+            get { return LocalPlayerId; }
         }
 
         public string LocalPlayerAlias
         {
-            get { return string.Empty; }
+            get { return LocalPlayerId; }
         }
 
         public override void Dispose()
@@ -47,17 +52,40 @@ namespace Leaderboards
 
         public override void AuthenticateWithUI(Action onCompleted)
         {
-            Debug.Log(GetType().Name + ".AuthenticateWithUI: sign-in service not reachable (offline), not signed in");
+            SignIn("AuthenticateWithUI");
             invokeOnMainThread(onCompleted);
         }
 
         public override void AuthenticateWithoutUI()
         {
-            Debug.Log(GetType().Name + ".AuthenticateWithoutUI: sign-in service not reachable (offline), not signed in");
+            SignIn("AuthenticateWithoutUI");
+        }
+
+        private void SignIn(string how)
+        {
+            if (string.IsNullOrEmpty(testPlayer))
+            {
+                Debug.Log(GetType().Name + "." + how + ": sign-in service not reachable (offline), not signed in");
+                return;
+            }
+            Debug.Log(GetType().Name + "." + how + ": signed in as test player " + testPlayer);
+            invokeOnMainThread(() =>
+            {
+                if (!isSignedIn)
+                {
+                    isSignedIn = true;
+                    RaiseAuthenticationChanged();
+                }
+            });
         }
 
         public override void Logout()
         {
+            if (isSignedIn)
+            {
+                isSignedIn = false;
+                RaiseAuthenticationChanged();
+            }
         }
 
         public void GenerateIdentityVerificationSignature()
