@@ -110,6 +110,18 @@ public static class HostProgram
         // The driver is a character that a tap anywhere sends away.
         Engine.AuthorType(game.GetType("DriverMenu"), "driver", game.GetType("CharacterAppear"));
         Engine.SavedInactive(game.GetType("DriverMenu"), "driver", "balloon");
+        // The unit card: its content (the one shown, and the copies its swipe brings in) is a unit's upgrade content.
+        Engine.AuthorType(game.GetType("CardMenu"), "currentContent", game.GetType("UnitUpgradeContent"));
+        // The unit card's hire cost in battle is a prefab instance of the cost prefab.
+        Engine.Author(game.GetType("UnitUpgradeContent"), "prefabInstanceCostMana",
+            () => PrefabInstance("prefabInstanceCostMana", Engine.Prefab("CostMana", game.GetType("CostMana"))));
+        // A cost nameplate is the text that shows the cost.
+        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        // The upgrade button of an upgradeable card greys out through its material replacer when the upgrade can't be done.
+        Engine.Author(game.GetType("UnitUpgradeContent"), "buttonUpgrade", () =>
+            new GameObject("buttonUpgrade", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
+        // The game's texts are drawn with their outline effect (the unit card's params recolour it).
+        Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
         Engine.ExecutionOrder(game.GetType("GameController"), -100);
         // GameController.Awake shows the fade and the tutorial manager; the tutorial manager shows one step at a time.
@@ -168,6 +180,8 @@ public static class HostProgram
                     continue;
                 }
                 GameObject go = new GameObject(scene[i]);
+                // The warning messages sit on their own canvas, which they bring to the front to show a message.
+                if (scene[i] == "WarningMessageManager") go.transform.SetParent(new GameObject("CanvasWarnings", typeof(RectTransform), typeof(Canvas)).transform, false);
                 // The map waits hidden under its load screen: MapController.ActivateMap shows the loader when loading is done.
                 if (scene[i] == "MapLoader") go.SetActive(false);
                 // So does MenuManager: MapController.ActivateMap and GameController.Awake activate it when the scene is ready.
@@ -293,9 +307,18 @@ public static class HostProgram
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
     }
 
-    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it.
+    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it;
+    // PATH#N: the Nth (from 1, in the order show prints them) of the objects it names (a row of copies of one prefab).
     private static GameObject Find(string path)
     {
+        int hash = path.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(path.Substring(hash + 1), out int nth))
+        {
+            List<GameObject> all = new List<GameObject>();
+            foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path.Substring(0, hash), all);
+            if (nth < 1 || nth > all.Count) throw new Exception(all.Count + " active objects match " + path.Substring(0, hash));
+            return all[nth - 1];
+        }
         List<GameObject> found = new List<GameObject>();
         foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path, found);
         if (found.Count == 1) return found[0];
