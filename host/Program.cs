@@ -116,6 +116,41 @@ public static class HostProgram
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
+        // The shop's open button greys out through its material group replacer while there is no pack to open.
+        Engine.Author(game.GetType("AssistantPackShopMenu"), "buttonOpen",
+            () => new GameObject("buttonOpen", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
+        // The map's quest panels are a prefab instance of a prefab holding the left and the right quests panel; the right
+        // one's offers button carries its offer timer.
+        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () =>
+        {
+            GameObject panels = Engine.Prefab("QuestPanels");
+            foreach (string side in new[] { "Left", "Right" })
+            {
+                GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
+                Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
+                FieldInfo panelType = questsPanel.GetType().GetField("panelType", BindingFlags.NonPublic | BindingFlags.Instance);
+                panelType.SetValue(questsPanel, Enum.Parse(panelType.FieldType, side));
+                // Its scroll view's content lays the buttons out in a column.
+                ScrollRect scroll = new GameObject("scrollRect", typeof(RectTransform)).AddComponent<ScrollRect>();
+                scroll.transform.SetParent(panel.transform, false);
+                scroll.content = new GameObject("content", typeof(RectTransform), typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+                scroll.content.SetParent(scroll.transform, false);
+                Engine.Place(questsPanel, "scrollRect", scroll);
+                panel.transform.SetParent(panels.transform, false);
+            }
+            return PrefabInstance("questPanelsInstance", panels);
+        });
+        Engine.AuthorCompanions(game.GetType("BaseQuestButton"), game.GetType("OfferTimer"));
+        // A quest button's head image moves to the position its icon needs (three: default, stamina, Dead Ahead; the art's
+        // offsets are not written, so all at the image's place).
+        Engine.Author(game.GetType("QuestButton"), "imageHead", () =>
+        {
+            GameObject head = new GameObject("imageHead", typeof(RectTransform), typeof(Image), game.GetType("PositionChanger"));
+            Component changer = head.GetComponent(game.GetType("PositionChanger"));
+            changer.GetType().GetField("positions", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(changer, new List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero });
+            return head.GetComponent<Image>();
+        });
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -293,9 +328,19 @@ public static class HostProgram
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
     }
 
-    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it.
+    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it;
+    // "PATH#N" picks the N-th (from 0, in the tree's order) of the active objects it matches (siblings of one name).
     private static GameObject Find(string path)
     {
+        int hash = path.LastIndexOf('#');
+        if (hash > 0)
+        {
+            List<GameObject> all = new List<GameObject>();
+            foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path.Substring(0, hash), all);
+            int n = int.Parse(path.Substring(hash + 1), CultureInfo.InvariantCulture);
+            if (n >= all.Count) throw new Exception(all.Count + " active objects match " + path.Substring(0, hash));
+            return all[n];
+        }
         List<GameObject> found = new List<GameObject>();
         foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path, found);
         if (found.Count == 1) return found[0];
