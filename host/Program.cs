@@ -151,6 +151,35 @@ public static class HostProgram
                 .SetValue(changer, new List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero });
             return head.GetComponent<Image>();
         });
+        // The time boxes menu: its speed-up video button, and each box panel's progress bar and reward panel, are prefab
+        // instances; a panel's stickers are hue-shifted.
+        Engine.Author(game.GetType("TimeBoxesMenu"), "buttonWatchVideoInstance",
+            () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
+        // A box panel's bottom shows one section at a time: the progress bar while the box opens, the claim button when it is ready.
+        Transform[] boxSections = null;
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "bottomSectionSelector", () =>
+        {
+            GameObject selector = new GameObject("bottomSectionSelector", typeof(RectTransform), game.GetType("SectionSelector"));
+            boxSections = new[] { new GameObject("opening", typeof(RectTransform)).transform, new GameObject("ready", typeof(RectTransform)).transform };
+            foreach (Transform section in boxSections) section.SetParent(selector.transform, false);
+            return selector.GetComponent(game.GetType("SectionSelector"));
+        });
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "progressBarInstance", () =>
+        {
+            Component bar = PrefabInstance("progressBarInstance", Engine.Prefab("ProgressBar", game.GetType("ProgressBar")));
+            bar.transform.SetParent(boxSections[0], false);
+            return bar;
+        });
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "buttonClaim", () =>
+        {
+            Button claim = new GameObject("buttonClaim", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            claim.transform.SetParent(boxSections[1], false);
+            return claim;
+        });
+        Engine.Author(game.GetType("TimeBoxesMenuPanel"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        foreach (string sticker in new[] { "imageStickerTop", "imageStickerBottom" })
+            Engine.Author(game.GetType("TimeBoxesMenuPanel"), sticker,
+                () => new GameObject(sticker, typeof(RectTransform), typeof(Image), game.GetType("HueShader")).GetComponent<Image>());
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
