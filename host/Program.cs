@@ -180,6 +180,44 @@ public static class HostProgram
         foreach (string sticker in new[] { "imageStickerTop", "imageStickerBottom" })
             Engine.Author(game.GetType("TimeBoxesMenuPanel"), sticker,
                 () => new GameObject(sticker, typeof(RectTransform), typeof(Image), game.GetType("HueShader")).GetComponent<Image>());
+        // The trader menu's sell button carries its caption; a trader panel's light is animated; a cost nameplate is a text.
+        Engine.Author(game.GetType("TraderMenu"), "buttonSell", () =>
+        {
+            Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            new GameObject("text", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(sell.transform, false);
+            return sell;
+        });
+        Engine.Author(game.GetType("SellerMenuPanel"), "imageLight",
+            () => new GameObject("imageLight", typeof(RectTransform), typeof(Image), typeof(Animator)).GetComponent<Image>());
+        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        // The sell menu's item panels sit in the content of its scroll view, whose viewport lays them out.
+        ScrollRect sellScroller = null;
+        Engine.Author(game.GetType("SellMenu"), "itemPanelsParent", () =>
+        {
+            sellScroller = new GameObject("scroller", typeof(RectTransform)).AddComponent<ScrollRect>();
+            sellScroller.viewport = new GameObject("viewport", typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(LayoutElement)).GetComponent<RectTransform>();
+            sellScroller.viewport.SetParent(sellScroller.transform, false);
+            VerticalLayoutGroup content = new GameObject("itemPanelsParent", typeof(RectTransform)).AddComponent<VerticalLayoutGroup>();
+            content.transform.SetParent(sellScroller.viewport, false);
+            sellScroller.content = (RectTransform)content.transform;
+            return content;
+        });
+        Engine.Author(game.GetType("SellMenu"), "scroller", () => sellScroller);
+        // An item panel's sell button shows the price: a coin icon and its text.
+        Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
+        {
+            Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            GameObject price = new GameObject("price", typeof(RectTransform));
+            price.transform.SetParent(sell.transform, false);
+            new GameObject("coin", typeof(RectTransform), typeof(Image)).transform.SetParent(price.transform, false);
+            new GameObject("text", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(price.transform, false);
+            return sell;
+        });
+        Engine.Author(game.GetType("SellMenu"), "prefabPutItemPanelNoItems", NoItemsPanelPrefab);
+        // The pack opening menu fades as a whole; its opened case is an animated image whose clip's end event it listens to.
+        Engine.AuthorCompanions(game.GetType("AssistantPackOpenMenu"), typeof(CanvasGroup));
+        Engine.Author(game.GetType("AssistantPackOpenMenu"), "animatorOpenedCase",
+            () => new GameObject("animatorOpenedCase", typeof(RectTransform), typeof(Image), typeof(Animator), game.GetType("AnimationEventHandler")).GetComponent<Animator>());
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -215,6 +253,33 @@ public static class HostProgram
             Engine.PlaceUnder(rewardPanel, group.transform, text);
         }
         return prefab;
+    }
+
+    // The "no items" panel: its four ways to get an item (the trader, a battle, the shop, the time boxes), each a panel
+    // holding a button with its caption.
+    private static UnityEngine.Object NoItemsPanelPrefab()
+    {
+        Type type = game.GetType("PutItemPanelNoItems");
+        GameObject prefab = Engine.Prefab("prefabPutItemPanelNoItems", type);
+        Component noItems = prefab.GetComponent(type);
+        Transform[] panels = new Transform[4];
+        Button[] buttons = new Button[4];
+        Array texts = Array.CreateInstance(game.GetType("TextV2"), 4);
+        string[] names = { "seller", "battle", "openShop", "timeBoxes" };
+        for (int i = 0; i < 4; i++)
+        {
+            panels[i] = new GameObject(names[i], typeof(RectTransform)).transform;
+            panels[i].SetParent(prefab.transform, false);
+            buttons[i] = new GameObject("button", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            buttons[i].transform.SetParent(panels[i], false);
+            GameObject text = new GameObject("text", typeof(RectTransform), game.GetType("TextV2"));
+            text.transform.SetParent(buttons[i].transform, false);
+            texts.SetValue(text.GetComponent(game.GetType("TextV2")), i);
+        }
+        type.GetField("panels", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, panels);
+        type.GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, buttons);
+        type.GetField("textsInButtons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, texts);
+        return noItems;
     }
 
     private static void Register(string[] scene)
