@@ -128,6 +128,108 @@ public static class HostProgram
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
+        // The shop's open button greys out through its material group replacer while there is no pack to open.
+        Engine.Author(game.GetType("AssistantPackShopMenu"), "buttonOpen",
+            () => new GameObject("buttonOpen", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
+        // The map's quest panels are a prefab instance of a prefab holding the left and the right quests panel; the right
+        // one's offers button carries its offer timer.
+        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () =>
+        {
+            GameObject panels = Engine.Prefab("QuestPanels");
+            foreach (string side in new[] { "Left", "Right" })
+            {
+                GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
+                Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
+                FieldInfo panelType = questsPanel.GetType().GetField("panelType", BindingFlags.NonPublic | BindingFlags.Instance);
+                panelType.SetValue(questsPanel, Enum.Parse(panelType.FieldType, side));
+                // Its scroll view's content lays the buttons out in a column.
+                ScrollRect scroll = new GameObject("scrollRect", typeof(RectTransform)).AddComponent<ScrollRect>();
+                scroll.transform.SetParent(panel.transform, false);
+                scroll.content = new GameObject("content", typeof(RectTransform), typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+                scroll.content.SetParent(scroll.transform, false);
+                Engine.Place(questsPanel, "scrollRect", scroll);
+                panel.transform.SetParent(panels.transform, false);
+            }
+            return PrefabInstance("questPanelsInstance", panels);
+        });
+        Engine.AuthorCompanions(game.GetType("BaseQuestButton"), game.GetType("OfferTimer"));
+        // A quest button's head image moves to the position its icon needs (three: default, stamina, Dead Ahead; the art's
+        // offsets are not written, so all at the image's place).
+        Engine.Author(game.GetType("QuestButton"), "imageHead", () =>
+        {
+            GameObject head = new GameObject("imageHead", typeof(RectTransform), typeof(Image), game.GetType("PositionChanger"));
+            Component changer = head.GetComponent(game.GetType("PositionChanger"));
+            changer.GetType().GetField("positions", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(changer, new List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero });
+            return head.GetComponent<Image>();
+        });
+        // The time boxes menu: its speed-up video button, and each box panel's progress bar and reward panel, are prefab
+        // instances; a panel's stickers are hue-shifted.
+        Engine.Author(game.GetType("TimeBoxesMenu"), "buttonWatchVideoInstance",
+            () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
+        // A box panel's bottom shows one section at a time: the progress bar while the box opens, the claim button when it is ready.
+        Transform[] boxSections = null;
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "bottomSectionSelector", () =>
+        {
+            GameObject selector = new GameObject("bottomSectionSelector", typeof(RectTransform), game.GetType("SectionSelector"));
+            boxSections = new[] { new GameObject("opening", typeof(RectTransform)).transform, new GameObject("ready", typeof(RectTransform)).transform };
+            foreach (Transform section in boxSections) section.SetParent(selector.transform, false);
+            return selector.GetComponent(game.GetType("SectionSelector"));
+        });
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "progressBarInstance", () =>
+        {
+            Component bar = PrefabInstance("progressBarInstance", Engine.Prefab("ProgressBar", game.GetType("ProgressBar")));
+            bar.transform.SetParent(boxSections[0], false);
+            return bar;
+        });
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "buttonClaim", () =>
+        {
+            Button claim = new GameObject("buttonClaim", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            claim.transform.SetParent(boxSections[1], false);
+            return claim;
+        });
+        Engine.Author(game.GetType("TimeBoxesMenuPanel"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        foreach (string sticker in new[] { "imageStickerTop", "imageStickerBottom" })
+            Engine.Author(game.GetType("TimeBoxesMenuPanel"), sticker,
+                () => new GameObject(sticker, typeof(RectTransform), typeof(Image), game.GetType("HueShader")).GetComponent<Image>());
+        // The trader menu's sell button carries its caption; a trader panel's light is animated; a cost nameplate is a text.
+        Engine.Author(game.GetType("TraderMenu"), "buttonSell", () =>
+        {
+            Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            new GameObject("text", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(sell.transform, false);
+            return sell;
+        });
+        Engine.Author(game.GetType("SellerMenuPanel"), "imageLight",
+            () => new GameObject("imageLight", typeof(RectTransform), typeof(Image), typeof(Animator)).GetComponent<Image>());
+        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        // The sell menu's item panels sit in the content of its scroll view, whose viewport lays them out.
+        ScrollRect sellScroller = null;
+        Engine.Author(game.GetType("SellMenu"), "itemPanelsParent", () =>
+        {
+            sellScroller = new GameObject("scroller", typeof(RectTransform)).AddComponent<ScrollRect>();
+            sellScroller.viewport = new GameObject("viewport", typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(LayoutElement)).GetComponent<RectTransform>();
+            sellScroller.viewport.SetParent(sellScroller.transform, false);
+            VerticalLayoutGroup content = new GameObject("itemPanelsParent", typeof(RectTransform)).AddComponent<VerticalLayoutGroup>();
+            content.transform.SetParent(sellScroller.viewport, false);
+            sellScroller.content = (RectTransform)content.transform;
+            return content;
+        });
+        Engine.Author(game.GetType("SellMenu"), "scroller", () => sellScroller);
+        // An item panel's sell button shows the price: a coin icon and its text.
+        Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
+        {
+            Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            GameObject price = new GameObject("price", typeof(RectTransform));
+            price.transform.SetParent(sell.transform, false);
+            new GameObject("coin", typeof(RectTransform), typeof(Image)).transform.SetParent(price.transform, false);
+            new GameObject("text", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(price.transform, false);
+            return sell;
+        });
+        Engine.Author(game.GetType("SellMenu"), "prefabPutItemPanelNoItems", NoItemsPanelPrefab);
+        // The pack opening menu fades as a whole; its opened case is an animated image whose clip's end event it listens to.
+        Engine.AuthorCompanions(game.GetType("AssistantPackOpenMenu"), typeof(CanvasGroup));
+        Engine.Author(game.GetType("AssistantPackOpenMenu"), "animatorOpenedCase",
+            () => new GameObject("animatorOpenedCase", typeof(RectTransform), typeof(Image), typeof(Animator), game.GetType("AnimationEventHandler")).GetComponent<Animator>());
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -163,6 +265,33 @@ public static class HostProgram
             Engine.PlaceUnder(rewardPanel, group.transform, text);
         }
         return prefab;
+    }
+
+    // The "no items" panel: its four ways to get an item (the trader, a battle, the shop, the time boxes), each a panel
+    // holding a button with its caption.
+    private static UnityEngine.Object NoItemsPanelPrefab()
+    {
+        Type type = game.GetType("PutItemPanelNoItems");
+        GameObject prefab = Engine.Prefab("prefabPutItemPanelNoItems", type);
+        Component noItems = prefab.GetComponent(type);
+        Transform[] panels = new Transform[4];
+        Button[] buttons = new Button[4];
+        Array texts = Array.CreateInstance(game.GetType("TextV2"), 4);
+        string[] names = { "seller", "battle", "openShop", "timeBoxes" };
+        for (int i = 0; i < 4; i++)
+        {
+            panels[i] = new GameObject(names[i], typeof(RectTransform)).transform;
+            panels[i].SetParent(prefab.transform, false);
+            buttons[i] = new GameObject("button", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            buttons[i].transform.SetParent(panels[i], false);
+            GameObject text = new GameObject("text", typeof(RectTransform), game.GetType("TextV2"));
+            text.transform.SetParent(buttons[i].transform, false);
+            texts.SetValue(text.GetComponent(game.GetType("TextV2")), i);
+        }
+        type.GetField("panels", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, panels);
+        type.GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, buttons);
+        type.GetField("textsInButtons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, texts);
+        return noItems;
     }
 
     private static void Register(string[] scene)
