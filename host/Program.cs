@@ -116,6 +116,13 @@ public static class HostProgram
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
+        // The Zombiepedia's page flip animations are animated meshes: their prefabs carry the animator they step.
+        Engine.AuthorCompanions(game.GetType("ZombiepediaAnimation"), typeof(Animator));
+        // The profile menu's settings toggles are prefab instances of the settings toggle prefab: a toggle with its caption.
+        foreach (string toggle in new[] { "soundToggle", "musicToggle", "tipsToggle", "notificationsToggle" })
+            Engine.Author(game.GetType("ProfileMenu"), toggle, () => PrefabInstance(toggle, TogglePrefab()));
+        // The rename bar and the screen lock behind the keyboard wait hidden until the player edits the name.
+        Engine.SavedInactive(game.GetType("ProfileMenu"), "renameBar", "buttonScreenLock");
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -138,6 +145,13 @@ public static class HostProgram
         Component instance = new GameObject(name, typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
         Engine.Place(instance, "prefab", prefab);
         return instance;
+    }
+
+    private static GameObject TogglePrefab()
+    {
+        GameObject prefab = Engine.Prefab("SettingsToggle", typeof(Toggle));
+        Engine.Prefab("caption", game.GetType("TextV2")).transform.SetParent(prefab.transform, false);
+        return prefab;
     }
 
     private static GameObject RewardPanelPrefab()
@@ -267,6 +281,13 @@ public static class HostProgram
                 Engine.RunFrames(1);
                 Console.WriteLine("key " + w[1]);
                 break;
+            case "type":
+                {
+                    string text = string.Join(" ", w, 1, w.Length - 1);
+                    if (!Engine.TypeOnKeyboard(text)) throw new Exception("no keyboard on the screen");
+                    Console.WriteLine("typed " + text);
+                    break;
+                }
             case "show":
                 foreach (GameObject root in Engine.RootObjects()) Show(root, root.name);
                 Console.WriteLine("end");
@@ -278,7 +299,7 @@ public static class HostProgram
 
     private static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-    // The screen stand-in: every active object with a text, a button or a toggle, one a line, with its path.
+    // The screen stand-in: every active object with a text, a button, a toggle or a sound playing, one a line, with its path.
     private static void Show(GameObject go, string path)
     {
         if (!go.activeInHierarchy) return;
@@ -289,6 +310,9 @@ public static class HostProgram
         if (b != null && b.enabled) sb.Append(b.interactable ? " [button]" : " [button, disabled]");
         Toggle tg = go.GetComponent<Toggle>();
         if (tg != null && tg.enabled) sb.Append(tg.isOn ? " [toggle on]" : " [toggle off]");
+        // The speakers: what the player hears.
+        foreach (AudioSource a in go.GetComponents<AudioSource>())
+            if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
         if (sb.Length > 0) Console.WriteLine(path + sb);
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
     }

@@ -215,6 +215,19 @@ namespace UnityEngine
         /// <summary>The key pressed for one frame.</summary>
         public static void PressKey(KeyCode key) { Input.PressKey(key); }
 
+        /// <summary>The player types the text into the on-screen keyboard (a frame passes, as the code reads it while it is open),
+        /// then presses its Done key; false when no keyboard is open.</summary>
+        public static bool TypeOnKeyboard(string text)
+        {
+            TouchScreenKeyboard keyboard = TouchScreenKeyboard.visible;
+            if (keyboard == null) return false;
+            keyboard.text = text;
+            RunFrames(1);
+            keyboard.Submit();
+            RunFrames(1);
+            return true;
+        }
+
         // ---- frame loop ----
 
         private static void Frame()

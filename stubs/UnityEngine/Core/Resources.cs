@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources and UnityEngine.TextAsset (Unity engine): text assets read from the game's
-// Resources folder (UNITY_RESOURCES_DIR, default "Resources" next to the assemblies).
+// Resources folder (UNITY_RESOURCES_DIR, default "Resources" next to the assemblies); an audio clip is a text asset giving its length.
 using System;
 using System.IO;
 using System.Text;
@@ -45,7 +45,21 @@ namespace UnityEngine
             return null;
         }
 
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
+        public static T Load<T>(string path) where T : Object
+        {
+            if (typeof(T) == typeof(AudioClip)) return LoadClip(path) as T;
+            return Load(path) as T;
+        }
+
+        // A sound is the artists' data: here a text asset of the clip's name that gives its length in seconds.
+        private static AudioClip LoadClip(string path)
+        {
+            TextAsset data = Load(path) as TextAsset;
+            float length;
+            if (data == null || !float.TryParse(data.text.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out length))
+                return null;
+            return new AudioClip { name = Path.GetFileName(path), clipLength = length };
+        }
 
         public static void UnloadAsset(Object assetToUnload) { }
 
