@@ -123,6 +123,18 @@ public static class HostProgram
             Engine.Author(game.GetType("ProfileMenu"), toggle, () => PrefabInstance(toggle, TogglePrefab()));
         // The rename bar and the screen lock behind the keyboard wait hidden until the player edits the name.
         Engine.SavedInactive(game.GetType("ProfileMenu"), "renameBar", "buttonScreenLock");
+        // The language menu: its scroll view's viewport has a layout element (the menu sets its height); a language's panel
+        // prefab is an image with its button; the fade over the menu waits hidden until a language is chosen.
+        Engine.Author(game.GetType("LanguageSelectMenu"), "scroller", () =>
+        {
+            ScrollRect scroller = new GameObject("scroller", typeof(RectTransform)).AddComponent<ScrollRect>();
+            GameObject viewport = new GameObject("viewport", typeof(RectTransform), typeof(LayoutElement));
+            viewport.transform.SetParent(scroller.transform, false);
+            scroller.viewport = (RectTransform)viewport.transform;
+            return scroller;
+        });
+        Engine.AuthorCompanions(game.GetType("LanguageSelectPanel"), typeof(Image));
+        Engine.SavedInactive(game.GetType("LanguageSelectMenu"), "fadeFg");
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -317,9 +329,19 @@ public static class HostProgram
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
     }
 
-    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it.
+    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it;
+    // PATH#N: the Nth (from 1, in the order show lists them) of the objects that PATH names alike (a list's items).
     private static GameObject Find(string path)
     {
+        int hash = path.LastIndexOf('#');
+        int nth;
+        if (hash > 0 && int.TryParse(path.Substring(hash + 1), out nth))
+        {
+            List<GameObject> items = new List<GameObject>();
+            foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path.Substring(0, hash), items);
+            if (nth < 1 || nth > items.Count) throw new Exception("no active object " + path);
+            return items[nth - 1];
+        }
         List<GameObject> found = new List<GameObject>();
         foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path, found);
         if (found.Count == 1) return found[0];

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using Xunit;
+
+public class ProfileTests
+{
+    private static readonly Lazy<string> tutorialPlayed = new Lazy<string>(TutorialTests.PlayTutorial);
+
+    // A player on the map after the tutorial mission (its save played once, copied for each test).
+    public static string AfterTutorial()
+    {
+        string data = GameRun.NewDataDir();
+        foreach (string file in Directory.GetFiles(tutorialPlayed.Value))
+            if (Path.GetFileName(file) != "commands.txt" && Path.GetFileName(file) != "servers.log")
+                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        return data;
+    }
+
+    // The rank button opens the profile; the player edits the name on the on-screen keyboard: 16 letters are cut to 15,
+    // and the next start shows the new name.
+    [Fact]
+    public void ARenamedPlayerKeepsTheNameCutTo15LettersAfterARestart()
+    {
+        string data = AfterTutorial();
+        GameRun run = GameRun.Play(data, "wait 8", "click rankBtn", "wait 1", "click buttonEdit", "wait 1", "type ZombieHunter2000", "wait 1", "show", "quit");
+        Assert.Contains("ProfileMenu(Clone)/playerName text=\"ZombieHunter200\"", run.Output);
+
+        GameRun next = GameRun.Play(data, "wait 8", "click rankBtn", "wait 1", "show", "quit");
+        Assert.Contains("ProfileMenu(Clone)/playerName text=\"ZombieHunter200\"", next.Output);
+        Assert.DoesNotContain("[Exception]", run.Log + next.Log);
+    }
+
+    // The map plays its music; turning music off in the profile stops it.
+    [Fact]
+    public void TurningMusicOffStopsTheMapMusic()
+    {
+        GameRun run = GameRun.Play(AfterTutorial(), "wait 8", "show", "click rankBtn", "wait 1", "click musicToggle/SettingsToggle(Clone)", "wait 1", "show", "quit");
+        string[] shows = run.Output.Split("clicked MenuManager/CanvasHUD/rankBar/rankBtn");
+        Assert.Contains("musicAudioSource [playing Menu]", shows[0]);
+        Assert.Contains("musicToggle/SettingsToggle(Clone) [toggle off]", shows[1]);
+        Assert.DoesNotContain("[playing Menu]", shows[1]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The profile's language menu lists the languages; choosing French reloads the map in French.
+    [Fact]
+    public void ChoosingFrenchReloadsTheMapInFrench()
+    {
+        GameRun run = GameRun.Play(AfterTutorial(), "wait 8", "click rankBtn", "wait 1", "click languageButton", "wait 1", "show",
+            "click prefabPanel(Clone)/button#2", "wait 8", "click rankBtn", "wait 1", "show", "quit");
+        Assert.Contains("prefabPanel(Clone)/textLanguage text=\"Français\"", run.Output);
+        Assert.Contains("stageContent text=\"Région 1\"", run.Output);
+        Assert.Contains("soundToggle/SettingsToggle(Clone)/caption text=\"Son\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+}
