@@ -120,6 +120,25 @@ public static class HostProgram
         // The upgrade button of an upgradeable card greys out through its material replacer when the upgrade can't be done.
         Engine.Author(game.GetType("UnitUpgradeContent"), "buttonUpgrade", () =>
             new GameObject("buttonUpgrade", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
+        // The put item menu's list scrolls in a viewport whose layout element it sizes to the items.
+        Engine.Author(game.GetType("PutItemMenu"), "scroller", () =>
+        {
+            ScrollRect scroller = new GameObject("scroller", typeof(RectTransform), typeof(ScrollRect)).GetComponent<ScrollRect>();
+            GameObject viewport = new GameObject("viewport", typeof(RectTransform), typeof(LayoutElement));
+            viewport.transform.SetParent(scroller.transform, false);
+            scroller.viewport = (RectTransform)viewport.transform;
+            return scroller;
+        });
+        // A put item panel's sell button sits in its holder, which the panel hides when it only offers the item.
+        Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
+        {
+            GameObject holder = new GameObject("sellHolder", typeof(RectTransform));
+            GameObject button = new GameObject("buttonSell", typeof(RectTransform), typeof(Button));
+            button.transform.SetParent(holder.transform, false);
+            return button.GetComponent<Button>();
+        });
+        // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
+        Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
         // The game's texts are drawn with their outline effect (the unit card's params recolour it).
         Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.

@@ -42,11 +42,13 @@ namespace UnityEngine
                         // The scene data may put the made object under another object of the scene.
                         Transform under = owner != null && target == owner ? Engine.ParentFor(owner, f.Name) : null;
                         GameObject madeObject = made is Component ? ((Component)made).gameObject : made as GameObject;
-                        // A live object the designers made for the field sits in the component's tree, as one the filling makes.
-                        if (authored != null && madeObject != null && !madeObject.isAsset && madeObject.transformComponent.parent == null)
+                        // A live object the designers made for the field sits in the component's tree, as one the filling makes
+                        // (with the holder it sits in, if they made one).
+                        Transform top = madeObject != null ? Engine.RootOf(madeObject.transformComponent) : null;
+                        if (authored != null && madeObject != null && !madeObject.isAsset && top != Engine.RootOf(owner.transform))
                         {
                             madeObject.filledFor = f.Name;
-                            madeObject.transformComponent.SetParent(owner.transform, false);
+                            top.SetParent(owner.transform, false);
                         }
                         if (under != null && madeObject != null && madeObject.filledFor == f.Name) madeObject.transformComponent.SetParent(under, false);
                         // An asset or prefab a scene component holds comes with the scene's bundle: its inventory names what it lists.
