@@ -218,6 +218,9 @@ public static class HostProgram
         Engine.AuthorCompanions(game.GetType("AssistantPackOpenMenu"), typeof(CanvasGroup));
         Engine.Author(game.GetType("AssistantPackOpenMenu"), "animatorOpenedCase",
             () => new GameObject("animatorOpenedCase", typeof(RectTransform), typeof(Image), typeof(Animator), game.GetType("AnimationEventHandler")).GetComponent<Animator>());
+        // The "get more" menus (coins, stamina) show their content as a prefab instance.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
