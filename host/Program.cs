@@ -268,6 +268,9 @@ public static class HostProgram
         });
         Engine.AuthorCompanions(game.GetType("LanguageSelectPanel"), typeof(Image));
         Engine.SavedInactive(game.GetType("LanguageSelectMenu"), "fadeFg");
+        // The "get more" menus (coins, stamina) show their content as a prefab instance.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
