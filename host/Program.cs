@@ -91,6 +91,23 @@ public static class HostProgram
         }
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "buttonWatchVideoInstance",
             () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
+        // The map's quest panels: a prefab instance of the panels prefab, a left panel (video quests, rate game, ...) and a right
+        // one (time boxes, offers), each scrolling its quest buttons in a laid-out column.
+        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () => PrefabInstance("questPanelsInstance", QuestPanelsPrefab()));
+        // A quest button's and the quest menu's heads (the giver) take one of their designed places (PositionChanger).
+        Engine.Author(game.GetType("QuestButton"), "imageHead", () => PositionedImage("imageHead", 3));
+        Engine.Author(game.GetType("QuestUnitMenu"), "giver", () => PositionedImage("giver", 4));
+        // A quest button's balloon is a group (hidden until a quest is done) holding its text.
+        Engine.Author(game.GetType("BaseQuestButton"), "groupBalloon", () =>
+        {
+            GameObject group = new GameObject("groupBalloon", typeof(RectTransform), typeof(CanvasGroup));
+            new GameObject("textBalloon", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(group.transform, false);
+            return group.GetComponent<CanvasGroup>();
+        });
+        // The quest menu's reward panel and its watch video button are prefab instances.
+        Engine.Author(game.GetType("QuestUnitMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        Engine.Author(game.GetType("QuestUnitMenu"), "buttonWatchVideoInstance",
+            () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
         // The battle's animators play sprite animations: an animator's object carries the sprite renderer it animates and
         // the handler that its clips' events call.
         Engine.AuthorCompanions(typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
@@ -151,6 +168,39 @@ public static class HostProgram
             Engine.PlaceUnder(rewardPanel, group.transform, text);
         }
         return prefab;
+    }
+
+    private static GameObject QuestPanelsPrefab()
+    {
+        GameObject prefab = Engine.Prefab("QuestPanels");
+        foreach (string side in new[] { "Left", "Right" })
+        {
+            GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
+            panel.transform.SetParent(prefab.transform, false);
+            Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
+            Designed(questsPanel, "panelType", Enum.Parse(game.GetType("QuestsPanel+PanelType"), side));
+            GameObject scroll = Engine.Prefab("scrollRect", typeof(ScrollRect));
+            scroll.transform.SetParent(panel.transform, false);
+            GameObject content = Engine.Prefab("content", typeof(VerticalLayoutGroup));
+            content.transform.SetParent(scroll.transform, false);
+            scroll.GetComponent<ScrollRect>().content = (RectTransform)content.transform;
+            Engine.Place(questsPanel, "scrollRect", scroll.GetComponent<ScrollRect>());
+        }
+        return prefab;
+    }
+
+    // An image whose PositionChanger has that many designed places.
+    private static Image PositionedImage(string name, int places)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform), typeof(Image));
+        Designed(go.AddComponent(game.GetType("PositionChanger")), "positions", new List<Vector3>(new Vector3[places]));
+        return go.GetComponent<Image>();
+    }
+
+    // A value the designers set in a serialized field.
+    private static void Designed(Component component, string field, object value)
+    {
+        component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
     }
 
     private static void Register(string[] scene)

@@ -35,8 +35,9 @@ namespace DG.Tweening
 
         internal override bool HasDestroyedTarget()
         {
+            // A child already played through this pass no longer touches its target (the flying rewards destroy theirs on arrival).
             foreach (Item item in items)
-                if (item.tween != null && item.tween.HasDestroyedTarget()) return true;
+                if (item.tween != null && item.at + item.tween.delay + item.tween.TotalDuration > seqPosition && item.tween.HasDestroyedTarget()) return true;
             return false;
         }
 
