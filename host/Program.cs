@@ -357,6 +357,8 @@ public static class HostProgram
         type.GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, buttons);
         type.GetField("textsInButtons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, texts);
         return noItems;
+    }
+
     private static GameObject QuestPanelsPrefab()
     {
         GameObject prefab = Engine.Prefab("QuestPanels");
