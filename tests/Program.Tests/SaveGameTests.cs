@@ -95,7 +95,7 @@ public class SaveGameTests
     }
 
     // A player of a version before 1.1.0 (the old Cognito cache holds its user id) gets the update menu with a gift pack;
-    // claiming it adds the pack and keeps the old user id in the save.
+    // claiming it adds the pack and keeps the old user id in the save, and the next start gives nothing again.
     [Fact]
     public void PlayerFromBefore110GetsTheUpdateMenuAndItsPack()
     {
@@ -110,6 +110,11 @@ public class SaveGameTests
         Assert.Contains("\"Shop.UnopenedAssistantPacks\":\"shop_box1 1\"", run.Log);
         Assert.Contains("\"SyncManager.userId\":\"old-user-1\"", run.Log);
         Assert.DoesNotContain("GAME CRASHED", run.Output);
+
+        // Once: the next start neither shows the menu nor gives the pack again.
+        GameRun next = GameRun.Play(data, "wait 3", "show", "quit");
+        Assert.DoesNotContain("NewUpdateMenu", next.Output);
+        Assert.Contains("\"Shop.UnopenedAssistantPacks\":\"shop_box1 1\"", next.Log);
     }
 
     // Without a 14600.sav the game opens the older save names in turn, and its next save is written as 14600.sav.
