@@ -136,16 +136,48 @@ namespace Amazon.Runtime.Internal
 			get { return instance; }
 		}
 
+		private int backgroundWork;
+
 		public void ExecuteOnMainThread(Action action)
 		{
 			lock (mainThreadActions)
 			{
 				mainThreadActions.Enqueue(action);
+				Monitor.PulseAll(mainThreadActions);
 			}
+		}
+
+		// Runs the SDK's requests on a background thread; while any runs, a frame waits up to its own length for
+		// their answers (the service's time passes with the game's, as the web request stand-in does).
+		public void RunInBackground(Action work)
+		{
+			Interlocked.Increment(ref backgroundWork);
+			ThreadPool.QueueUserWorkItem(state =>
+			{
+				try
+				{
+					work();
+				}
+				finally
+				{
+					Interlocked.Decrement(ref backgroundWork);
+					lock (mainThreadActions)
+					{
+						Monitor.PulseAll(mainThreadActions);
+					}
+				}
+			});
 		}
 
 		internal void RunMainThreadActions()
 		{
+			lock (mainThreadActions)
+			{
+				if (mainThreadActions.Count == 0 && Volatile.Read(ref backgroundWork) > 0)
+				{
+					Monitor.Wait(mainThreadActions, TimeSpan.FromSeconds(UnityEngine.Engine.FrameTime));
+				}
+			}
 			while (true)
 			{
 				Action action;

@@ -137,7 +137,7 @@ namespace Amazon.CognitoIdentity
 		// and answers on the main thread: Response is the id, or Exception says why there is none.
 		public void GetIdentityIdAsync(Action<IdentityIdResult> callback)
 		{
-			ThreadPool.QueueUserWorkItem(state =>
+			UnityRequestQueue.Instance.RunInBackground(() =>
 			{
 				var result = new IdentityIdResult();
 				try

@@ -104,7 +104,7 @@ namespace Amazon.CognitoSync.SyncManager
 		// records, then pushes the local changes. Success and failure are raised on the main thread.
 		public void SynchronizeAsync()
 		{
-			ThreadPool.QueueUserWorkItem(state => Run(() => Pull(0)));
+			UnityRequestQueue.Instance.RunInBackground(() => Run(() => Pull(0)));
 		}
 
 		private void Pull(int retries)
@@ -137,7 +137,7 @@ namespace Amazon.CognitoSync.SyncManager
 			{
 				OnMainThread(() =>
 				{
-					delayedSyncConflictCallback(this, conflicts, continueSync => ThreadPool.QueueUserWorkItem(state => Run(() =>
+					delayedSyncConflictCallback(this, conflicts, continueSync => UnityRequestQueue.Instance.RunInBackground(() => Run(() =>
 					{
 						if (!continueSync)
 						{
