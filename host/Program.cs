@@ -139,6 +139,9 @@ public static class HostProgram
         });
         // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
         Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
+        // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // The game's texts are drawn with their outline effect (the unit card's params recolour it).
         Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.

@@ -1,0 +1,87 @@
+using System.IO;
+using Xunit;
+
+// The team, the unit cards and the bus garage, opened from the map's bottom buttons by a player just past the tutorial
+// (60 coins, a cap in the inventory, rank 1, the bus at level 1).
+public class GarageTests : IClassFixture<GarageTests.AfterTutorial>
+{
+    public sealed class AfterTutorial
+    {
+        public readonly string Data = TutorialTests.PlayTutorial();
+    }
+
+    private readonly AfterTutorial start;
+
+    public GarageTests(AfterTutorial start) { this.start = start; }
+
+    private string NewPlayer()
+    {
+        string data = GameRun.NewDataDir();
+        foreach (string file in Directory.GetFiles(start.Data))
+            if (Path.GetFileName(file) != "commands.txt") File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        return data;
+    }
+
+    // The team menu lists the battle deck (the naked man, the barrel) and the collection (the jailer, only in a bundle);
+    // a deck fighter's card shows his stats and the cost of his next level.
+    [Fact]
+    public void TheTeamShowsTheDeckAndTheCollectionAndAFightersCard()
+    {
+        GameRun run = GameRun.Play(NewPlayer(), "wait 6", "click teamButton", "wait 2", "show",
+            "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button", "wait 2", "show", "click CardMenu(Clone)/buttonClose", "wait 1",
+            "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2", "show", "quit");
+        Assert.Contains("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/textCost text=\"8\"", run.Output);
+        Assert.Contains("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/textCost text=\"10\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/caption text=\"Jailer\"", run.Output);
+        Assert.Contains("currentContent/textExclusiveUnit text=\"Exclusive fighter\"", run.Output);
+        Assert.Contains("currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"60\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/upgradeCost text=\"50\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The cap goes into the fighter's health slot through the put item menu (reserved: the team's item count drops to 0);
+    // with one item of three the upgrade is refused with its warning and no coins are taken.
+    [Fact]
+    public void AFighterUpgradeWithoutAllThreeItemsIsRefused()
+    {
+        GameRun run = GameRun.Play(NewPlayer(), "wait 6", "click teamButton", "wait 2", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            "click CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/buttonEmpty#1", "wait 0.1", "show",
+            "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button", "wait 1",
+            "click CardMenu(Clone)/currentContent/buttonUpgrade", "wait 0.5", "show", "click CardMenu(Clone)/buttonClose", "wait 1", "show", "quit");
+        Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Cap\"", run.Output);
+        Assert.Contains("WarningMessageManager/message/message text=\"You need items for this upgrade\"", run.Output);
+        Assert.Contains("TeamMenu(Clone)/itemsCountText text=\"0\"", run.Output);
+        Assert.DoesNotContain("coinsBar/counter text=\"10\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The barrel's next level costs 100 coins: with 60 its upgrade opens the coins menu (where to get coins) instead.
+    [Fact]
+    public void ABattleItemUpgradeWithoutEnoughCoinsOpensTheCoinsMenu()
+    {
+        GameRun run = GameRun.Play(NewPlayer(), "wait 6", "click teamButton", "wait 2", "click groupButtons/prefabUnitButton(Clone)/button#2", "wait 2",
+            "click CardMenu(Clone)/currentContent/buttonUpgrade", "wait 1", "show", "quit");
+        Assert.Contains("CardMenu(Clone)/currentContent/upgradeCost text=\"100\"", run.Output);
+        Assert.Contains("CurrenciesMenu(Clone)/linksMenuContentInstance/LinksMenuContent(Clone)/caption text=\"Coins\"", run.Output);
+        Assert.Contains("coinsBar/counter text=\"60\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The garage shows the bus's stats and the next level's gains; before rank 2 its upgrade is refused; the paint slot
+    // offers the paints the player has (the yellow one) through the put item menu.
+    [Fact]
+    public void TheBusGarageRefusesAnUpgradeBeforeRankTwoAndOffersThePaints()
+    {
+        GameRun run = GameRun.Play(NewPlayer(), "wait 6", "click busUpgradeButton", "wait 2", "show",
+            "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 0.5", "show",
+            "click slotBtnNoEmptyState(Clone)/buttonWithItem#1", "wait 0.5", "show",
+            "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button", "wait 1", "show", "quit");
+        Assert.Contains("unitParamPanelPrefab(Clone)/caption text=\"Durability\"", run.Output);
+        Assert.Contains("unitParamPanelPrefab(Clone)/currentValue text=\"1000\"", run.Output);
+        Assert.Contains("unitParamPanelPrefab(Clone)/nextValue text=\"+250\"", run.Output);
+        Assert.Contains("BusUpgradeMenu(Clone)/upgradeText text=\"Reach rank 2 to upgrade the bus\"", run.Output);
+        Assert.Contains("WarningMessageManager/message/message text=\"Reach rank 2 first\"", run.Output);
+        Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Yellow paint\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+}
