@@ -115,8 +115,11 @@ public static class HostProgram
         // The unit card's hire cost in battle is a prefab instance of the cost prefab.
         Engine.Author(game.GetType("UnitUpgradeContent"), "prefabInstanceCostMana",
             () => PrefabInstance("prefabInstanceCostMana", Engine.Prefab("CostMana", game.GetType("CostMana"))));
-        // A cost nameplate is the text that shows the cost.
-        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        // A cost nameplate is the text that shows the cost (its own, not a text another field names).
+        foreach (string[] nameplate in new[] { new[] { "UnitUpgradeContent", "upgradeCost" }, new[] { "UnitUpgradeContent", "hireButton" },
+            new[] { "BusUpgradeMenu", "buttonUpgradeCost" } })
+            Engine.Author(game.GetType(nameplate[0]), nameplate[1],
+                () => new GameObject(nameplate[1], typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
         // The upgrade button of an upgradeable card greys out through its material replacer when the upgrade can't be done.
         Engine.Author(game.GetType("UnitUpgradeContent"), "buttonUpgrade", () =>
             new GameObject("buttonUpgrade", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
