@@ -132,8 +132,11 @@ public static class HostProgram
         // The unit card's hire cost in battle is a prefab instance of the cost prefab.
         Engine.Author(game.GetType("UnitUpgradeContent"), "prefabInstanceCostMana",
             () => PrefabInstance("prefabInstanceCostMana", Engine.Prefab("CostMana", game.GetType("CostMana"))));
-        // A cost nameplate is the text that shows the cost.
-        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        // A cost nameplate is the text that shows the cost (its own, not a text another field names).
+        foreach (string[] nameplate in new[] { new[] { "UnitUpgradeContent", "upgradeCost" }, new[] { "UnitUpgradeContent", "hireButton" },
+            new[] { "BusUpgradeMenu", "buttonUpgradeCost" } })
+            Engine.Author(game.GetType(nameplate[0]), nameplate[1],
+                () => new GameObject(nameplate[1], typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
         // The upgrade button of an upgradeable card greys out through its material replacer when the upgrade can't be done.
         Engine.Author(game.GetType("UnitUpgradeContent"), "buttonUpgrade", () =>
             new GameObject("buttonUpgrade", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
@@ -156,6 +159,9 @@ public static class HostProgram
         });
         // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
         Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
+        // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // The game's texts are drawn with their outline effect (the unit card's params recolour it).
         Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
