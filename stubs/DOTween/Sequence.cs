@@ -35,8 +35,9 @@ namespace DG.Tweening
 
         internal override bool HasDestroyedTarget()
         {
+            // A child that has played to its end is not touched again going forward (a flying coin destroys its object when it lands).
             foreach (Item item in items)
-                if (item.tween != null && item.tween.HasDestroyedTarget()) return true;
+                if (item.tween != null && !item.tween.isComplete && item.tween.HasDestroyedTarget()) return true;
             return false;
         }
 
