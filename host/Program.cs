@@ -77,6 +77,12 @@ public static class HostProgram
             () => PrefabInstance("rewardPanelInstanceFirstThreeStars", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstVictory",
             () => PrefabInstance("rewardPanelInstanceFirstVictory", RewardPanelPrefab()));
+        // The weekly event's menus hold their reward panel itself, one made from the reward panel prefab in the editor.
+        Engine.Author(game.GetType("LeaderBoardMenu"), "rewardPanel", () => RewardPanel());
+        Engine.Author(game.GetType("WeeklyEventRewardMenu"), "rewardPanel", () => RewardPanel());
+        // Its paid start's cost nameplate is a text that shows the cost.
+        Engine.Author(game.GetType("LeaderBoardMenu"), "badgesCost",
+            () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
         // The mission menus' mission complexity text and the victory's video bonus button are prefab instances too.
         foreach (string menu in new[] { "EnterTheBattleMenu", "VictoryMenu", "DefeatMenu", "PauseMenu" })
             Engine.Author(game.GetType(menu), "missionComplexityText",
@@ -138,6 +144,20 @@ public static class HostProgram
         Component instance = new GameObject(name, typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
         Engine.Place(instance, "prefab", prefab);
         return instance;
+    }
+
+    // A reward panel made in a menu from the reward panel prefab: the same row of counters.
+    private static Component RewardPanel()
+    {
+        Component rewardPanel = new GameObject("rewardPanel", typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter))
+            .AddComponent(game.GetType("RewardPanel"));
+        foreach (string text in new[] { "textCoins", "textExp", "textStamina", "textBuffs", "textBuffET", "textBuffIG", "textPacks", "textItems", "textBadges" })
+        {
+            GameObject group = new GameObject(text.Substring(4).ToLowerInvariant(), typeof(RectTransform), typeof(CanvasGroup), typeof(HorizontalLayoutGroup));
+            group.transform.SetParent(rewardPanel.transform, false);
+            Engine.PlaceUnder(rewardPanel, group.transform, text);
+        }
+        return rewardPanel;
     }
 
     private static GameObject RewardPanelPrefab()

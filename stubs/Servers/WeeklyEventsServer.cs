@@ -1,20 +1,30 @@
-// Stand-in for the weekly events leaderboard server (weeklyevents.example/.../top): commands me, start, post, top; players and kills kept in memory.
+// Stand-in for the weekly events leaderboard server (weeklyevents.example/.../top): commands me, start, post, top; players and kills kept
+// on this machine, in the file the setting GAME_WEEKLY_EVENTS_FILE names (else game-weekly-events.json in the temp folder).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 public static class WeeklyEventsServer
 {
     private class Player
     {
-        public string Id;
-        public string Nick = "";
-        public int Attempt;
-        public int Best;
-        public int Total;
-        public int[] Deck = new int[0];
+        public string Id { get; set; }
+        public string Nick { get; set; } = "";
+        public int Attempt { get; set; }
+        public int Best { get; set; }
+        public int Total { get; set; }
+        public int[] Deck { get; set; } = new int[0];
+    }
+
+    // What the file keeps: the players and the kills of all of them.
+    private class Stored
+    {
+        public List<Player> Players { get; set; } = new List<Player>();
+        public ulong GlobalKills { get; set; }
     }
 
     private const int TopSize = 200;
@@ -22,9 +32,18 @@ public static class WeeklyEventsServer
     private static readonly Dictionary<string, Player> Players = new Dictionary<string, Player>();
     private static readonly Dictionary<string, string> Tokens = new Dictionary<string, string>();
     private static ulong globalKills;
+    private static string file;
 
     public static void Start(int port)
     {
+        file = ServersProgram.Setting("GAME_WEEKLY_EVENTS_FILE", Path.Combine(Path.GetTempPath(), "game-weekly-events.json"));
+        if (File.Exists(file))
+        {
+            Stored stored = JsonSerializer.Deserialize<Stored>(File.ReadAllText(file));
+            foreach (Player p in stored.Players)
+                Players[p.Id] = p;
+            globalKills = stored.GlobalKills;
+        }
         Http.Serve("weeklyevents", port, (request, body) =>
         {
             lock (Lock)
@@ -53,6 +72,7 @@ public static class WeeklyEventsServer
                 if (((int?)data?["seq"] ?? 0) != player.Attempt)
                     return Message(400, "attempt out of sequence");
                 player.Attempt++;
+                Save();
                 string token = Guid.NewGuid().ToString("N");
                 Tokens[token] = id;
                 return Reply(new JsonObject { ["token"] = token });
@@ -71,6 +91,7 @@ public static class WeeklyEventsServer
                 player.Best = Math.Max(player.Best, score);
                 player.Total += score;
                 globalKills += (ulong)score;
+                Save();
                 JsonObject posted = Top(player);
                 posted["me"] = Me(player);
                 return Reply(posted);
@@ -95,6 +116,11 @@ public static class WeeklyEventsServer
     private static JsonObject Me(Player player)
     {
         return new JsonObject { ["attempt"] = player.Attempt, ["best"] = player.Best, ["total"] = player.Total };
+    }
+
+    private static void Save()
+    {
+        File.WriteAllText(file, JsonSerializer.Serialize(new Stored { Players = Players.Values.ToList(), GlobalKills = globalKills }));
     }
 
     private static HttpReply Reply(JsonObject json)

@@ -1,4 +1,6 @@
-// Stand-in base for the platform player-account services (Game Center, Google Play Games sign-in): the services are not rebuilt, so the player is never signed in: a sign-in attempt fails as offline and no identity signature is given.
+// Stand-in base for the platform player-account services (Game Center, Google Play Games sign-in): the services are not rebuilt. The silent sign-in
+// finds nobody; the sign-in the player asks for (its UI) signs in this machine's account (the setting GAME_PLAYER_ACCOUNT, else "Player"), which then
+// gets an identity signature (no key: the weekly events server stand-in doesn't check it).
 using System;
 using UnityEngine;
 
@@ -7,6 +9,7 @@ namespace Leaderboards
     internal abstract class OfflineLeaderboard : ILeaderboard, IGameCenter
     {
         private readonly Action<Action> invokeOnMainThread;
+        private string account;
 
         public event IGameCenter.IdentityVerificationSignatureGeneratedCallbackIos IdentityVerificationSignatureGeneratedIos = delegate { };
 
@@ -18,7 +21,7 @@ namespace Leaderboards
 
         public override bool IsAuthenticated
         {
-            get { return false; }
+            get { return account != null; }
         }
 
         public bool HasLoginView
@@ -28,17 +31,17 @@ namespace Leaderboards
 
         public string LocalPlayerId
         {
-            get { return string.Empty; }
+            get { return account ?? string.Empty; }
         }
 
         public string LocalPlayerDisplayName
         {
-            get { return string.Empty; }
+            get { return account ?? string.Empty; }
         }
 
         public string LocalPlayerAlias
         {
-            get { return string.Empty; }
+            get { return account ?? string.Empty; }
         }
 
         public override void Dispose()
@@ -47,8 +50,16 @@ namespace Leaderboards
 
         public override void AuthenticateWithUI(Action onCompleted)
         {
-            Debug.Log(GetType().Name + ".AuthenticateWithUI: sign-in service not reachable (offline), not signed in");
-            invokeOnMainThread(onCompleted);
+            invokeOnMainThread(() =>
+            {
+                if (account == null)
+                {
+                    account = Environment.GetEnvironmentVariable("GAME_PLAYER_ACCOUNT") ?? "Player";
+                    Debug.Log(GetType().Name + ".AuthenticateWithUI: signed in as " + account);
+                    RaiseAuthenticationChanged();
+                }
+                onCompleted();
+            });
         }
 
         public override void AuthenticateWithoutUI()
@@ -62,7 +73,7 @@ namespace Leaderboards
 
         public void GenerateIdentityVerificationSignature()
         {
-            invokeOnMainThread(() => IdentityVerificationSignatureGeneratedIos(false, null, null, null, 0));
+            invokeOnMainThread(() => IdentityVerificationSignatureGeneratedIos(account != null, null, null, null, 0));
         }
 
         protected void InvokeOnMainThread(Action action)
