@@ -1,4 +1,4 @@
-// Stand-in base for the platform player-account services (Game Center, Google Play Games sign-in): the services are not rebuilt, so the player is not signed in: a sign-in attempt fails as offline and no identity signature is given; only the setting GAME_SIGNED_IN_PLAYER (a test player's id) makes a sign-in succeed as that player.
+// Stand-in base for the platform player-account services (Game Center, Google Play Games sign-in): the services are not rebuilt, so the player is not signed in: a sign-in attempt fails as offline and no identity signature is given; only the setting GAME_SIGNED_IN_PLAYER (a test player's id) makes a sign-in succeed as that player, who then gets an identity signature (no key: the weekly events server stand-in does not check it).
 using System;
 using UnityEngine;
 
@@ -90,7 +90,7 @@ namespace Leaderboards
 
         public void GenerateIdentityVerificationSignature()
         {
-            invokeOnMainThread(() => IdentityVerificationSignatureGeneratedIos(false, null, null, null, 0));
+            invokeOnMainThread(() => IdentityVerificationSignatureGeneratedIos(isSignedIn, null, null, null, 0));
         }
 
         protected void InvokeOnMainThread(Action action)
