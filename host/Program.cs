@@ -135,6 +135,17 @@ public static class HostProgram
         });
         Engine.AuthorCompanions(game.GetType("LanguageSelectPanel"), typeof(Image));
         Engine.SavedInactive(game.GetType("LanguageSelectMenu"), "fadeFg");
+        // The Zombiepedia's page prefabs: a page of each kind is a layout of slots, each giving its element (statistics, page number,
+        // name, description, kills, the unit's parameters, the last page's text) when the page is made.
+        Type zombiepediaPage = game.GetType("ZombiepediaPage");
+        Engine.Author(zombiepediaPage, "firstPagePrefab", () => ZombiepediaPagePrefab("firstPage", "ZP_statistics"));
+        Engine.Author(zombiepediaPage, "unitPagePrefab", () => ZombiepediaPagePrefab("unitPage", "ZP_pageNumber", "ZP_name", "ZP_description", "ZP_kills", "ZP_unitParams"));
+        Engine.Author(zombiepediaPage, "bossPagePrefab", () => ZombiepediaPagePrefab("bossPage", "ZP_pageNumber", "ZP_name", "ZP_description", "ZP_kills", "ZP_unitParams"));
+        Engine.Author(zombiepediaPage, "unknownPagePrefab", () => ZombiepediaPagePrefab("unknownPage", "ZP_pageNumber", "ZP_name"));
+        Engine.Author(zombiepediaPage, "lastPagePrefab", () => ZombiepediaPagePrefab("lastPage", "ZP_lastPageText"));
+        // The unit parameter panel's texts are outlined (the panel colours the outline with the text).
+        foreach (string text in new[] { "caption", "currentValue", "nextValue" })
+            Engine.Author(game.GetType("UnitParamPanel"), text, () => new GameObject(text, typeof(RectTransform), game.GetType("TextV2"), game.GetType("OutlineV2")).GetComponent(game.GetType("TextV2")));
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -157,6 +168,18 @@ public static class HostProgram
         Component instance = new GameObject(name, typeof(RectTransform)).AddComponent(game.GetType("PrefabInstance"));
         Engine.Place(instance, "prefab", prefab);
         return instance;
+    }
+
+    private static Component ZombiepediaPagePrefab(string name, params string[] elements)
+    {
+        GameObject page = Engine.Prefab(name, game.GetType("ZombiepediaPageContent"));
+        foreach (string element in elements)
+        {
+            GameObject slot = Engine.Prefab(element.Substring(3), game.GetType("ZombiepediaSlot"));
+            slot.transform.SetParent(page.transform, false);
+            Engine.Place(slot.GetComponent(game.GetType("ZombiepediaSlot")), "elementPrefab", Engine.Prefab(element, game.GetType(element)).GetComponent(game.GetType(element)));
+        }
+        return page.GetComponent(game.GetType("ZombiepediaPageContent"));
     }
 
     private static GameObject TogglePrefab()
@@ -326,7 +349,21 @@ public static class HostProgram
         foreach (AudioSource a in go.GetComponents<AudioSource>())
             if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
         if (sb.Length > 0) Console.WriteLine(path + sb);
+        // A graphic drawing a camera's picture: the texts in the picture.
+        foreach (Graphic g in go.GetComponents<Graphic>())
+        {
+            GameObject picture = g.enabled ? Engine.PictureOf(g.mainTexture) : null;
+            if (picture != null) ShowPicture(picture, path + "/[" + picture.name + "]");
+        }
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
+    }
+
+    private static void ShowPicture(GameObject go, string path)
+    {
+        if (!go.activeSelf) return;
+        foreach (Text t in go.GetComponents<Text>())
+            if (t.enabled && t.text.Length > 0) Console.WriteLine(path + " text=\"" + t.text.Replace("\n", "\\n") + "\"");
+        foreach (Transform child in go.transform) ShowPicture(child.gameObject, path + "/" + child.name);
     }
 
     // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it;

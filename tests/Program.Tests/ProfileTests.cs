@@ -22,10 +22,10 @@ public class ProfileTests
     public void ARenamedPlayerKeepsTheNameCutTo15LettersAfterARestart()
     {
         string data = AfterTutorial();
-        GameRun run = GameRun.Play(data, "wait 8", "click rankBtn", "wait 1", "click buttonEdit", "wait 1", "type ZombieHunter2000", "wait 1", "show", "quit");
+        GameRun run = GameRun.Play(data, "wait 10", "click rankBtn", "wait 1", "click buttonEdit", "wait 1", "type ZombieHunter2000", "wait 1", "show", "quit");
         Assert.Contains("ProfileMenu(Clone)/playerName text=\"ZombieHunter200\"", run.Output);
 
-        GameRun next = GameRun.Play(data, "wait 8", "click rankBtn", "wait 1", "show", "quit");
+        GameRun next = GameRun.Play(data, "wait 10", "click rankBtn", "wait 1", "show", "quit");
         Assert.Contains("ProfileMenu(Clone)/playerName text=\"ZombieHunter200\"", next.Output);
         Assert.DoesNotContain("[Exception]", run.Log + next.Log);
     }
@@ -34,7 +34,7 @@ public class ProfileTests
     [Fact]
     public void TurningMusicOffStopsTheMapMusic()
     {
-        GameRun run = GameRun.Play(AfterTutorial(), "wait 8", "show", "click rankBtn", "wait 1", "click musicToggle/SettingsToggle(Clone)", "wait 1", "show", "quit");
+        GameRun run = GameRun.Play(AfterTutorial(), "wait 10", "show", "click rankBtn", "wait 1", "click musicToggle/SettingsToggle(Clone)", "wait 1", "show", "quit");
         string[] shows = run.Output.Split("clicked MenuManager/CanvasHUD/rankBar/rankBtn");
         Assert.Contains("musicAudioSource [playing Menu]", shows[0]);
         Assert.Contains("musicToggle/SettingsToggle(Clone) [toggle off]", shows[1]);
@@ -46,8 +46,8 @@ public class ProfileTests
     [Fact]
     public void ChoosingFrenchReloadsTheMapInFrench()
     {
-        GameRun run = GameRun.Play(AfterTutorial(), "wait 8", "click rankBtn", "wait 1", "click languageButton", "wait 1", "show",
-            "click prefabPanel(Clone)/button#2", "wait 8", "click rankBtn", "wait 1", "show", "quit");
+        GameRun run = GameRun.Play(AfterTutorial(), "wait 10", "click rankBtn", "wait 1", "click languageButton", "wait 1", "show",
+            "click prefabPanel(Clone)/button#2", "wait 10", "click rankBtn", "wait 1", "show", "quit");
         Assert.Contains("prefabPanel(Clone)/textLanguage text=\"Français\"", run.Output);
         Assert.Contains("stageContent text=\"Région 1\"", run.Output);
         Assert.Contains("soundToggle/SettingsToggle(Clone)/caption text=\"Son\"", run.Output);

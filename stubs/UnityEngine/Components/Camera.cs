@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Camera and CameraClearFlags (Unity engine): an orthographic camera mapping screen, viewport and world.
+// Stand-in for UnityEngine.Camera and CameraClearFlags (Unity engine): an orthographic camera mapping screen, viewport and world;
+// one rendering into a texture leaves a copy of what it sees in the texture.
 namespace UnityEngine
 {
 	public class Camera : Behaviour
@@ -56,8 +57,13 @@ namespace UnityEngine
 			return new Vector3(pixelWidth == 0 ? 0f : s.x / pixelWidth, pixelHeight == 0 ? 0f : s.y / pixelHeight, s.z);
 		}
 
-		// Renders into targetTexture once; nothing is drawn here.
-		public void Render() { }
+		// Renders into targetTexture once. Nothing is drawn here: the texture keeps a copy of what the camera sees, the objects
+		// of its rig (its parent's other children; in Unity the layers of its culling mask), as they are now.
+		public void Render()
+		{
+			if (targetTexture == null || transform.parent == null) return;
+			targetTexture.picture = Cloner.Picture(targetTexture.name, transform.parent, transform);
+		}
 
 		public Vector3 ViewportToWorldPoint(Vector3 position)
 		{

@@ -78,7 +78,10 @@ namespace UnityEngine
 			textureHeight = height;
 		}
 
-		public void DiscardContents() { }
+		// What the last render left in the texture: a copy of the objects the camera saw (Engine.PictureOf).
+		internal GameObject picture;
+
+		public void DiscardContents() { picture = null; }
 	}
 
 	public enum FilterMode

@@ -43,6 +43,35 @@ namespace UnityEngine
             finally { Engine.EndBatch(); }
         }
 
+        // A picture of the active objects under a parent (but one): copies made as assets, never woken, a copy's references
+        // inside the copied trees pointing at the copies.
+        internal static GameObject Picture(string name, Transform parent, Transform except)
+        {
+            Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            Engine.BeginBatch();
+            try
+            {
+                GameObject picture;
+                using (Engine.AssetScope())
+                {
+                    picture = new GameObject(name, typeof(RectTransform));
+                    foreach (Transform child in parent.children)
+                    {
+                        if (child == except || !child.gameObject.activeInHierarchy) continue;
+                        GameObject copy = CloneTree(child.gameObject, map);
+                        copy.transformComponent.parentTransform = picture.transformComponent;
+                        picture.transformComponent.children.Add(copy.transformComponent);
+                        copy.isAsset = false;
+                    }
+                }
+                foreach (KeyValuePair<object, object> pair in new List<KeyValuePair<object, object>>(map))
+                    if (pair.Key is Component && !(pair.Key is Transform))
+                        CopyFields(pair.Key, pair.Value, ((Component)pair.Key).GetType(), map, 0);
+                return picture;
+            }
+            finally { Engine.EndBatch(); }
+        }
+
         private static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
         {
             bool rect = source.transformComponent is RectTransform;

@@ -228,6 +228,13 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>What a camera's last render left in the texture (a copy of the objects it saw, never woken), or null.</summary>
+        public static GameObject PictureOf(Texture texture)
+        {
+            RenderTexture rt = texture as RenderTexture;
+            return rt == null ? null : rt.picture;
+        }
+
         // ---- frame loop ----
 
         private static void Frame()
