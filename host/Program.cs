@@ -347,6 +347,8 @@ public static class HostProgram
             Engine.PlaceUnder(rewardPanel, group.transform, text);
         }
         return rewardPanel;
+    }
+
     private static Component ZombiepediaPagePrefab(string name, params string[] elements)
     {
         GameObject page = Engine.Prefab(name, game.GetType("ZombiepediaPageContent"));
