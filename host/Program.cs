@@ -73,10 +73,20 @@ public static class HostProgram
         Engine.Author(game.GetType("NewUpdateMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("EnterTheTileMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        Engine.Author(game.GetType("RankGainedMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstThreeStars",
             () => PrefabInstance("rewardPanelInstanceFirstThreeStars", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstVictory",
             () => PrefabInstance("rewardPanelInstanceFirstVictory", RewardPanelPrefab()));
+        // The rank gained menu's OK button moves between two places (a position changer on it; its places are the map bundle's data).
+        Engine.Author(game.GetType("RankGainedMenu"), "buttonOk",
+            () => new GameObject("buttonOk", typeof(RectTransform), typeof(Button), game.GetType("PositionChanger")).GetComponent<Button>());
+        // A location card of the set select menu: its claim button (a green button) and its reward panel are prefab instances.
+        Engine.Author(game.GetType("SetSelectCard"), "claimButton", () => PrefabInstance("claimButton", Engine.Prefab("GreenButton", game.GetType("GreenButton"))));
+        Engine.Author(game.GetType("SetSelectCard"), "rewardPanel", () => PrefabInstance("rewardPanel", RewardPanelPrefab()));
+        // The links menus (fuel, currencies) show their content, a prefab with the caption, the guy and the panels, through a prefab instance.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // The mission menus' mission complexity text and the victory's video bonus button are prefab instances too.
         foreach (string menu in new[] { "EnterTheBattleMenu", "VictoryMenu", "DefeatMenu", "PauseMenu" })
             Engine.Author(game.GetType(menu), "missionComplexityText",
@@ -98,6 +108,8 @@ public static class HostProgram
         Engine.AuthorCompanions(game.GetType("FxBalloon"), typeof(CanvasGroup));
         // A map tile's cost icon fades out as a whole when the tile is opened: its prefab carries a canvas group.
         Engine.AuthorCompanions(game.GetType("CellCostIcon"), typeof(CanvasGroup));
+        // The HUD's rank bar carries the experience bar: the rank with the experience gained towards the next one.
+        Engine.AuthorCompanions(game.GetType("PlayerRank"), game.GetType("ExperienceBar"));
         // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.
         Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));

@@ -33,10 +33,11 @@ namespace DG.Tweening
             }
         }
 
+        // Only a child still to play touches its target: one that has completed may have lost it (its callback destroyed it).
         internal override bool HasDestroyedTarget()
         {
             foreach (Item item in items)
-                if (item.tween != null && item.tween.HasDestroyedTarget()) return true;
+                if (item.tween != null && !item.tween.isComplete && item.tween.HasDestroyedTarget()) return true;
             return false;
         }
 

@@ -106,6 +106,9 @@ namespace UnityEngine
                 // A blank made in this batch gets its own fields filled before the inventory goes into them.
                 Component made = target as Component;
                 if (made != null && made.needsFill) { made.needsFill = false; Filler.Fill(made); }
+                // A component whose object carries the field on another of its components: the field is that one's.
+                if (target is Component && !Array.Exists(SerializedData.Authored(target.GetType()), f => f.Name == path[i]))
+                    target = ((Component)target).gameObject;
                 // A prefab (GameObject) owner: the field is its component's that has one of that name.
                 if (target is GameObject)
                     target = Array.Find(((GameObject)target).GetComponents<Component>(),
