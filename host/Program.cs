@@ -46,6 +46,10 @@ public static class HostProgram
         // The bus prefab: its body's collider, behaviour and the spawner of its fighters; the driver stays in the bus until a tutorial step shows him.
         Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"), game.GetType("HumanSpawner"));
         Engine.SavedInactive(game.GetType("BattleBus"), "driverMoveFromBus");
+        // The battle's bases stand at the ends of the road: the bus's front at the spawners' left limit (x -189), the barricade
+        // as PvP's second bus (x 349), mirrored.
+        Engine.AuthorPosition(game.GetType("GameController"), "busPrefab", new Vector3(-349, 0, 0));
+        Engine.AuthorPosition(game.GetType("GameController"), "barricadeBehaviourPrefab", new Vector3(349, 0, 0));
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.
         Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
         {
@@ -96,6 +100,8 @@ public static class HostProgram
         Engine.AuthorCompanions(typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
         // A battle balloon fades in and out as a whole: its object carries a canvas group.
         Engine.AuthorCompanions(game.GetType("FxBalloon"), typeof(CanvasGroup));
+        // So does a damage number, which rises and fades out, then is gone.
+        Engine.AuthorCompanions(game.GetType("FxDamageText"), typeof(CanvasGroup));
         // A map tile's cost icon fades out as a whole when the tile is opened: its prefab carries a canvas group.
         Engine.AuthorCompanions(game.GetType("CellCostIcon"), typeof(CanvasGroup));
         // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.

@@ -35,8 +35,9 @@ namespace DG.Tweening
 
         internal override bool HasDestroyedTarget()
         {
+            // A child that has run its course is not touched again: its target may be gone (a flying coin that arrived).
             foreach (Item item in items)
-                if (item.tween != null && item.tween.HasDestroyedTarget()) return true;
+                if (item.tween != null && !item.tween.isComplete && item.tween.HasDestroyedTarget()) return true;
             return false;
         }
 

@@ -89,6 +89,16 @@ namespace UnityEngine
         }
 
 
+        private static readonly Dictionary<string, Vector3> authoredPositions = new Dictionary<string, Vector3>();
+
+        /// <summary>Scene or prefab data: the object made for a serialized field of every component of a type stands at this local position.</summary>
+        public static void AuthorPosition(Type componentType, string field, Vector3 position) { authoredPositions[componentType.FullName + "." + field] = position; }
+
+        internal static bool AuthoredPosition(Type componentType, string field, out Vector3 position)
+        {
+            return authoredPositions.TryGetValue(componentType.FullName + "." + field, out position);
+        }
+
         private static readonly Dictionary<string, Func<Object>> authored = new Dictionary<string, Func<Object>>();
 
         /// <summary>What the designers set in a serialized field of every component of a type or its subtypes (scene or prefab data):
