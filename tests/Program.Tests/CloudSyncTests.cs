@@ -26,6 +26,18 @@ public class CloudSyncTests
         return data;
     }
 
+    // Edits the progress the first install uploaded, in the Cognito stand-in's remote folder.
+    private static void EditCloudSave(string remote, Action<JObject> change)
+    {
+        string file = Path.Combine(remote, "cognito.json");
+        JObject service = JObject.Parse(File.ReadAllText(file));
+        JObject record = (JObject)((JProperty)service["Datasets"].First).Value["Records"][0];
+        JObject json = JObject.Parse(CryptUtils.DecryptString((string)record["Value"], SyncManager.CognitoXorKey));
+        change(json);
+        record["Value"] = CryptUtils.EncryptString(json.ToString(), SyncManager.CognitoXorKey);
+        File.WriteAllText(file, service.ToString());
+    }
+
     // Runs the game as the signed-in test player, with the Cognito stand-in's remote side in the shared folder.
     private static GameRun PlaySignedIn(string remote, string data, params string[] commands)
     {
@@ -77,6 +89,27 @@ public class CloudSyncTests
         Assert.Contains("coinsBar/counter text=\"500\"", b.Output);
     }
 
+    // Above 6 stars the cloud copy is still taken without asking when it has more purchases (BoughtIAPCount), or
+    // when support marked it with forceDownload.
+    [Fact]
+    public void CloudCopyWithMorePurchasesOrForcedIsTakenWithoutAsking()
+    {
+        string remote = GameRun.NewDataDir();
+        PlaySignedIn(remote, InstallAfterTutorial(json => json["MoneyManager.coins_acc"] = 500), "wait 6", "quit");
+        EditCloudSave(remote, json => json["StoreService.BoughtIAPCount"] = 1);
+        Action<JObject> eightStars = json => { json["Missions.Stars.102"] = 3; json["Missions.Stars.103"] = 3; };
+
+        GameRun b = PlaySignedIn(remote, InstallAfterTutorial(eightStars), "wait 6", "show", "quit");
+        Assert.Contains("downloading because hasRemoteIAPCount == true && remoteIAPCount > localIAPCount", b.Log);
+        Assert.Contains("coinsBar/counter text=\"500\"", b.Output);
+        Assert.DoesNotContain("NativeAlert", b.Output);
+
+        EditCloudSave(remote, json => { json["StoreService.BoughtIAPCount"] = 0; json["MoneyManager.coins_acc"] = 700; json["forceDownload"] = 1; });
+        GameRun c = PlaySignedIn(remote, InstallAfterTutorial(eightStars), "wait 6", "show", "quit");
+        Assert.Contains("downloading because forceDownload == 1", c.Log);
+        Assert.Contains("coinsBar/counter text=\"700\"", c.Output);
+    }
+
     // A cloud save written by a newer version of the game (saver.version above 14600) asks for an update instead of
     // being loaded.
     [Fact]
@@ -84,13 +117,7 @@ public class CloudSyncTests
     {
         string remote = GameRun.NewDataDir();
         PlaySignedIn(remote, InstallAfterTutorial(json => { }), "wait 6", "quit");
-        string file = Path.Combine(remote, "cognito.json");
-        JObject service = JObject.Parse(File.ReadAllText(file));
-        JObject record = (JObject)((JProperty)service["Datasets"].First).Value["Records"][0];
-        JObject json = JObject.Parse(CryptUtils.DecryptString((string)record["Value"], SyncManager.CognitoXorKey));
-        json["saver.version"] = 14700;
-        record["Value"] = CryptUtils.EncryptString(json.ToString(), SyncManager.CognitoXorKey);
-        File.WriteAllText(file, service.ToString());
+        EditCloudSave(remote, json => json["saver.version"] = 14700);
 
         GameRun b = PlaySignedIn(remote, InstallAfterTutorial(json => { }), "wait 6", "show", "quit");
         Assert.Contains("NativeAlert/Message text=\"Please update the game to version 14700\"", b.Output);
