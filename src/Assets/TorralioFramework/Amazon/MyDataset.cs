@@ -168,7 +168,10 @@ namespace Amazon.CognitoSync.SyncManager
 			{
 				try
 				{
-					local.PutRecords(identityId, datasetName, remote.PutRecords(identityId, datasetName, changes));
+					List<Record> pushed = remote.PutRecords(identityId, datasetName, changes);
+					// a record changed here again meanwhile stays changed, for the next sync
+					var current = GetRecords();
+					local.PutRecords(identityId, datasetName, pushed.Where(p => current.Find(r => r.Key == p.Key)?.Value == p.Value).ToList());
 				}
 				catch (AmazonServiceException e) when (e.ErrorCode == "ResourceConflictException" && retries < 3)
 				{
