@@ -145,6 +145,26 @@ public static class HostProgram
         // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
         Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
             () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
+        // An upgrade or bus slot's buttons are the sections of its selector: empty, with an item, and none (hidden while its item flies).
+        foreach (string slot in new[] { "CollectableItemSlot", "BusSlotButton" })
+        {
+            Button[] sections = null;
+            Engine.Author(game.GetType(slot), "buttonEmpty", () =>
+            {
+                GameObject selector = new GameObject("sectionSelectorButtons", typeof(RectTransform), game.GetType("SectionSelector"));
+                sections = new Button[2];
+                string[] names = { "buttonEmpty", "buttonWithItem" };
+                for (int i = 0; i < 2; i++)
+                {
+                    sections[i] = new GameObject(names[i], typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+                    sections[i].transform.SetParent(selector.transform, false);
+                }
+                new GameObject("none", typeof(RectTransform)).transform.SetParent(selector.transform, false);
+                return sections[0];
+            });
+            Engine.Author(game.GetType(slot), "buttonWithItem", () => sections[1]);
+            Engine.Author(game.GetType(slot), "sectionSelectorButtons", () => sections[0].transform.parent.GetComponent(game.GetType("SectionSelector")));
+        }
         // The game's texts are drawn with their outline effect (the unit card's params recolour it).
         Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.

@@ -45,10 +45,11 @@ public class GarageTests : IClassFixture<GarageTests.AfterTutorial>
     public void AFighterUpgradeWithoutAllThreeItemsIsRefused()
     {
         GameRun run = GameRun.Play(NewPlayer(), "wait 6", "click teamButton", "wait 2", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2",
-            "click CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/buttonEmpty#1", "wait 0.1", "show",
+            "click CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonEmpty#1", "wait 0.1", "show",
             "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button", "wait 1",
             "click CardMenu(Clone)/currentContent/buttonUpgrade", "wait 0.5", "show", "click CardMenu(Clone)/buttonClose", "wait 1", "show", "quit");
         Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Cap\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonWithItem [button]", run.Output);
         Assert.Contains("WarningMessageManager/message/message text=\"You need items for this upgrade\"", run.Output);
         Assert.Contains("TeamMenu(Clone)/itemsCountText text=\"0\"", run.Output);
         Assert.DoesNotContain("coinsBar/counter text=\"10\"", run.Output);
@@ -68,20 +69,22 @@ public class GarageTests : IClassFixture<GarageTests.AfterTutorial>
     }
 
     // The garage shows the bus's stats and the next level's gains; before rank 2 its upgrade is refused; the paint slot
-    // offers the paints the player has (the yellow one) through the put item menu.
+    // offers the paints the player has (the yellow one) through the put item menu, the wheels slot the wheels he owns.
     [Fact]
     public void TheBusGarageRefusesAnUpgradeBeforeRankTwoAndOffersThePaints()
     {
         GameRun run = GameRun.Play(NewPlayer(), "wait 6", "click busUpgradeButton", "wait 2", "show",
             "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 0.5", "show",
-            "click slotBtnNoEmptyState(Clone)/buttonWithItem#1", "wait 0.5", "show",
-            "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button", "wait 1", "show", "quit");
+            "click slotBtnNoEmptyState(Clone)/sectionSelectorButtons/buttonWithItem#1", "wait 0.5", "show",
+            "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button", "wait 1",
+            "click slotBtnNoEmptyState(Clone)/sectionSelectorButtons/buttonWithItem#2", "wait 0.5", "show", "quit");
         Assert.Contains("unitParamPanelPrefab(Clone)/caption text=\"Durability\"", run.Output);
         Assert.Contains("unitParamPanelPrefab(Clone)/currentValue text=\"1000\"", run.Output);
         Assert.Contains("unitParamPanelPrefab(Clone)/nextValue text=\"+250\"", run.Output);
         Assert.Contains("BusUpgradeMenu(Clone)/upgradeText text=\"Reach rank 2 to upgrade the bus\"", run.Output);
         Assert.Contains("WarningMessageManager/message/message text=\"Reach rank 2 first\"", run.Output);
         Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Yellow paint\"", run.Output);
+        Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Wheels 1\"", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }
