@@ -226,6 +226,8 @@ public static class HostProgram
                 // MenuManager.IsMap is "rankBar != null": the battle scene has no rank bar.
                 // Nor the map's bottom buttons and set button (they work with MapController, which the battle has not).
                 if (name == "Battle" && scene[i] == "MenuManager") Engine.LeaveEmpty(c, "rankBar", "bottomButtonsPanel", "setChangeButton");
+                // The ad break scene is its text alone: no menus.
+                if (name == "AdBreak" && scene[i] == "AdBreakSceneController") Engine.LeaveEmpty(c, "menuManager");
                 // The menu prefabs were saved hidden: MenuManager shows a menu by activating its instance; the event zombie
                 // counter too: GameController shows it in an event battle.
                 if (scene[i] == "MenuManager") Engine.SavedInactive(c, "menuPrefabs", "zombiesCounter");

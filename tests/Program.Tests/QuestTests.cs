@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class QuestTests
@@ -58,6 +59,47 @@ public class QuestTests
         Assert.DoesNotContain("questButtonPrefab(Clone)/button", shows[4]);
         Assert.Contains("questButtonPrefab(Clone)/button [button]", shows[5]);
         Assert.Contains("QuestUnitMenu(Clone)/textDescription text=\"Watch a video and get a reward\"", shows[6]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The tutorial mission up to its victory menu's OK (the one victory the map gives a new player today).
+    private static string[] TutorialToVictoryOk()
+    {
+        string[] all = TutorialTests.TutorialCommands;
+        int ok = Array.IndexOf(all, "click buttonOk");
+        return all[..(ok + 1)];
+    }
+
+    // The rate-game question comes after the tenth win: a player with nine wins (RateGame.Wins) wins the tutorial
+    // mission, the map's quest panel shows the rate-game quest, and it opens the question.
+    [Fact]
+    public void TheTenthWinBringsTheRateGameQuestion()
+    {
+        string data = SaveState.NewPlayer(new JObject { ["RateGame.Wins"] = 9 });
+        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 8", "show", "click questButtonPrefab(Clone)/button", "wait 1", "show", "quit"));
+        string[] shows = run.Output.Split("\nend\n");
+        Assert.Contains("result=Win", run.Log);
+        Assert.DoesNotContain("RateGameMenu", shows[shows.Length - 3]);
+        Assert.Contains("questsPanelLeft/", shows[shows.Length - 3]);
+        Assert.Contains("RateGameMenu(Clone)/caption1 text=\"Rate the game\"", shows[shows.Length - 2]);
+        Assert.Contains("RateGameMenu(Clone)/buttonRate [button]", shows[shows.Length - 2]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // After a victory on a mission that already had three stars (AdBreakManager: video quests open, no purchase, not
+    // within param_adVictoryBreakCooldownMinutes of the last one), OK leads through the "AdBreak" scene, whose ad plays
+    // for a few seconds, and on to the map.
+    [Fact]
+    public void AVictoryOnAThreeStarMissionPassesThroughTheAdBreak()
+    {
+        string data = SaveState.NewPlayer(new JObject { ["Missions.Stars.1"] = 3, ["Missions.IsUnlocked_lst"] = "1" });
+        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 1", "show", "wait 6", "show", "quit"));
+        string[] shows = run.Output.Split("\nend\n");
+
+        Assert.Contains("scene AdBreak", shows[shows.Length - 3]);
+        Assert.Contains("AdBreakSceneController/adBreakMenu/text text=\"Ad break\"", shows[shows.Length - 3]);
+        Assert.Contains("UnityAdsManager, OnAdFinished placementId=victoryBreak shown=True", run.Log);
+        Assert.Contains("scene Map", shows[shows.Length - 2]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 

@@ -7,14 +7,14 @@ using Newtonsoft.Json.Linq;
 // dataset's "json" record, which the game reads at start) copied from a saved state and changed.
 public static class SaveState
 {
-    // A new data folder with the files of /work/state-after-tutorial-like folder `from`, its profile changed by `edit`.
-    public static string CopyAndEdit(string from, Action<JObject> edit)
+    // A new player's data folder whose profile already holds these items (the rest are the game's defaults).
+    public static string NewPlayer(JObject profile)
     {
         string data = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(from))
-            if (Path.GetFileName(file) != "commands.txt" && Path.GetFileName(file) != "servers.log")
-                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-        Edit(data, edit);
+        JObject record = new JObject { ["Key"] = "json", ["Value"] = CryptUtils.EncryptString(profile.ToString(Newtonsoft.Json.Formatting.None), SyncManager.CognitoXorKey),
+            ["SyncCount"] = 0, ["IsModified"] = true };
+        JObject db = new JObject { ["Datasets"] = new JArray(new JObject { ["IdentityId"] = "unknown", ["DatasetName"] = "prilevio", ["Records"] = new JArray(record) }) };
+        File.WriteAllText(Path.Combine(data, "aws_cognito_sync.db"), db.ToString());
         return data;
     }
 
