@@ -77,6 +77,12 @@ public static class HostProgram
             () => PrefabInstance("rewardPanelInstanceFirstThreeStars", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstVictory",
             () => PrefabInstance("rewardPanelInstanceFirstVictory", RewardPanelPrefab()));
+        // The weekly event's menus hold their reward panel itself, one made from the reward panel prefab in the editor.
+        Engine.Author(game.GetType("LeaderBoardMenu"), "rewardPanel", () => RewardPanel());
+        Engine.Author(game.GetType("WeeklyEventRewardMenu"), "rewardPanel", () => RewardPanel());
+        // Its paid start's cost nameplate is a text that shows the cost.
+        Engine.Author(game.GetType("LeaderBoardMenu"), "badgesCost",
+            () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
         // The mission menus' mission complexity text and the victory's video bonus button are prefab instances too.
         foreach (string menu in new[] { "EnterTheBattleMenu", "VictoryMenu", "DefeatMenu", "PauseMenu" })
             Engine.Author(game.GetType(menu), "missionComplexityText",
@@ -91,11 +97,7 @@ public static class HostProgram
         }
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "buttonWatchVideoInstance",
             () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
-        // The map's quest panels: a prefab instance of the panels prefab, a left panel (video quests, rate game, ...) and a right
-        // one (time boxes, offers), each scrolling its quest buttons in a laid-out column.
-        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () => PrefabInstance("questPanelsInstance", QuestPanelsPrefab()));
-        // A quest button's and the quest menu's heads (the giver) take one of their designed places (PositionChanger).
-        Engine.Author(game.GetType("QuestButton"), "imageHead", () => PositionedImage("imageHead", 3));
+        // The quest menu's giver takes one of its designed places (PositionChanger: radio or cinema, improved cinema, fuel, alternative fuel).
         Engine.Author(game.GetType("QuestUnitMenu"), "giver", () => PositionedImage("giver", 4));
         // A quest button's balloon is a group (hidden until a quest is done) holding its text.
         Engine.Author(game.GetType("BaseQuestButton"), "groupBalloon", () =>
@@ -127,12 +129,184 @@ public static class HostProgram
         // The driver is a character that a tap anywhere sends away.
         Engine.AuthorType(game.GetType("DriverMenu"), "driver", game.GetType("CharacterAppear"));
         Engine.SavedInactive(game.GetType("DriverMenu"), "driver", "balloon");
+        // The unit card: its content (the one shown, and the copies its swipe brings in) is a unit's upgrade content.
+        Engine.AuthorType(game.GetType("CardMenu"), "currentContent", game.GetType("UnitUpgradeContent"));
+        // The unit card's hire cost in battle is a prefab instance of the cost prefab.
+        Engine.Author(game.GetType("UnitUpgradeContent"), "prefabInstanceCostMana",
+            () => PrefabInstance("prefabInstanceCostMana", Engine.Prefab("CostMana", game.GetType("CostMana"))));
+        // A cost nameplate is the text that shows the cost (its own, not a text another field names).
+        foreach (string[] nameplate in new[] { new[] { "UnitUpgradeContent", "upgradeCost" }, new[] { "UnitUpgradeContent", "hireButton" },
+            new[] { "BusUpgradeMenu", "buttonUpgradeCost" } })
+            Engine.Author(game.GetType(nameplate[0]), nameplate[1],
+                () => new GameObject(nameplate[1], typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
+        // The upgrade button of an upgradeable card greys out through its material replacer when the upgrade can't be done.
+        Engine.Author(game.GetType("UnitUpgradeContent"), "buttonUpgrade", () =>
+            new GameObject("buttonUpgrade", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
+        // The put item menu's list scrolls in a viewport whose layout element it sizes to the items.
+        Engine.Author(game.GetType("PutItemMenu"), "scroller", () =>
+        {
+            ScrollRect scroller = new GameObject("scroller", typeof(RectTransform), typeof(ScrollRect)).GetComponent<ScrollRect>();
+            GameObject viewport = new GameObject("viewport", typeof(RectTransform), typeof(LayoutElement));
+            viewport.transform.SetParent(scroller.transform, false);
+            scroller.viewport = (RectTransform)viewport.transform;
+            return scroller;
+        });
+        // A put item panel's sell button sits in its holder, which the panel hides when it only offers the item.
+        Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
+        {
+            GameObject holder = new GameObject("sellHolder", typeof(RectTransform));
+            GameObject button = new GameObject("buttonSell", typeof(RectTransform), typeof(Button));
+            button.transform.SetParent(holder.transform, false);
+            return button.GetComponent<Button>();
+        });
+        // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
+        Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
+        // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
+        // The game's texts are drawn with their outline effect (the unit card's params recolour it).
+        Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
         Engine.ExecutionOrder(game.GetType("GameController"), -100);
         // GameController.Awake shows the fade and the tutorial manager; the tutorial manager shows one step at a time.
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
+        // The shop's open button greys out through its material group replacer while there is no pack to open.
+        Engine.Author(game.GetType("AssistantPackShopMenu"), "buttonOpen",
+            () => new GameObject("buttonOpen", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
+        // The map's quest panels are a prefab instance of a prefab holding the left and the right quests panel; the right
+        // one's offers button carries its offer timer.
+        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () =>
+        {
+            GameObject panels = Engine.Prefab("QuestPanels");
+            foreach (string side in new[] { "Left", "Right" })
+            {
+                GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
+                Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
+                FieldInfo panelType = questsPanel.GetType().GetField("panelType", BindingFlags.NonPublic | BindingFlags.Instance);
+                panelType.SetValue(questsPanel, Enum.Parse(panelType.FieldType, side));
+                // Its scroll view's content lays the buttons out in a column.
+                ScrollRect scroll = new GameObject("scrollRect", typeof(RectTransform)).AddComponent<ScrollRect>();
+                scroll.transform.SetParent(panel.transform, false);
+                scroll.content = new GameObject("content", typeof(RectTransform), typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+                scroll.content.SetParent(scroll.transform, false);
+                Engine.Place(questsPanel, "scrollRect", scroll);
+                panel.transform.SetParent(panels.transform, false);
+            }
+            return PrefabInstance("questPanelsInstance", panels);
+        });
+        Engine.AuthorCompanions(game.GetType("BaseQuestButton"), game.GetType("OfferTimer"));
+        // A quest button's head image moves to the position its icon needs (three: default, stamina, Dead Ahead; the art's
+        // offsets are not written, so all at the image's place).
+        Engine.Author(game.GetType("QuestButton"), "imageHead", () =>
+        {
+            GameObject head = new GameObject("imageHead", typeof(RectTransform), typeof(Image), game.GetType("PositionChanger"));
+            Component changer = head.GetComponent(game.GetType("PositionChanger"));
+            changer.GetType().GetField("positions", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(changer, new List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero });
+            return head.GetComponent<Image>();
+        });
+        // The time boxes menu: its speed-up video button, and each box panel's progress bar and reward panel, are prefab
+        // instances; a panel's stickers are hue-shifted.
+        Engine.Author(game.GetType("TimeBoxesMenu"), "buttonWatchVideoInstance",
+            () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
+        // A box panel's bottom shows one section at a time: the progress bar while the box opens, the claim button when it is ready.
+        Transform[] boxSections = null;
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "bottomSectionSelector", () =>
+        {
+            GameObject selector = new GameObject("bottomSectionSelector", typeof(RectTransform), game.GetType("SectionSelector"));
+            boxSections = new[] { new GameObject("opening", typeof(RectTransform)).transform, new GameObject("ready", typeof(RectTransform)).transform };
+            foreach (Transform section in boxSections) section.SetParent(selector.transform, false);
+            return selector.GetComponent(game.GetType("SectionSelector"));
+        });
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "progressBarInstance", () =>
+        {
+            Component bar = PrefabInstance("progressBarInstance", Engine.Prefab("ProgressBar", game.GetType("ProgressBar")));
+            bar.transform.SetParent(boxSections[0], false);
+            return bar;
+        });
+        Engine.Author(game.GetType("BaseTimeBoxesMenuPanel"), "buttonClaim", () =>
+        {
+            Button claim = new GameObject("buttonClaim", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            claim.transform.SetParent(boxSections[1], false);
+            return claim;
+        });
+        Engine.Author(game.GetType("TimeBoxesMenuPanel"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        foreach (string sticker in new[] { "imageStickerTop", "imageStickerBottom" })
+            Engine.Author(game.GetType("TimeBoxesMenuPanel"), sticker,
+                () => new GameObject(sticker, typeof(RectTransform), typeof(Image), game.GetType("HueShader")).GetComponent<Image>());
+        // The trader menu's sell button carries its caption; a trader panel's light is animated; a cost nameplate is a text.
+        Engine.Author(game.GetType("TraderMenu"), "buttonSell", () =>
+        {
+            Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            new GameObject("text", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(sell.transform, false);
+            return sell;
+        });
+        Engine.Author(game.GetType("SellerMenuPanel"), "imageLight",
+            () => new GameObject("imageLight", typeof(RectTransform), typeof(Image), typeof(Animator)).GetComponent<Image>());
+        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        // The sell menu's item panels sit in the content of its scroll view, whose viewport lays them out.
+        ScrollRect sellScroller = null;
+        Engine.Author(game.GetType("SellMenu"), "itemPanelsParent", () =>
+        {
+            sellScroller = new GameObject("scroller", typeof(RectTransform)).AddComponent<ScrollRect>();
+            sellScroller.viewport = new GameObject("viewport", typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(LayoutElement)).GetComponent<RectTransform>();
+            sellScroller.viewport.SetParent(sellScroller.transform, false);
+            VerticalLayoutGroup content = new GameObject("itemPanelsParent", typeof(RectTransform)).AddComponent<VerticalLayoutGroup>();
+            content.transform.SetParent(sellScroller.viewport, false);
+            sellScroller.content = (RectTransform)content.transform;
+            return content;
+        });
+        Engine.Author(game.GetType("SellMenu"), "scroller", () => sellScroller);
+        // An item panel's sell button shows the price: a coin icon and its text.
+        Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
+        {
+            Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            GameObject price = new GameObject("price", typeof(RectTransform));
+            price.transform.SetParent(sell.transform, false);
+            new GameObject("coin", typeof(RectTransform), typeof(Image)).transform.SetParent(price.transform, false);
+            new GameObject("text", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(price.transform, false);
+            return sell;
+        });
+        Engine.Author(game.GetType("SellMenu"), "prefabPutItemPanelNoItems", NoItemsPanelPrefab);
+        // The pack opening menu fades as a whole; its opened case is an animated image whose clip's end event it listens to.
+        Engine.AuthorCompanions(game.GetType("AssistantPackOpenMenu"), typeof(CanvasGroup));
+        Engine.Author(game.GetType("AssistantPackOpenMenu"), "animatorOpenedCase",
+            () => new GameObject("animatorOpenedCase", typeof(RectTransform), typeof(Image), typeof(Animator), game.GetType("AnimationEventHandler")).GetComponent<Animator>());
+        // The Zombiepedia's page flip animations are animated meshes: their prefabs carry the animator they step.
+        Engine.AuthorCompanions(game.GetType("ZombiepediaAnimation"), typeof(Animator));
+        // The profile menu's settings toggles are prefab instances of the settings toggle prefab: a toggle with its caption.
+        foreach (string toggle in new[] { "soundToggle", "musicToggle", "tipsToggle", "notificationsToggle" })
+            Engine.Author(game.GetType("ProfileMenu"), toggle, () => PrefabInstance(toggle, TogglePrefab()));
+        // The rename bar and the screen lock behind the keyboard wait hidden until the player edits the name.
+        Engine.SavedInactive(game.GetType("ProfileMenu"), "renameBar", "buttonScreenLock");
+        // The language menu: its scroll view's viewport has a layout element (the menu sets its height); a language's panel
+        // prefab is an image with its button; the fade over the menu waits hidden until a language is chosen.
+        Engine.Author(game.GetType("LanguageSelectMenu"), "scroller", () =>
+        {
+            ScrollRect scroller = new GameObject("scroller", typeof(RectTransform)).AddComponent<ScrollRect>();
+            GameObject viewport = new GameObject("viewport", typeof(RectTransform), typeof(LayoutElement));
+            viewport.transform.SetParent(scroller.transform, false);
+            scroller.viewport = (RectTransform)viewport.transform;
+            return scroller;
+        });
+        Engine.AuthorCompanions(game.GetType("LanguageSelectPanel"), typeof(Image));
+        Engine.SavedInactive(game.GetType("LanguageSelectMenu"), "fadeFg");
+        // The "get more" menus (coins, stamina) show their content as a prefab instance.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
+        // The Zombiepedia's page prefabs: a page of each kind is a layout of slots, each giving its element (statistics, page number,
+        // name, description, kills, the unit's parameters, the last page's text) when the page is made.
+        Type zombiepediaPage = game.GetType("ZombiepediaPage");
+        Engine.Author(zombiepediaPage, "firstPagePrefab", () => ZombiepediaPagePrefab("firstPage", "ZP_statistics"));
+        Engine.Author(zombiepediaPage, "unitPagePrefab", () => ZombiepediaPagePrefab("unitPage", "ZP_pageNumber", "ZP_name", "ZP_description", "ZP_kills", "ZP_unitParams"));
+        Engine.Author(zombiepediaPage, "bossPagePrefab", () => ZombiepediaPagePrefab("bossPage", "ZP_pageNumber", "ZP_name", "ZP_description", "ZP_kills", "ZP_unitParams"));
+        Engine.Author(zombiepediaPage, "unknownPagePrefab", () => ZombiepediaPagePrefab("unknownPage", "ZP_pageNumber", "ZP_name"));
+        Engine.Author(zombiepediaPage, "lastPagePrefab", () => ZombiepediaPagePrefab("lastPage", "ZP_lastPageText"));
+        // The unit parameter panel's texts are outlined (the panel colours the outline with the text).
+        foreach (string text in new[] { "caption", "currentValue", "nextValue" })
+            Engine.Author(game.GetType("UnitParamPanel"), text, () => new GameObject(text, typeof(RectTransform), game.GetType("TextV2"), game.GetType("OutlineV2")).GetComponent(game.GetType("TextV2")));
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -157,6 +331,39 @@ public static class HostProgram
         return instance;
     }
 
+    // A reward panel made in a menu from the reward panel prefab: the same row of counters.
+    private static Component RewardPanel()
+    {
+        Component rewardPanel = new GameObject("rewardPanel", typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter))
+            .AddComponent(game.GetType("RewardPanel"));
+        foreach (string text in new[] { "textCoins", "textExp", "textStamina", "textBuffs", "textBuffET", "textBuffIG", "textPacks", "textItems", "textBadges" })
+        {
+            GameObject group = new GameObject(text.Substring(4).ToLowerInvariant(), typeof(RectTransform), typeof(CanvasGroup), typeof(HorizontalLayoutGroup));
+            group.transform.SetParent(rewardPanel.transform, false);
+            Engine.PlaceUnder(rewardPanel, group.transform, text);
+        }
+        return rewardPanel;
+    }
+
+    private static Component ZombiepediaPagePrefab(string name, params string[] elements)
+    {
+        GameObject page = Engine.Prefab(name, game.GetType("ZombiepediaPageContent"));
+        foreach (string element in elements)
+        {
+            GameObject slot = Engine.Prefab(element.Substring(3), game.GetType("ZombiepediaSlot"));
+            slot.transform.SetParent(page.transform, false);
+            Engine.Place(slot.GetComponent(game.GetType("ZombiepediaSlot")), "elementPrefab", Engine.Prefab(element, game.GetType(element)).GetComponent(game.GetType(element)));
+        }
+        return page.GetComponent(game.GetType("ZombiepediaPageContent"));
+    }
+
+    private static GameObject TogglePrefab()
+    {
+        GameObject prefab = Engine.Prefab("SettingsToggle", typeof(Toggle));
+        Engine.Prefab("caption", game.GetType("TextV2")).transform.SetParent(prefab.transform, false);
+        return prefab;
+    }
+
     private static GameObject RewardPanelPrefab()
     {
         GameObject prefab = Engine.Prefab("RewardPanel", typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter), game.GetType("RewardPanel"));
@@ -170,23 +377,31 @@ public static class HostProgram
         return prefab;
     }
 
-    private static GameObject QuestPanelsPrefab()
+    // The "no items" panel: its four ways to get an item (the trader, a battle, the shop, the time boxes), each a panel
+    // holding a button with its caption.
+    private static UnityEngine.Object NoItemsPanelPrefab()
     {
-        GameObject prefab = Engine.Prefab("QuestPanels");
-        foreach (string side in new[] { "Left", "Right" })
+        Type type = game.GetType("PutItemPanelNoItems");
+        GameObject prefab = Engine.Prefab("prefabPutItemPanelNoItems", type);
+        Component noItems = prefab.GetComponent(type);
+        Transform[] panels = new Transform[4];
+        Button[] buttons = new Button[4];
+        Array texts = Array.CreateInstance(game.GetType("TextV2"), 4);
+        string[] names = { "seller", "battle", "openShop", "timeBoxes" };
+        for (int i = 0; i < 4; i++)
         {
-            GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
-            panel.transform.SetParent(prefab.transform, false);
-            Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
-            Designed(questsPanel, "panelType", Enum.Parse(game.GetType("QuestsPanel+PanelType"), side));
-            GameObject scroll = Engine.Prefab("scrollRect", typeof(ScrollRect));
-            scroll.transform.SetParent(panel.transform, false);
-            GameObject content = Engine.Prefab("content", typeof(VerticalLayoutGroup));
-            content.transform.SetParent(scroll.transform, false);
-            scroll.GetComponent<ScrollRect>().content = (RectTransform)content.transform;
-            Engine.Place(questsPanel, "scrollRect", scroll.GetComponent<ScrollRect>());
+            panels[i] = new GameObject(names[i], typeof(RectTransform)).transform;
+            panels[i].SetParent(prefab.transform, false);
+            buttons[i] = new GameObject("button", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            buttons[i].transform.SetParent(panels[i], false);
+            GameObject text = new GameObject("text", typeof(RectTransform), game.GetType("TextV2"));
+            text.transform.SetParent(buttons[i].transform, false);
+            texts.SetValue(text.GetComponent(game.GetType("TextV2")), i);
         }
-        return prefab;
+        type.GetField("panels", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, panels);
+        type.GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, buttons);
+        type.GetField("textsInButtons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, texts);
+        return noItems;
     }
 
     // An image whose PositionChanger has that many designed places.
@@ -218,6 +433,8 @@ public static class HostProgram
                     continue;
                 }
                 GameObject go = new GameObject(scene[i]);
+                // The warning messages sit on their own canvas, which they bring to the front to show a message.
+                if (scene[i] == "WarningMessageManager") go.transform.SetParent(new GameObject("CanvasWarnings", typeof(RectTransform), typeof(Canvas)).transform, false);
                 // The map waits hidden under its load screen: MapController.ActivateMap shows the loader when loading is done.
                 if (scene[i] == "MapLoader") go.SetActive(false);
                 // So does MenuManager: MapController.ActivateMap and GameController.Awake activate it when the scene is ready.
@@ -319,6 +536,13 @@ public static class HostProgram
                 Engine.RunFrames(1);
                 Console.WriteLine("key " + w[1]);
                 break;
+            case "type":
+                {
+                    string text = string.Join(" ", w, 1, w.Length - 1);
+                    if (!Engine.TypeOnKeyboard(text)) throw new Exception("no keyboard on the screen");
+                    Console.WriteLine("typed " + text);
+                    break;
+                }
             case "show":
                 foreach (GameObject root in Engine.RootObjects()) Show(root, root.name);
                 Console.WriteLine("end");
@@ -330,7 +554,7 @@ public static class HostProgram
 
     private static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-    // The screen stand-in: every active object with a text, a button or a toggle, one a line, with its path.
+    // The screen stand-in: every active object with a text, a button, a toggle or a sound playing, one a line, with its path.
     private static void Show(GameObject go, string path)
     {
         if (!go.activeInHierarchy) return;
@@ -341,13 +565,39 @@ public static class HostProgram
         if (b != null && b.enabled) sb.Append(b.interactable ? " [button]" : " [button, disabled]");
         Toggle tg = go.GetComponent<Toggle>();
         if (tg != null && tg.enabled) sb.Append(tg.isOn ? " [toggle on]" : " [toggle off]");
+        // The speakers: what the player hears.
+        foreach (AudioSource a in go.GetComponents<AudioSource>())
+            if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
         if (sb.Length > 0) Console.WriteLine(path + sb);
+        // A graphic drawing a camera's picture: the texts in the picture.
+        foreach (Graphic g in go.GetComponents<Graphic>())
+        {
+            GameObject picture = g.enabled ? Engine.PictureOf(g.mainTexture) : null;
+            if (picture != null) ShowPicture(picture, path + "/[" + picture.name + "]");
+        }
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
     }
 
-    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it.
+    private static void ShowPicture(GameObject go, string path)
+    {
+        if (!go.activeSelf) return;
+        foreach (Text t in go.GetComponents<Text>())
+            if (t.enabled && t.text.Length > 0) Console.WriteLine(path + " text=\"" + t.text.Replace("\n", "\\n") + "\"");
+        foreach (Transform child in go.transform) ShowPicture(child.gameObject, path + "/" + child.name);
+    }
+
+    // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it;
+    // PATH#N: the Nth (from 1, in the order show prints them) of the objects it names (a row of copies of one prefab).
     private static GameObject Find(string path)
     {
+        int hash = path.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(path.Substring(hash + 1), out int nth))
+        {
+            List<GameObject> all = new List<GameObject>();
+            foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path.Substring(0, hash), all);
+            if (nth < 1 || nth > all.Count) throw new Exception(all.Count + " active objects match " + path.Substring(0, hash));
+            return all[nth - 1];
+        }
         List<GameObject> found = new List<GameObject>();
         foreach (GameObject root in Engine.RootObjects()) Collect(root, root.name, path, found);
         if (found.Count == 1) return found[0];

@@ -9,9 +9,7 @@ public class QuestTests
     // more: the player's profile after the tutorial is given a third star on mission 1.
     private static string MapWithThreeStars()
     {
-        string data = TutorialTests.PlayTutorial();
-        SaveState.Edit(data, p => p["Missions.Stars.1"] = 3);
-        return data;
+        return SaveState.AfterTutorial(p => p["Missions.Stars.1"] = 3);
     }
 
     private static readonly string[] WatchAndClaim =

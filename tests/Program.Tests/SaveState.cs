@@ -18,6 +18,16 @@ public static class SaveState
         return data;
     }
 
+    // A data folder right after the tutorial mission (Data/AfterTutorial: 2 stars, 60 coins), its profile changed by edit.
+    public static string AfterTutorial(Action<JObject> edit)
+    {
+        string data = GameRun.NewDataDir();
+        foreach (string file in Directory.GetFiles(Path.Combine(GameRun.Root, "tests/Program.Tests/Data/AfterTutorial")))
+            File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        Edit(data, edit);
+        return data;
+    }
+
     public static void Edit(string data, Action<JObject> edit)
     {
         string path = Path.Combine(data, "aws_cognito_sync.db");
