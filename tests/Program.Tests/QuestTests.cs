@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -57,6 +58,33 @@ public class QuestTests
         Assert.DoesNotContain("questButtonPrefab(Clone)/button", shows[4]);
         Assert.Contains("questButtonPrefab(Clone)/button [button]", shows[5]);
         Assert.Contains("QuestUnitMenu(Clone)/textDescription text=\"Watch a video and get a reward\"", shows[6]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // A time box is skipped by a video: with six stars (time boxes open, param_timeBoxesUnlockStars) and the boxes'
+    // tutorial done, the time boxes menu offers "Speed up" while the coins box opens; the ad plays and the box is ready
+    // to claim (one box opening less).
+    [Fact]
+    public void ATimeBoxIsSkippedByAVideo()
+    {
+        string data = SaveState.AfterTutorial(p =>
+        {
+            p["Missions.Stars.1"] = 3;
+            p["Missions.Stars.102"] = 3;
+            p["TimeBoxes.IsTutorialDone"] = true;
+            p["TimeBox1.1.StartDate"] = p["TimeBox1.2.StartDate"] = DateTime.UtcNow.ToBinary(); // the coins box and the next one just began opening
+        });
+        GameRun run = GameRun.Play(data, "wait 10", "click timeBoxesQuestButtonPrefab(Clone)/button", "wait 2", "show",
+            "click WatchVideoButton(Clone)", "wait 4", "show", "quit");
+        string[] shows = run.Output.Split("\nend\n");
+
+        Assert.Contains("WatchVideoButton(Clone)/text text=\"Speed up\"", shows[0]);
+        Assert.Single(Regex.Matches(shows[0], "bottomSectionSelector/ready/buttonClaim"));
+        Assert.Equal(2, Regex.Matches(shows[0], "progressText text=").Count);
+        Assert.Contains("UnityAdsManager, OnAdFinished placementId=skipTimeBoxCoins shown=True", run.Log);
+        Assert.Contains("SkipTimeBoxCoinsVideoQuest ClaimReward", run.Log);
+        Assert.Equal(2, Regex.Matches(shows[1], "bottomSectionSelector/ready/buttonClaim").Count);
+        Assert.Single(Regex.Matches(shows[1], "progressText text="));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
