@@ -111,11 +111,7 @@ public static class HostProgram
         }
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "buttonWatchVideoInstance",
             () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
-        // The map's quest panels: a prefab instance of the panels prefab, a left panel (video quests, rate game, ...) and a right
-        // one (time boxes, offers), each scrolling its quest buttons in a laid-out column.
-        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () => PrefabInstance("questPanelsInstance", QuestPanelsPrefab()));
-        // A quest button's and the quest menu's heads (the giver) take one of their designed places (PositionChanger).
-        Engine.Author(game.GetType("QuestButton"), "imageHead", () => PositionedImage("imageHead", 3));
+        // The quest menu's giver takes one of its designed places (PositionChanger: radio or cinema, improved cinema, fuel, alternative fuel).
         Engine.Author(game.GetType("QuestUnitMenu"), "giver", () => PositionedImage("giver", 4));
         // A quest button's balloon is a group (hidden until a quest is done) holding its text.
         Engine.Author(game.GetType("BaseQuestButton"), "groupBalloon", () =>
@@ -446,25 +442,6 @@ public static class HostProgram
         return noItems;
     }
 
-    private static GameObject QuestPanelsPrefab()
-    {
-        GameObject prefab = Engine.Prefab("QuestPanels");
-        foreach (string side in new[] { "Left", "Right" })
-        {
-            GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
-            panel.transform.SetParent(prefab.transform, false);
-            Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
-            Designed(questsPanel, "panelType", Enum.Parse(game.GetType("QuestsPanel+PanelType"), side));
-            GameObject scroll = Engine.Prefab("scrollRect", typeof(ScrollRect));
-            scroll.transform.SetParent(panel.transform, false);
-            GameObject content = Engine.Prefab("content", typeof(VerticalLayoutGroup));
-            content.transform.SetParent(scroll.transform, false);
-            scroll.GetComponent<ScrollRect>().content = (RectTransform)content.transform;
-            Engine.Place(questsPanel, "scrollRect", scroll.GetComponent<ScrollRect>());
-        }
-        return prefab;
-    }
-
     // An image whose PositionChanger has that many designed places.
     private static Image PositionedImage(string name, int places)
     {
@@ -504,6 +481,8 @@ public static class HostProgram
                 // MenuManager.IsMap is "rankBar != null": the battle scene has no rank bar.
                 // Nor the map's bottom buttons and set button (they work with MapController, which the battle has not).
                 if (name == "Battle" && scene[i] == "MenuManager") Engine.LeaveEmpty(c, "rankBar", "bottomButtonsPanel", "setChangeButton");
+                // The ad break scene is its text alone: no menus.
+                if (name == "AdBreak" && scene[i] == "AdBreakSceneController") Engine.LeaveEmpty(c, "menuManager");
                 // The menu prefabs were saved hidden: MenuManager shows a menu by activating its instance; the event zombie
                 // counter too: GameController shows it in an event battle.
                 if (scene[i] == "MenuManager") Engine.SavedInactive(c, "menuPrefabs", "zombiesCounter");

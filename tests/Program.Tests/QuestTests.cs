@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class QuestTests
@@ -8,9 +10,7 @@ public class QuestTests
     // more: the player's profile after the tutorial is given a third star on mission 1.
     private static string MapWithThreeStars()
     {
-        string data = TutorialTests.PlayTutorial();
-        SaveState.Edit(data, p => p["Missions.Stars.1"] = 3);
-        return data;
+        return SaveState.AfterTutorial(p => p["Missions.Stars.1"] = 3);
     }
 
     private static readonly string[] WatchAndClaim =
@@ -58,6 +58,74 @@ public class QuestTests
         Assert.DoesNotContain("questButtonPrefab(Clone)/button", shows[4]);
         Assert.Contains("questButtonPrefab(Clone)/button [button]", shows[5]);
         Assert.Contains("QuestUnitMenu(Clone)/textDescription text=\"Watch a video and get a reward\"", shows[6]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // A time box is skipped by a video: with six stars (time boxes open, param_timeBoxesUnlockStars) and the boxes'
+    // tutorial done, the time boxes menu offers "Speed up" while the coins box opens; the ad plays and the box is ready
+    // to claim (one box opening less).
+    [Fact]
+    public void ATimeBoxIsSkippedByAVideo()
+    {
+        string data = SaveState.AfterTutorial(p =>
+        {
+            p["Missions.Stars.1"] = 3;
+            p["Missions.Stars.102"] = 3;
+            p["TimeBoxes.IsTutorialDone"] = true;
+            p["TimeBox1.1.StartDate"] = p["TimeBox1.2.StartDate"] = DateTime.UtcNow.ToBinary(); // the coins box and the next one just began opening
+        });
+        GameRun run = GameRun.Play(data, "wait 10", "click timeBoxesQuestButtonPrefab(Clone)/button", "wait 2", "show",
+            "click WatchVideoButton(Clone)", "wait 4", "show", "quit");
+        string[] shows = run.Output.Split("\nend\n");
+
+        Assert.Contains("WatchVideoButton(Clone)/text text=\"Speed up\"", shows[0]);
+        Assert.Single(Regex.Matches(shows[0], "bottomSectionSelector/ready/buttonClaim"));
+        Assert.Equal(2, Regex.Matches(shows[0], "progressText text=").Count);
+        Assert.Contains("UnityAdsManager, OnAdFinished placementId=skipTimeBoxCoins shown=True", run.Log);
+        Assert.Contains("SkipTimeBoxCoinsVideoQuest ClaimReward", run.Log);
+        Assert.Equal(2, Regex.Matches(shows[1], "bottomSectionSelector/ready/buttonClaim").Count);
+        Assert.Single(Regex.Matches(shows[1], "progressText text="));
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The tutorial mission up to its victory menu's OK (the one victory the map gives a new player today).
+    private static string[] TutorialToVictoryOk()
+    {
+        string[] all = TutorialTests.TutorialCommands;
+        int ok = Array.IndexOf(all, "click buttonOk");
+        return all[..(ok + 1)];
+    }
+
+    // The rate-game question comes after the tenth win: a player with nine wins (RateGame.Wins) wins the tutorial
+    // mission, the map's quest panel shows the rate-game quest, and it opens the question.
+    [Fact]
+    public void TheTenthWinBringsTheRateGameQuestion()
+    {
+        string data = SaveState.NewPlayer(new JObject { ["RateGame.Wins"] = 9 });
+        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 8", "show", "click questButtonPrefab(Clone)/button", "wait 1", "show", "quit"));
+        string[] shows = run.Output.Split("\nend\n");
+        Assert.Contains("result=Win", run.Log);
+        Assert.DoesNotContain("RateGameMenu", shows[shows.Length - 3]);
+        Assert.Contains("questsPanelLeft/", shows[shows.Length - 3]);
+        Assert.Contains("RateGameMenu(Clone)/caption1 text=\"Rate the game\"", shows[shows.Length - 2]);
+        Assert.Contains("RateGameMenu(Clone)/buttonRate [button]", shows[shows.Length - 2]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // After a victory on a mission that already had three stars (AdBreakManager: video quests open, no purchase, not
+    // within param_adVictoryBreakCooldownMinutes of the last one), OK leads through the "AdBreak" scene, whose ad plays
+    // for a few seconds, and on to the map.
+    [Fact]
+    public void AVictoryOnAThreeStarMissionPassesThroughTheAdBreak()
+    {
+        string data = SaveState.NewPlayer(new JObject { ["Missions.Stars.1"] = 3, ["Missions.IsUnlocked_lst"] = "1" });
+        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 1", "show", "wait 6", "show", "quit"));
+        string[] shows = run.Output.Split("\nend\n");
+
+        Assert.Contains("scene AdBreak", shows[shows.Length - 3]);
+        Assert.Contains("AdBreakSceneController/adBreakMenu/text text=\"Ad break\"", shows[shows.Length - 3]);
+        Assert.Contains("UnityAdsManager, OnAdFinished placementId=victoryBreak shown=True", run.Log);
+        Assert.Contains("scene Map", shows[shows.Length - 2]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
