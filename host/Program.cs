@@ -83,6 +83,8 @@ public static class HostProgram
         // Its paid start's cost nameplate is a text that shows the cost.
         Engine.Author(game.GetType("LeaderBoardMenu"), "badgesCost",
             () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
+        // A unit button is a button (the battle deck's units turn it off: they only show the unit).
+        Engine.AuthorCompanions(game.GetType("UnitButton"), typeof(Button));
         // The mission menus' mission complexity text and the victory's video bonus button are prefab instances too.
         foreach (string menu in new[] { "EnterTheBattleMenu", "VictoryMenu", "DefeatMenu", "PauseMenu" })
             Engine.Author(game.GetType(menu), "missionComplexityText",
