@@ -54,6 +54,19 @@ public class SocialTests
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
+    // Notifications turned off in the profile: leaving the game with fuel spent schedules none and clears those scheduled.
+    [Fact]
+    public void NotificationsTurnedOffScheduleNothingOnPause()
+    {
+        GameRun run = GameRun.Play(AfterTutorial(), "wait 8", "click MapController/mapScroller 640 520", "wait 2", "click rankBtn", "wait 1",
+            "click notificationsToggle/SettingsToggle(Clone)", "wait 1", "show", "quit");
+        Assert.Contains("fuelCount text=\"29/30\"", run.Output);
+        Assert.Contains("notificationsToggle/SettingsToggle(Clone) [toggle off]", run.Output);
+        Assert.Contains("IOSUIApplication.CancelAllLocalNotifications", run.Log);
+        Assert.DoesNotContain("UnityNotifications.Schedule", run.Log);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
     internal static T WithSetting<T>(string variable, string value, Func<T> action)
     {
         string old = Environment.GetEnvironmentVariable(variable);
