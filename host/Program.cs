@@ -73,6 +73,7 @@ public static class HostProgram
         Engine.Author(game.GetType("NewUpdateMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("EnterTheTileMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        Engine.Author(game.GetType("RankGainedMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstThreeStars",
             () => PrefabInstance("rewardPanelInstanceFirstThreeStars", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstVictory",
@@ -85,6 +86,15 @@ public static class HostProgram
             () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
         // A unit button is a button (the battle deck's units turn it off: they only show the unit).
         Engine.AuthorCompanions(game.GetType("UnitButton"), typeof(Button));
+        // The rank gained menu's OK button moves between two places (a position changer on it; its places are the map bundle's data).
+        Engine.Author(game.GetType("RankGainedMenu"), "buttonOk",
+            () => new GameObject("buttonOk", typeof(RectTransform), typeof(Button), game.GetType("PositionChanger")).GetComponent<Button>());
+        // A location card of the set select menu: its claim button (a green button) and its reward panel are prefab instances.
+        Engine.Author(game.GetType("SetSelectCard"), "claimButton", () => PrefabInstance("claimButton", Engine.Prefab("GreenButton", game.GetType("GreenButton"))));
+        Engine.Author(game.GetType("SetSelectCard"), "rewardPanel", () => PrefabInstance("rewardPanel", RewardPanelPrefab()));
+        // The links menus (fuel, currencies) show their content, a prefab with the caption, the guy and the panels, through a prefab instance.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // The mission menus' mission complexity text and the victory's video bonus button are prefab instances too.
         foreach (string menu in new[] { "EnterTheBattleMenu", "VictoryMenu", "DefeatMenu", "PauseMenu" })
             Engine.Author(game.GetType(menu), "missionComplexityText",
@@ -123,6 +133,8 @@ public static class HostProgram
         Engine.AuthorCompanions(game.GetType("FxBalloon"), typeof(CanvasGroup));
         // A map tile's cost icon fades out as a whole when the tile is opened: its prefab carries a canvas group.
         Engine.AuthorCompanions(game.GetType("CellCostIcon"), typeof(CanvasGroup));
+        // The HUD's rank bar carries the experience bar: the rank with the experience gained towards the next one.
+        Engine.AuthorCompanions(game.GetType("PlayerRank"), game.GetType("ExperienceBar"));
         // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.
         Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));
@@ -140,8 +152,11 @@ public static class HostProgram
         // The unit card's hire cost in battle is a prefab instance of the cost prefab.
         Engine.Author(game.GetType("UnitUpgradeContent"), "prefabInstanceCostMana",
             () => PrefabInstance("prefabInstanceCostMana", Engine.Prefab("CostMana", game.GetType("CostMana"))));
-        // A cost nameplate is the text that shows the cost.
-        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        // A cost nameplate is the text that shows the cost (its own, not a text another field names).
+        foreach (string[] nameplate in new[] { new[] { "UnitUpgradeContent", "upgradeCost" }, new[] { "UnitUpgradeContent", "hireButton" },
+            new[] { "BusUpgradeMenu", "buttonUpgradeCost" } })
+            Engine.Author(game.GetType(nameplate[0]), nameplate[1],
+                () => new GameObject(nameplate[1], typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
         // The upgrade button of an upgradeable card greys out through its material replacer when the upgrade can't be done.
         Engine.Author(game.GetType("UnitUpgradeContent"), "buttonUpgrade", () =>
             new GameObject("buttonUpgrade", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
@@ -164,6 +179,9 @@ public static class HostProgram
         });
         // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
         Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
+        // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // The game's texts are drawn with their outline effect (the unit card's params recolour it).
         Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
@@ -296,6 +314,17 @@ public static class HostProgram
         // The "get more" menus (coins, stamina) show their content as a prefab instance.
         Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
             () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
+        // The Zombiepedia's page prefabs: a page of each kind is a layout of slots, each giving its element (statistics, page number,
+        // name, description, kills, the unit's parameters, the last page's text) when the page is made.
+        Type zombiepediaPage = game.GetType("ZombiepediaPage");
+        Engine.Author(zombiepediaPage, "firstPagePrefab", () => ZombiepediaPagePrefab("firstPage", "ZP_statistics"));
+        Engine.Author(zombiepediaPage, "unitPagePrefab", () => ZombiepediaPagePrefab("unitPage", "ZP_pageNumber", "ZP_name", "ZP_description", "ZP_kills", "ZP_unitParams"));
+        Engine.Author(zombiepediaPage, "bossPagePrefab", () => ZombiepediaPagePrefab("bossPage", "ZP_pageNumber", "ZP_name", "ZP_description", "ZP_kills", "ZP_unitParams"));
+        Engine.Author(zombiepediaPage, "unknownPagePrefab", () => ZombiepediaPagePrefab("unknownPage", "ZP_pageNumber", "ZP_name"));
+        Engine.Author(zombiepediaPage, "lastPagePrefab", () => ZombiepediaPagePrefab("lastPage", "ZP_lastPageText"));
+        // The unit parameter panel's texts are outlined (the panel colours the outline with the text).
+        foreach (string text in new[] { "caption", "currentValue", "nextValue" })
+            Engine.Author(game.GetType("UnitParamPanel"), text, () => new GameObject(text, typeof(RectTransform), game.GetType("TextV2"), game.GetType("OutlineV2")).GetComponent(game.GetType("TextV2")));
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
@@ -332,6 +361,18 @@ public static class HostProgram
             Engine.PlaceUnder(rewardPanel, group.transform, text);
         }
         return rewardPanel;
+    }
+
+    private static Component ZombiepediaPagePrefab(string name, params string[] elements)
+    {
+        GameObject page = Engine.Prefab(name, game.GetType("ZombiepediaPageContent"));
+        foreach (string element in elements)
+        {
+            GameObject slot = Engine.Prefab(element.Substring(3), game.GetType("ZombiepediaSlot"));
+            slot.transform.SetParent(page.transform, false);
+            Engine.Place(slot.GetComponent(game.GetType("ZombiepediaSlot")), "elementPrefab", Engine.Prefab(element, game.GetType(element)).GetComponent(game.GetType(element)));
+        }
+        return page.GetComponent(game.GetType("ZombiepediaPageContent"));
     }
 
     private static GameObject TogglePrefab()
@@ -563,7 +604,21 @@ public static class HostProgram
         foreach (AudioSource a in go.GetComponents<AudioSource>())
             if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
         if (sb.Length > 0) Console.WriteLine(path + sb);
+        // A graphic drawing a camera's picture: the texts in the picture.
+        foreach (Graphic g in go.GetComponents<Graphic>())
+        {
+            GameObject picture = g.enabled ? Engine.PictureOf(g.mainTexture) : null;
+            if (picture != null) ShowPicture(picture, path + "/[" + picture.name + "]");
+        }
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
+    }
+
+    private static void ShowPicture(GameObject go, string path)
+    {
+        if (!go.activeSelf) return;
+        foreach (Text t in go.GetComponents<Text>())
+            if (t.enabled && t.text.Length > 0) Console.WriteLine(path + " text=\"" + t.text.Replace("\n", "\\n") + "\"");
+        foreach (Transform child in go.transform) ShowPicture(child.gameObject, path + "/" + child.name);
     }
 
     // PATH: names from the root with '/' between, or the end of a path (a name alone) if only one object has it;
