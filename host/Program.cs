@@ -88,6 +88,8 @@ public static class HostProgram
         // Its paid start's cost nameplate is a text that shows the cost.
         Engine.Author(game.GetType("LeaderBoardMenu"), "badgesCost",
             () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
+        // A unit button is a button (the battle deck's units turn it off: they only show the unit).
+        Engine.AuthorCompanions(game.GetType("UnitButton"), typeof(Button));
         // The rank gained menu's OK button moves between two places (a position changer on it; its places are the map bundle's data).
         Engine.Author(game.GetType("RankGainedMenu"), "buttonOk",
             () => new GameObject("buttonOk", typeof(RectTransform), typeof(Button), game.GetType("PositionChanger")).GetComponent<Button>());
