@@ -146,6 +146,14 @@ public static class HostProgram
         // The unit parameter panel's texts are outlined (the panel colours the outline with the text).
         foreach (string text in new[] { "caption", "currentValue", "nextValue" })
             Engine.Author(game.GetType("UnitParamPanel"), text, () => new GameObject(text, typeof(RectTransform), game.GetType("TextV2"), game.GetType("OutlineV2")).GetComponent(game.GetType("TextV2")));
+        // The debug menu's (non-App-Store builds) switch buttons show their state on their label.
+        foreach (string button in new[] { "buttonGameCenterLogin", "buttonFreePurchases", "buttonMissionPasser", "buttonTimeFromDevice" })
+            Engine.Author(game.GetType("DebugMenu"), button, () =>
+            {
+                Button labelled = new GameObject(button, typeof(RectTransform), typeof(Image)).AddComponent<Button>();
+                new GameObject("label", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(labelled.transform, false);
+                return labelled;
+            });
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
