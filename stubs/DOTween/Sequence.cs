@@ -38,9 +38,6 @@ namespace DG.Tweening
             // A child already played through this pass no longer touches its target (the flying rewards destroy theirs on arrival).
             foreach (Item item in items)
                 if (item.tween != null && item.at + item.tween.delay + item.tween.TotalDuration > seqPosition && item.tween.HasDestroyedTarget()) return true;
-            // A child that has run its course is not touched again: its target may be gone (a flying coin that arrived).
-            foreach (Item item in items)
-                if (item.tween != null && !item.tween.isComplete && item.tween.HasDestroyedTarget()) return true;
             return false;
         }
 

@@ -9,7 +9,7 @@ public class SocialTests
     // (the tutorial's and four of location 1) if given: stars unlock features.
     internal static string AfterTutorial(int starsEach = 0)
     {
-        return SaveState.CopyAndEdit(Path.Combine(GameRun.Root, "tests/Program.Tests/Data/AfterTutorial"), profile =>
+        return SaveState.AfterTutorial(profile =>
         {
             if (starsEach > 0)
                 foreach (string mission in new[] { "1", "102", "103", "104", "105" })

@@ -42,14 +42,12 @@ namespace UnityEngine
                         // The scene data may put the made object under another object of the scene.
                         Transform under = owner != null && target == owner ? Engine.ParentFor(owner, f.Name) : null;
                         GameObject madeObject = made is Component ? ((Component)made).gameObject : made as GameObject;
+                        Vector3 at;
+                        if (madeObject != null && owner != null && target == owner && Engine.AuthoredPosition(type, f.Name, out at)) madeObject.transformComponent.localPosition = at;
                         // A live object the designers made for the field sits in the component's tree, as one the filling makes
                         // (with the holder it sits in, if they made one).
                         Transform top = madeObject != null ? Engine.RootOf(madeObject.transformComponent) : null;
                         if (authored != null && madeObject != null && !madeObject.isAsset && top != Engine.RootOf(owner.transform))
-                        Vector3 at;
-                        if (madeObject != null && owner != null && target == owner && Engine.AuthoredPosition(type, f.Name, out at)) madeObject.transformComponent.localPosition = at;
-                        // A live object the designers made for the field sits in the component's tree, as one the filling makes.
-                        if (authored != null && madeObject != null && !madeObject.isAsset && madeObject.transformComponent.parent == null)
                         {
                             madeObject.filledFor = f.Name;
                             top.SetParent(owner.transform, false);
