@@ -122,9 +122,9 @@ public class SaveGameTests
     public void StartFallsBackToAnOlderSaveName()
     {
         string data = GameRun.NewDataDir();
-        GameRun.Play(data, "wait 0.2", "quit");
+        GameRun.Play(data, "wait 2", "quit");
         File.Move(Path.Combine(data, "14600.sav"), Path.Combine(data, "14400.sav"));
-        GameRun run = GameRun.Play(data, "wait 0.2", "quit");
+        GameRun run = GameRun.Play(data, "wait 2", "quit");
         Assert.Contains("crypted file 14500.sav not found", run.Log);
         Assert.Contains("opened crypted save file 14400.sav", run.Log);
         Assert.Contains("creating new file 14600.sav", run.Log);
