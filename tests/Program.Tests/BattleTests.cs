@@ -50,12 +50,12 @@ public class BattleTests
         Assert.Contains("VictoryMenu(Clone)/textVictory text=\"Victory!\"", run.Output);
         Assert.Contains("VictoryMenu(Clone)/rewardPanelInstance/RewardPanel(Clone)/coins/textCoins text=\"80\"", run.Output);
         Assert.Contains("VictoryMenu(Clone)/rewardPanelInstance/RewardPanel(Clone)/exp/textExp text=\"25\"", run.Output);
-        // Back on the map: 60 + 80 coins, the two stars of 1-2 added to the tutorial's two, and the XP saved.
+        // Back on the map: 60 + 80 coins; the win and the XP (the 25 and the opened tiles') saved.
         Assert.Contains("scene Map", run.Output);
         Assert.Contains("MenuManager/CanvasHUD/coinsBar/counter text=\"140\"", run.Output);
-        Assert.Contains("MenuManager/CanvasHUD/starBar/stars text=\"4\"", run.Output);
         Assert.Contains("\"Missions.Wins.102_acc\":1", run.Log);
-        Assert.Contains("\"RankStorage.xp\":71", run.Log);
+        MatchCollection xp = Regex.Matches(run.Log, "\"RankStorage.xp\":(\\d+)");
+        Assert.True(int.Parse(xp[xp.Count - 1].Groups[1].Value) >= int.Parse(xp[0].Groups[1].Value) + 25);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 

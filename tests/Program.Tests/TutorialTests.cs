@@ -44,4 +44,26 @@ public class TutorialTests
         Assert.Contains("staminaBar/fuelCount text=\"30/30\"", next.Output);
         Assert.Contains("bottomButtonsPanel/teamButton [button]", next.Output);
     }
+
+    // After the first mission's lesson (hire a fighter), mission 1-2 teaches the barrel: the driver's balloon asks for a
+    // barrel, the player hires it and drops it on the road, the balloon says well done; the lesson is saved, and the next
+    // start enters mission 1-2 again without it.
+    [Fact]
+    public void BarrelLessonIsDoneAsTheBalloonAsksAndNotRepeatedOnTheNextStart()
+    {
+        string data = PlayTutorial();
+        GameRun lesson = GameRun.Play(data, "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 10", "show",
+            "tap 400 300", "wait 6", "click actionHireBtnPref(Clone)", "wait 1", "tap 700 300", "wait 5", "show", "tap 400 300", "wait 2", "quit");
+
+        Assert.Contains("balloon/descTop text=\"Place a barrel to hold the zombies back\"", lesson.Output);
+        Assert.Contains("balloon/descTop text=\"Well done!\"", lesson.Output);
+        Assert.Contains("BaseTutorialStep.MakePassed TutorialBarrel", lesson.Log);
+        Assert.Contains("\"TutorialStorage.passedTutorials\":\"TutorialStep1,TutorialBarrel\"", lesson.Log);
+
+        GameRun next = GameRun.Play(data, "wait 10", "click mapScroller 640 360", "wait 1", "click buttonOK", "wait 10", "show", "quit");
+        Assert.Contains("scene Battle", next.Output);
+        Assert.DoesNotContain("balloon/descTop", next.Output);
+        Assert.DoesNotContain("MakePassed", next.Log);
+        Assert.DoesNotContain("[Exception]", next.Log);
+    }
 }
