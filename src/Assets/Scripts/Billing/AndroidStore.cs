@@ -16,6 +16,16 @@ namespace Billing
 		// Set by tests only (off by default): a purchase request is paid, and goes to the validator as a new transaction.
 		public static bool PaysForTests { get; set; }
 
+		// Google Play's record of the purchases it took: the developer payload of a purchase token, as the receipt
+		// validation server looks it up.
+		private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> payloads = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+
+		public static string DeveloperPayload(string token)
+		{
+			string payload;
+			return payloads.TryGetValue(token, out payload) ? payload : null;
+		}
+
 		// invokeOnMainThread: how the billing service's answers reach the main thread; isSandbox: test payments.
 		public AndroidStore(Action<Action> invokeOnMainThread, IAndroidStoreValidator validator, bool isSandbox)
 		{
@@ -55,6 +65,7 @@ namespace Billing
 			string transactionId = "GPA.test-" + Guid.NewGuid().ToString("N");
 			string token = Guid.NewGuid().ToString("N");
 			string payload = Guid.NewGuid().ToString("N");
+			payloads[token] = payload;
 			// callback(answered, valid): the validation server answered, and said the purchase is genuine.
 			validator.AddNewTransaction(transactionId, productId, token, payload, (answered, valid) => invokeOnMainThread(() =>
 			{
