@@ -171,14 +171,6 @@ public static class HostProgram
             scroller.viewport = (RectTransform)viewport.transform;
             return scroller;
         });
-        // A put item panel's sell button sits in its holder, which the panel hides when it only offers the item.
-        Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
-        {
-            GameObject holder = new GameObject("sellHolder", typeof(RectTransform));
-            GameObject button = new GameObject("buttonSell", typeof(RectTransform), typeof(Button));
-            button.transform.SetParent(holder.transform, false);
-            return button.GetComponent<Button>();
-        });
         // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
         Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
         // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
@@ -215,38 +207,10 @@ public static class HostProgram
         // The shop's open button greys out through its material group replacer while there is no pack to open.
         Engine.Author(game.GetType("AssistantPackShopMenu"), "buttonOpen",
             () => new GameObject("buttonOpen", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
-        // The map's quest panels are a prefab instance of a prefab holding the left and the right quests panel; the right
-        // one's offers button carries its offer timer.
-        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () =>
-        {
-            GameObject panels = Engine.Prefab("QuestPanels");
-            foreach (string side in new[] { "Left", "Right" })
-            {
-                GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
-                Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
-                FieldInfo panelType = questsPanel.GetType().GetField("panelType", BindingFlags.NonPublic | BindingFlags.Instance);
-                panelType.SetValue(questsPanel, Enum.Parse(panelType.FieldType, side));
-                // Its scroll view's content lays the buttons out in a column.
-                ScrollRect scroll = new GameObject("scrollRect", typeof(RectTransform)).AddComponent<ScrollRect>();
-                scroll.transform.SetParent(panel.transform, false);
-                scroll.content = new GameObject("content", typeof(RectTransform), typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
-                scroll.content.SetParent(scroll.transform, false);
-                Engine.Place(questsPanel, "scrollRect", scroll);
-                panel.transform.SetParent(panels.transform, false);
-            }
-            return PrefabInstance("questPanelsInstance", panels);
-        });
+        // The right quests panel's offers button carries its offer timer, with its own texts (time left, discount).
         Engine.AuthorCompanions(game.GetType("BaseQuestButton"), game.GetType("OfferTimer"));
-        // A quest button's head image moves to the position its icon needs (three: default, stamina, Dead Ahead; the art's
-        // offsets are not written, so all at the image's place).
-        Engine.Author(game.GetType("QuestButton"), "imageHead", () =>
-        {
-            GameObject head = new GameObject("imageHead", typeof(RectTransform), typeof(Image), game.GetType("PositionChanger"));
-            Component changer = head.GetComponent(game.GetType("PositionChanger"));
-            changer.GetType().GetField("positions", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(changer, new List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero });
-            return head.GetComponent<Image>();
-        });
+        foreach (string text in new[] { "timer", "discount" })
+            Engine.Author(game.GetType("OfferTimer"), text, () => new GameObject(text, typeof(RectTransform), game.GetType("TextV2")).GetComponent(game.GetType("TextV2")));
         // The time boxes menu: its speed-up video button, and each box panel's progress bar and reward panel, are prefab
         // instances; a panel's stickers are hue-shifted.
         Engine.Author(game.GetType("TimeBoxesMenu"), "buttonWatchVideoInstance",
@@ -276,7 +240,7 @@ public static class HostProgram
         foreach (string sticker in new[] { "imageStickerTop", "imageStickerBottom" })
             Engine.Author(game.GetType("TimeBoxesMenuPanel"), sticker,
                 () => new GameObject(sticker, typeof(RectTransform), typeof(Image), game.GetType("HueShader")).GetComponent<Image>());
-        // The trader menu's sell button carries its caption; a trader panel's light is animated; a cost nameplate is a text.
+        // The trader menu's sell button carries its caption; a trader panel's light is animated; its cost nameplate is its own text.
         Engine.Author(game.GetType("TraderMenu"), "buttonSell", () =>
         {
             Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
@@ -285,7 +249,8 @@ public static class HostProgram
         });
         Engine.Author(game.GetType("SellerMenuPanel"), "imageLight",
             () => new GameObject("imageLight", typeof(RectTransform), typeof(Image), typeof(Animator)).GetComponent<Image>());
-        Engine.AuthorCompanions(game.GetType("CostNameplate"), game.GetType("TextV2"));
+        Engine.Author(game.GetType("SellerMenuPanel"), "costText",
+            () => new GameObject("costText", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
         // The sell menu's item panels sit in the content of its scroll view, whose viewport lays them out.
         ScrollRect sellScroller = null;
         Engine.Author(game.GetType("SellMenu"), "itemPanelsParent", () =>
@@ -299,16 +264,20 @@ public static class HostProgram
             return content;
         });
         Engine.Author(game.GetType("SellMenu"), "scroller", () => sellScroller);
-        // An item panel's sell button shows the price: a coin icon and its text.
+        // A put item panel's sell button sits in its holder, which the panel hides when it only offers the item; the button
+        // shows the price: a coin icon and its text.
         Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
         {
+            GameObject holder = new GameObject("sellHolder", typeof(RectTransform));
             Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            sell.transform.SetParent(holder.transform, false);
             GameObject price = new GameObject("price", typeof(RectTransform));
             price.transform.SetParent(sell.transform, false);
             new GameObject("coin", typeof(RectTransform), typeof(Image)).transform.SetParent(price.transform, false);
             new GameObject("text", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(price.transform, false);
             return sell;
         });
+        // The sell menu's panel for no items left: its four ways to get one, each a panel with its button.
         Engine.Author(game.GetType("SellMenu"), "prefabPutItemPanelNoItems", NoItemsPanelPrefab);
         // The pack opening menu fades as a whole; its opened case is an animated image whose clip's end event it listens to.
         Engine.AuthorCompanions(game.GetType("AssistantPackOpenMenu"), typeof(CanvasGroup));
@@ -333,9 +302,6 @@ public static class HostProgram
         });
         Engine.AuthorCompanions(game.GetType("LanguageSelectPanel"), typeof(Image));
         Engine.SavedInactive(game.GetType("LanguageSelectMenu"), "fadeFg");
-        // The "get more" menus (coins, stamina) show their content as a prefab instance.
-        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
-            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // The Zombiepedia's page prefabs: a page of each kind is a layout of slots, each giving its element (statistics, page number,
         // name, description, kills, the unit's parameters, the last page's text) when the page is made.
         Type zombiepediaPage = game.GetType("ZombiepediaPage");
