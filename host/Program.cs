@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
@@ -108,8 +109,38 @@ public static class HostProgram
         });
         // The quest menu's reward panel and its watch video button are prefab instances.
         Engine.Author(game.GetType("QuestUnitMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
-        Engine.Author(game.GetType("QuestUnitMenu"), "buttonWatchVideoInstance",
-            () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
+        // Its selector shows one section of buttons at a time: OK (claim, with its caption), watch video, support (with its caption).
+        Transform[] questSections = null;
+        Engine.Author(game.GetType("QuestUnitMenu"), "sectionSelectorButtons", () =>
+        {
+            GameObject selector = new GameObject("sectionSelectorButtons", typeof(RectTransform), game.GetType("SectionSelector"));
+            questSections = new[] { "sectionOk", "sectionWatchVideo", "sectionSupport" }
+                .Select(n => new GameObject(n, typeof(RectTransform)).transform).ToArray();
+            foreach (Transform section in questSections) section.SetParent(selector.transform, false);
+            return selector.GetComponent(game.GetType("SectionSelector"));
+        });
+        foreach (string[] button in new[] { new[] { "buttonOk", "textOk" }, new[] { "buttonSupport", "textSupport" } })
+        {
+            Button made = null;
+            Engine.Author(game.GetType("QuestUnitMenu"), button[0], () =>
+            {
+                made = new GameObject(button[0], typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+                made.transform.SetParent(questSections[button[0] == "buttonOk" ? 0 : 2], false);
+                return made;
+            });
+            Engine.Author(game.GetType("QuestUnitMenu"), button[1], () =>
+            {
+                Component text = new GameObject(button[1], typeof(RectTransform)).AddComponent(game.GetType("TextV2"));
+                text.transform.SetParent(made.transform, false);
+                return text;
+            });
+        }
+        Engine.Author(game.GetType("QuestUnitMenu"), "buttonWatchVideoInstance", () =>
+        {
+            Component instance = PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton")));
+            instance.transform.SetParent(questSections[1], false);
+            return instance;
+        });
         // The battle's animators play sprite animations: an animator's object carries the sprite renderer it animates and
         // the handler that its clips' events call.
         Engine.AuthorCompanions(typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));

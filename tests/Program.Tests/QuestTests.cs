@@ -32,7 +32,9 @@ public class QuestTests
         Assert.Contains("QuestUnitMenu(Clone)/textDescription text=\"Watch a video and get a reward\"", shows[1]);
         Assert.Contains("RewardPanel(Clone)/coins/textCoins text=\"50\"", shows[1]);
         Assert.Contains("UnityAdsManager, OnAdFinished placementId=coinsQuest shown=True", run.Log);
-        Assert.Contains("QuestUnitMenu(Clone)/textOk text=\"Claim\"", shows[2]);
+        Assert.DoesNotContain("buttonOk", shows[1]);
+        Assert.Contains("sectionOk/buttonOk/textOk text=\"Claim\"", shows[2]);
+        Assert.DoesNotContain("WatchVideoButton(Clone) [button]", shows[2]);
         Assert.Contains("coinsBar/counter text=\"110\"", shows[3]);
         Assert.Contains("QuestUnitMenu(Clone)/textDescription text=\"Watch a video and get more coins\"", shows[3]);
         Assert.Contains("\"MoneyManager.coins_acc\":110", run.Log);
