@@ -47,6 +47,10 @@ public static class HostProgram
         // The bus prefab: its body's collider, behaviour and the spawner of its fighters; the driver stays in the bus until a tutorial step shows him.
         Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"), game.GetType("HumanSpawner"));
         Engine.SavedInactive(game.GetType("BattleBus"), "driverMoveFromBus");
+        // The battle's bases stand at the ends of the road: the bus's front at the spawners' left limit (x -189), the barricade
+        // as PvP's second bus (x 349), mirrored.
+        Engine.AuthorPosition(game.GetType("GameController"), "busPrefab", new Vector3(-349, 0, 0));
+        Engine.AuthorPosition(game.GetType("GameController"), "barricadeBehaviourPrefab", new Vector3(349, 0, 0));
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.
         Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
         {
@@ -74,6 +78,7 @@ public static class HostProgram
         Engine.Author(game.GetType("NewUpdateMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("EnterTheTileMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
+        Engine.Author(game.GetType("RankGainedMenu"), "rewardPanelInstance", () => PrefabInstance("rewardPanelInstance", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstThreeStars",
             () => PrefabInstance("rewardPanelInstanceFirstThreeStars", RewardPanelPrefab()));
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "rewardPanelInstanceFirstVictory",
@@ -84,6 +89,17 @@ public static class HostProgram
         // Its paid start's cost nameplate is a text that shows the cost.
         Engine.Author(game.GetType("LeaderBoardMenu"), "badgesCost",
             () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
+        // A unit button is a button (the battle deck's units turn it off: they only show the unit).
+        Engine.AuthorCompanions(game.GetType("UnitButton"), typeof(Button));
+        // The rank gained menu's OK button moves between two places (a position changer on it; its places are the map bundle's data).
+        Engine.Author(game.GetType("RankGainedMenu"), "buttonOk",
+            () => new GameObject("buttonOk", typeof(RectTransform), typeof(Button), game.GetType("PositionChanger")).GetComponent<Button>());
+        // A location card of the set select menu: its claim button (a green button) and its reward panel are prefab instances.
+        Engine.Author(game.GetType("SetSelectCard"), "claimButton", () => PrefabInstance("claimButton", Engine.Prefab("GreenButton", game.GetType("GreenButton"))));
+        Engine.Author(game.GetType("SetSelectCard"), "rewardPanel", () => PrefabInstance("rewardPanel", RewardPanelPrefab()));
+        // The links menus (fuel, currencies) show their content, a prefab with the caption, the guy and the panels, through a prefab instance.
+        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
+            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // The mission menus' mission complexity text and the victory's video bonus button are prefab instances too.
         foreach (string menu in new[] { "EnterTheBattleMenu", "VictoryMenu", "DefeatMenu", "PauseMenu" })
             Engine.Author(game.GetType(menu), "missionComplexityText",
@@ -146,8 +162,12 @@ public static class HostProgram
         Engine.AuthorCompanions(typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
         // A battle balloon fades in and out as a whole: its object carries a canvas group.
         Engine.AuthorCompanions(game.GetType("FxBalloon"), typeof(CanvasGroup));
+        // So does a damage number, which rises and fades out, then is gone.
+        Engine.AuthorCompanions(game.GetType("FxDamageText"), typeof(CanvasGroup));
         // A map tile's cost icon fades out as a whole when the tile is opened: its prefab carries a canvas group.
         Engine.AuthorCompanions(game.GetType("CellCostIcon"), typeof(CanvasGroup));
+        // The HUD's rank bar carries the experience bar: the rank with the experience gained towards the next one.
+        Engine.AuthorCompanions(game.GetType("PlayerRank"), game.GetType("ExperienceBar"));
         // The units panel: its hire button prefabs are a unit's and an action's; the drop area shows while an item is dragged.
         Engine.AuthorType(game.GetType("UnitsPanel"), "unitHireBtnPref", game.GetType("UnitHireButton"));
         Engine.AuthorType(game.GetType("UnitsPanel"), "actionHireBtnPref", game.GetType("ActionHireButton"));
@@ -195,6 +215,26 @@ public static class HostProgram
         // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
         Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
             () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
+        // An upgrade or bus slot's buttons are the sections of its selector: empty, with an item, and none (hidden while its item flies).
+        foreach (string slot in new[] { "CollectableItemSlot", "BusSlotButton" })
+        {
+            Button[] sections = null;
+            Engine.Author(game.GetType(slot), "buttonEmpty", () =>
+            {
+                GameObject selector = new GameObject("sectionSelectorButtons", typeof(RectTransform), game.GetType("SectionSelector"));
+                sections = new Button[2];
+                string[] names = { "buttonEmpty", "buttonWithItem" };
+                for (int i = 0; i < 2; i++)
+                {
+                    sections[i] = new GameObject(names[i], typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+                    sections[i].transform.SetParent(selector.transform, false);
+                }
+                new GameObject("none", typeof(RectTransform)).transform.SetParent(selector.transform, false);
+                return sections[0];
+            });
+            Engine.Author(game.GetType(slot), "buttonWithItem", () => sections[1]);
+            Engine.Author(game.GetType(slot), "sectionSelectorButtons", () => sections[0].transform.parent.GetComponent(game.GetType("SectionSelector")));
+        }
         // The game's texts are drawn with their outline effect (the unit card's params recolour it).
         Engine.AuthorCompanions(game.GetType("TextV2"), game.GetType("OutlineV2"));
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
@@ -338,6 +378,14 @@ public static class HostProgram
         // The unit parameter panel's texts are outlined (the panel colours the outline with the text).
         foreach (string text in new[] { "caption", "currentValue", "nextValue" })
             Engine.Author(game.GetType("UnitParamPanel"), text, () => new GameObject(text, typeof(RectTransform), game.GetType("TextV2"), game.GetType("OutlineV2")).GetComponent(game.GetType("TextV2")));
+        // The debug menu's (non-App-Store builds) switch buttons show their state on their label.
+        foreach (string button in new[] { "buttonGameCenterLogin", "buttonFreePurchases", "buttonMissionPasser", "buttonTimeFromDevice" })
+            Engine.Author(game.GetType("DebugMenu"), button, () =>
+            {
+                Button labelled = new GameObject(button, typeof(RectTransform), typeof(Image)).AddComponent<Button>();
+                new GameObject("label", typeof(RectTransform), game.GetType("TextV2")).transform.SetParent(labelled.transform, false);
+                return labelled;
+            });
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         Engine.Start("Starter");
         string line;
