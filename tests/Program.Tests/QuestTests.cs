@@ -99,12 +99,14 @@ public class QuestTests
     }
 
     // The rate-game question comes after the tenth win: a player with nine wins (RateGame.Wins) wins the tutorial
-    // mission, the map's quest panel shows the rate-game quest, and it opens the question.
+    // mission, the map's quest panel shows the rate-game quest (made before the coins video quest, each new one
+    // slides in on top: it is the second), and it opens the question.
     [Fact]
     public void TheTenthWinBringsTheRateGameQuestion()
     {
         string data = SaveState.NewPlayer(new JObject { ["RateGame.Wins"] = 9 });
-        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 8", "show", "click questButtonPrefab(Clone)/button", "wait 1", "show", "quit"));
+        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 15", "show",
+            "click scrollRect/content/questButtonPrefab(Clone)/button#2", "wait 1", "show", "quit"));
         string[] shows = run.Output.Split("\nend\n");
         Assert.Contains("result=Win", run.Log);
         Assert.DoesNotContain("RateGameMenu", shows[shows.Length - 3]);
