@@ -32,7 +32,9 @@ public class QuestTests
         Assert.Contains("QuestUnitMenu(Clone)/textDescription text=\"Watch a video and get a reward\"", shows[1]);
         Assert.Contains("RewardPanel(Clone)/coins/textCoins text=\"50\"", shows[1]);
         Assert.Contains("UnityAdsManager, OnAdFinished placementId=coinsQuest shown=True", run.Log);
-        Assert.Contains("QuestUnitMenu(Clone)/textOk text=\"Claim\"", shows[2]);
+        Assert.DoesNotContain("buttonOk", shows[1]);
+        Assert.Contains("sectionOk/buttonOk/textOk text=\"Claim\"", shows[2]);
+        Assert.DoesNotContain("WatchVideoButton(Clone) [button]", shows[2]);
         Assert.Contains("coinsBar/counter text=\"110\"", shows[3]);
         Assert.Contains("QuestUnitMenu(Clone)/textDescription text=\"Watch a video and get more coins\"", shows[3]);
         Assert.Contains("\"MoneyManager.coins_acc\":110", run.Log);
@@ -97,12 +99,14 @@ public class QuestTests
     }
 
     // The rate-game question comes after the tenth win: a player with nine wins (RateGame.Wins) wins the tutorial
-    // mission, the map's quest panel shows the rate-game quest, and it opens the question.
+    // mission, the map's quest panel shows the rate-game quest (made before the coins video quest, each new one
+    // slides in on top: it is the second), and it opens the question.
     [Fact]
     public void TheTenthWinBringsTheRateGameQuestion()
     {
         string data = SaveState.NewPlayer(new JObject { ["RateGame.Wins"] = 9 });
-        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 8", "show", "click questButtonPrefab(Clone)/button", "wait 1", "show", "quit"));
+        GameRun run = GameRun.Play(data, Concat(TutorialToVictoryOk(), "wait 15", "show",
+            "click scrollRect/content/questButtonPrefab(Clone)/button#2", "wait 1", "show", "quit"));
         string[] shows = run.Output.Split("\nend\n");
         Assert.Contains("result=Win", run.Log);
         Assert.DoesNotContain("RateGameMenu", shows[shows.Length - 3]);
