@@ -1,10 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
 public class ProfileTests
 {
-    private static readonly Lazy<string> tutorialPlayed = new Lazy<string>(TutorialTests.PlayTutorial);
+    // The tutorial mission played once; the player stays on the victory menu a while, as the fighters finish the zombies
+    // left on the road (their kills count for the Zombiepedia).
+    private static readonly Lazy<string> tutorialPlayed = new Lazy<string>(() =>
+    {
+        List<string> commands = new List<string>(TutorialTests.TutorialCommands);
+        commands.Insert(commands.IndexOf("click buttonOk"), "wait 10");
+        string data = GameRun.NewDataDir();
+        GameRun.Play(data, commands.ToArray());
+        return data;
+    });
 
     // A player on the map after the tutorial mission (its save played once, copied for each test).
     public static string AfterTutorial()
