@@ -141,6 +141,9 @@ public static class HostProgram
         Engine.AuthorType(game.GetType("BarrelDrop"), "barrelInstance", game.GetType("BarrelBehaviour"));
         Engine.AuthorPrefabs(game.GetType("BarrelDrop"), "barrelInstance");
         Engine.AuthorCompanions(game.GetType("UnitsPanel"), typeof(HorizontalLayoutGroup));
+        // The generator drop leaves a generator; the medkit's heal explosion waits hidden until the medkit lands.
+        Engine.AuthorPrefabs(game.GetType("GeneratorSpawner"), "generatorInstance");
+        Engine.SavedInactive(game.GetType("MedkitBehaviour"), "explosion");
         // The driver menu: the driver and his balloon wait hidden until a tutorial step shows them.
         // The driver is a character that a tap anywhere sends away.
         Engine.AuthorType(game.GetType("DriverMenu"), "driver", game.GetType("CharacterAppear"));

@@ -96,6 +96,8 @@ namespace UnityEngine
 		// as messages to the scripts of the animator's object (a looping clip's every round, another's first only).
 		private void LateUpdate()
 		{
+			// A controller with a default state (the artists' data) plays it from the first frame nothing else was played.
+			if (!layers.ContainsKey(0) && controller != null && !string.IsNullOrEmpty(controller.defaultState)) Play(controller.defaultState);
 			Sync();
 			SendEvents();
 		}
@@ -204,6 +206,8 @@ namespace UnityEngine
 	{
 		// A blank controller (what the stand-in puts where scene data would give one) has no clips.
 		[SerializeField] internal AnimationClip[] clips = new AnimationClip[0];
+		// The state the controller enters by itself (a clip's name); none: it waits for a script to play one.
+		[SerializeField] internal string defaultState = "";
 
 		public AnimationClip[] animationClips { get { return clips; } }
 	}
