@@ -10,7 +10,7 @@ public class BattleBuffTests
     [Fact]
     public void ABuffFromTheStockIsUsedForItsDuration()
     {
-        string data = SaveState.CopyAndEdit(Path.Combine(GameRun.Root, "tests/Program.Tests/Data/AfterTutorial"), save =>
+        string data = SaveState.AfterTutorial(save =>
         {
             save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
             save["BuffManager.JBuffCounts"] = Newtonsoft.Json.Linq.JObject.Parse("{\"EnhancedTeam\": 1}");

@@ -10,7 +10,7 @@ public class BattleItemTests
     // the item tutorials are behind him, his bus is upgraded to last the battle.
     private static string PlayerWithItems()
     {
-        return SaveState.CopyAndEdit(Path.Combine(GameRun.Root, "tests/Program.Tests/Data/AfterTutorial"), save =>
+        return SaveState.AfterTutorial(save =>
         {
             save["UnitsManager.ClaimedUnits"] = "1 101 102 103 106";
             save["UnitsManager.UnitsSelectedForBattle"] = "h_naked item_barrel item_medkit item_generator item_molotov";
