@@ -207,9 +207,6 @@ public static class HostProgram
         });
         // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
         Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
-        // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
-        Engine.Author(game.GetType("LinksMenu"), "linksMenuContentInstance",
-            () => PrefabInstance("linksMenuContentInstance", Engine.Prefab("LinksMenuContent", game.GetType("LinksMenuContent"))));
         // An upgrade or bus slot's buttons are the sections of its selector: empty, with an item, and none (hidden while its item flies).
         foreach (string slot in new[] { "CollectableItemSlot", "BusSlotButton" })
         {
