@@ -115,6 +115,11 @@ public static class HostProgram
         Engine.Author(game.GetType("VictoryVideoRewardPanel"), "buttonWatchVideoInstance",
             () => PrefabInstance("buttonWatchVideoInstance", Engine.Prefab("WatchVideoButton", typeof(Button), game.GetType("WatchVideoButton"))));
         // The quest menu's giver takes one of its designed places (PositionChanger: radio or cinema, improved cinema, fuel, alternative fuel).
+        // The map's quest panels: a prefab instance of the panels prefab, a left panel (video quests, rate game, ...) and a right
+        // one (time boxes, offers), each scrolling its quest buttons in a laid-out column.
+        Engine.Author(game.GetType("MapLoader"), "questPanelsInstance", () => PrefabInstance("questPanelsInstance", QuestPanelsPrefab()));
+        // A quest button's and the quest menu's heads (the giver) take one of their designed places (PositionChanger).
+        Engine.Author(game.GetType("QuestButton"), "imageHead", () => PositionedImage("imageHead", 3));
         Engine.Author(game.GetType("QuestUnitMenu"), "giver", () => PositionedImage("giver", 4));
         // A quest button's balloon is a group (hidden until a quest is done) holding its text.
         Engine.Author(game.GetType("BaseQuestButton"), "groupBalloon", () =>
@@ -447,6 +452,25 @@ public static class HostProgram
         type.GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, buttons);
         type.GetField("textsInButtons", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(noItems, texts);
         return noItems;
+    }
+
+    private static GameObject QuestPanelsPrefab()
+    {
+        GameObject prefab = Engine.Prefab("QuestPanels");
+        foreach (string side in new[] { "Left", "Right" })
+        {
+            GameObject panel = Engine.Prefab("questsPanel" + side, game.GetType("QuestsPanel"));
+            panel.transform.SetParent(prefab.transform, false);
+            Component questsPanel = panel.GetComponent(game.GetType("QuestsPanel"));
+            Designed(questsPanel, "panelType", Enum.Parse(game.GetType("QuestsPanel+PanelType"), side));
+            GameObject scroll = Engine.Prefab("scrollRect", typeof(ScrollRect));
+            scroll.transform.SetParent(panel.transform, false);
+            GameObject content = Engine.Prefab("content", typeof(VerticalLayoutGroup));
+            content.transform.SetParent(scroll.transform, false);
+            scroll.GetComponent<ScrollRect>().content = (RectTransform)content.transform;
+            Engine.Place(questsPanel, "scrollRect", scroll.GetComponent<ScrollRect>());
+        }
+        return prefab;
     }
 
     // An image whose PositionChanger has that many designed places.
