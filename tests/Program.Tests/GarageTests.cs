@@ -1,26 +1,10 @@
-using System.IO;
 using Xunit;
 
 // The team, the unit cards and the bus garage, opened from the map's bottom buttons by a player just past the tutorial
 // (60 coins, a cap in the inventory, rank 1, the bus at level 1).
-public class GarageTests : IClassFixture<GarageTests.AfterTutorial>
+public class GarageTests
 {
-    public sealed class AfterTutorial
-    {
-        public readonly string Data = TutorialTests.PlayTutorial();
-    }
-
-    private readonly AfterTutorial start;
-
-    public GarageTests(AfterTutorial start) { this.start = start; }
-
-    private string NewPlayer()
-    {
-        string data = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(start.Data))
-            if (Path.GetFileName(file) != "commands.txt") File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-        return data;
-    }
+    private static string NewPlayer() { return SaveState.AfterTutorial(profile => { }); }
 
     // The team menu lists the battle deck (the naked man, the barrel) and the collection (the jailer, only in a bundle);
     // a deck fighter's card shows his stats and the cost of his next level.
@@ -85,6 +69,37 @@ public class GarageTests : IClassFixture<GarageTests.AfterTutorial>
         Assert.Contains("WarningMessageManager/message/message text=\"Reach rank 2 first\"", run.Output);
         Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Yellow paint\"", run.Output);
         Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Wheels 1\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // Seven fighters claimed, six in the deck: the medkit's card offers "Use", the deck waits for the one it replaces,
+    // and a tap on the naked man (8 water) puts the medkit (15) in his place; he goes back to the collection.
+    [Fact]
+    public void AFighterFromTheCollectionReplacesOneInTheDeck()
+    {
+        string data = SaveState.AfterTutorial(profile => {
+            profile["UnitsManager.ClaimedUnits"] = "1 2 4 7 9 101 102";
+            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_sheriff h_policeman item_barrel";
+        });
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            "click CardMenu(Clone)/content/currentContent(Clone)/buttonUse", "wait 1", "show", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2", "show", "quit");
+        Assert.Contains("TeamMenu(Clone)/teamMenuPanelUnitToUse/cost text=\"15\"", run.Output);
+        string after = run.Output.Substring(run.Output.LastIndexOf("clicked"));
+        Assert.Contains("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/textCost text=\"15\"", after);
+        Assert.DoesNotContain("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/textCost text=\"8\"", after);
+        Assert.Contains("teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/textCost text=\"8\"", after);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // At rank 2 with 1000 coins the garage's upgrade takes 300 coins: the bus is at level 2 with 1250 durability.
+    [Fact]
+    public void TheBusUpgradesAtRankTwoForCoins()
+    {
+        string data = SaveState.AfterTutorial(profile => { profile["MoneyManager.coins_acc"] = 1000; profile["RankStorage.xp"] = 150; profile["RankStorage.LevelToTakeReward"] = 3; });
+        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2", "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 3", "show", "quit");
+        Assert.Contains("BusUpgradeMenu(Clone)/textCurrentLevel text=\"Level 2\"", run.Output);
+        Assert.Contains("unitParamPanelPrefab(Clone)/currentValue text=\"1250\"", run.Output);
+        Assert.Contains("coinsBar/counter text=\"700\"", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }
