@@ -171,14 +171,6 @@ public static class HostProgram
             scroller.viewport = (RectTransform)viewport.transform;
             return scroller;
         });
-        // A put item panel's sell button sits in its holder, which the panel hides when it only offers the item.
-        Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
-        {
-            GameObject holder = new GameObject("sellHolder", typeof(RectTransform));
-            GameObject button = new GameObject("buttonSell", typeof(RectTransform), typeof(Button));
-            button.transform.SetParent(holder.transform, false);
-            return button.GetComponent<Button>();
-        });
         // A put item panel's object is its background image, greyed out through its material replacer when the item doesn't fit.
         Engine.AuthorCompanions(game.GetType("PutItemPanel"), typeof(Image), game.GetType("MaterialGroupReplacer"));
         // The links menus (not enough coins: where to get them) show a prefab instance of their content prefab.
@@ -299,10 +291,13 @@ public static class HostProgram
             return content;
         });
         Engine.Author(game.GetType("SellMenu"), "scroller", () => sellScroller);
-        // An item panel's sell button shows the price: a coin icon and its text.
+        // An item panel's sell button shows the price: a coin icon and its text. It sits in its holder, which the panel
+        // hides when it only offers the item (the put item menu).
         Engine.Author(game.GetType("PutItemPanel"), "buttonSell", () =>
         {
+            GameObject holder = new GameObject("sellHolder", typeof(RectTransform));
             Button sell = new GameObject("buttonSell", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+            sell.transform.SetParent(holder.transform, false);
             GameObject price = new GameObject("price", typeof(RectTransform));
             price.transform.SetParent(sell.transform, false);
             new GameObject("coin", typeof(RectTransform), typeof(Image)).transform.SetParent(price.transform, false);

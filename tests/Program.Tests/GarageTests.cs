@@ -102,4 +102,19 @@ public class GarageTests
         Assert.Contains("coinsBar/counter text=\"700\"", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // With 500 coins the barrel's upgrade takes 100: level 1, its damage 20 -> 24 and its explosion 40 -> 48.
+    [Fact]
+    public void ABattleItemUpgradesForCoins()
+    {
+        string data = SaveState.AfterTutorial(profile => profile["MoneyManager.coins_acc"] = 500);
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click groupButtons/prefabUnitButton(Clone)/button#2", "wait 2",
+            "click CardMenu(Clone)/currentContent/buttonUpgrade", "wait 4", "show", "quit");
+        Assert.Contains("CardMenu(Clone)/currentContent/textLevelNumber text=\"Level 1\"", run.Output);
+        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue text=\"24\"", run.Output);
+        Assert.Contains("characteristicPanelPrefab(Clone)/caption text=\"Explosion damage\"", run.Output);
+        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue text=\"48\"", run.Output);
+        Assert.Contains("coinsBar/counter text=\"400\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
