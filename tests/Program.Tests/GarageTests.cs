@@ -117,4 +117,24 @@ public class GarageTests
         Assert.Contains("coinsBar/counter text=\"400\"", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // The naked man's three slots take the cap, the bandana and the clover through the put item menu; his upgrade takes
+    // 50 coins and the items: level 1, health 60 -> 70, melee 8 -> 10, fortune 11 -> 12.
+    [Fact]
+    public void AFighterUpgradesWithCoinsAndHisThreeItems()
+    {
+        string data = SaveState.AfterTutorial(profile => { profile["MoneyManager.coins_acc"] = 500; profile["ItemStorage.inventory"] = "item_cap 1|item_bandana 1|item_clover 1"; });
+        string slot = "click CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonEmpty#1";
+        string item = "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button";
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            slot, "wait 0.5", item, "wait 1", slot, "wait 0.5", item, "wait 1", slot, "wait 0.5", item, "wait 1",
+            "click CardMenu(Clone)/currentContent/buttonUpgrade", "wait 5", "show", "quit");
+        Assert.Contains("CardMenu(Clone)/currentContent/textLevelNumber text=\"Level 1\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"70\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"10\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"12\"", run.Output);
+        Assert.Contains("coinsBar/counter text=\"450\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+        Assert.DoesNotContain("error inside a tween callback", run.Log);
+    }
 }
