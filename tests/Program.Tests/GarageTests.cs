@@ -137,4 +137,26 @@ public class GarageTests
         Assert.DoesNotContain("[Exception]", run.Log);
         Assert.DoesNotContain("error inside a tween callback", run.Log);
     }
+
+    // The medkit takes the naked man's place in the deck; the next battle from the map (mission 1-2, after the driver's
+    // barrel lesson) offers the deck's hires: the medkit (15) and the barrel as actions, four fighters, no naked man (8).
+    [Fact]
+    public void TheNextBattleHiresFollowTheDeck()
+    {
+        string data = SaveState.AfterTutorial(profile => {
+            profile["UnitsManager.ClaimedUnits"] = "1 2 4 7 9 101 102";
+            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_sheriff h_policeman item_barrel";
+        });
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            "click CardMenu(Clone)/content/currentContent(Clone)/buttonUse", "wait 1", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            "click TeamMenu(Clone)/buttonClose", "wait 1", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 10",
+            "tap 400 300", "wait 6", "click actionHireBtnPref(Clone)#2", "wait 1", "tap 700 300", "wait 5", "tap 400 300", "wait 5", "show", "quit");
+        Assert.Contains("scene Battle", run.Output);
+        Assert.Contains("unitsPanel/actionHireBtnPref(Clone)/costText text=\"15\"", run.Output);
+        Assert.Contains("unitsPanel/actionHireBtnPref(Clone)/costText text=\"10\"", run.Output);
+        foreach (string cost in new[] { "14", "20", "16", "18" })
+            Assert.Contains("unitsPanel/unitHireBtnPref(Clone)/costText text=\"" + cost + "\"", run.Output);
+        Assert.DoesNotContain("unitsPanel/unitHireBtnPref(Clone)/costText text=\"8\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
