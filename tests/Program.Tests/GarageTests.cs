@@ -159,4 +159,22 @@ public class GarageTests
         Assert.DoesNotContain("unitsPanel/unitHireBtnPref(Clone)/costText text=\"8\"", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // The garage's wheels slot takes the second wheels and its paint slot the blue paint, each through the put item menu;
+    // the saved profile holds the new wheels on the bus (the old ones off it) and the blue paint.
+    [Fact]
+    public void ASecondCarPartAndPaintGoOnTheBus()
+    {
+        string data = SaveState.AfterTutorial(profile => { profile["CarPartsManager.OwnedParts"] = "BusWheels1 Bus1 13;BusWheels2 None -1"; profile["PaintManager.Unlocked"] = "yellow;blue"; });
+        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2",
+            "click slotBtnNoEmptyState(Clone)/sectionSelectorButtons/buttonWithItem#2", "wait 0.5", "show", "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button#2", "wait 1",
+            "click slotBtnNoEmptyState(Clone)/sectionSelectorButtons/buttonWithItem#1", "wait 0.5", "show", "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button#2", "wait 1", "quit");
+        Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Wheels 2\"", run.Output);
+        Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Blue paint\"", run.Output);
+        Newtonsoft.Json.Linq.JObject saved = null;
+        SaveState.Edit(data, profile => saved = profile);
+        Assert.Equal("BusWheels1 None -1;BusWheels2 Bus1 13", (string)saved["CarPartsManager.OwnedParts"]);
+        Assert.Equal("blue", (string)saved["PaintManager.Current"]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
