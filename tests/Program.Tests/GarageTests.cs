@@ -1,26 +1,10 @@
-using System.IO;
 using Xunit;
 
 // The team, the unit cards and the bus garage, opened from the map's bottom buttons by a player just past the tutorial
 // (60 coins, a cap in the inventory, rank 1, the bus at level 1).
-public class GarageTests : IClassFixture<GarageTests.AfterTutorial>
+public class GarageTests
 {
-    public sealed class AfterTutorial
-    {
-        public readonly string Data = TutorialTests.PlayTutorial();
-    }
-
-    private readonly AfterTutorial start;
-
-    public GarageTests(AfterTutorial start) { this.start = start; }
-
-    private string NewPlayer()
-    {
-        string data = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(start.Data))
-            if (Path.GetFileName(file) != "commands.txt") File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-        return data;
-    }
+    private static string NewPlayer() { return SaveState.AfterTutorial(profile => { }); }
 
     // The team menu lists the battle deck (the naked man, the barrel) and the collection (the jailer, only in a bundle);
     // a deck fighter's card shows his stats and the cost of his next level.
@@ -85,6 +69,112 @@ public class GarageTests : IClassFixture<GarageTests.AfterTutorial>
         Assert.Contains("WarningMessageManager/message/message text=\"Reach rank 2 first\"", run.Output);
         Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Yellow paint\"", run.Output);
         Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Wheels 1\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // Seven fighters claimed, six in the deck: the medkit's card offers "Use", the deck waits for the one it replaces,
+    // and a tap on the naked man (8 water) puts the medkit (15) in his place; he goes back to the collection.
+    [Fact]
+    public void AFighterFromTheCollectionReplacesOneInTheDeck()
+    {
+        string data = SaveState.AfterTutorial(profile => {
+            profile["UnitsManager.ClaimedUnits"] = "1 2 4 7 9 101 102";
+            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_sheriff h_policeman item_barrel";
+        });
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            "click CardMenu(Clone)/content/currentContent(Clone)/buttonUse", "wait 1", "show", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2", "show", "quit");
+        Assert.Contains("TeamMenu(Clone)/teamMenuPanelUnitToUse/cost text=\"15\"", run.Output);
+        string after = run.Output.Substring(run.Output.LastIndexOf("clicked"));
+        Assert.Contains("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/textCost text=\"15\"", after);
+        Assert.DoesNotContain("teamMenuPanelDefenders/groupButtons/prefabUnitButton(Clone)/textCost text=\"8\"", after);
+        Assert.Contains("teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/textCost text=\"8\"", after);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // At rank 2 with 1000 coins the garage's upgrade takes 300 coins: the bus is at level 2 with 1250 durability.
+    [Fact]
+    public void TheBusUpgradesAtRankTwoForCoins()
+    {
+        string data = SaveState.AfterTutorial(profile => { profile["MoneyManager.coins_acc"] = 1000; profile["RankStorage.xp"] = 150; profile["RankStorage.LevelToTakeReward"] = 3; });
+        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2", "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 3", "show", "quit");
+        Assert.Contains("BusUpgradeMenu(Clone)/textCurrentLevel text=\"Level 2\"", run.Output);
+        Assert.Contains("unitParamPanelPrefab(Clone)/currentValue text=\"1250\"", run.Output);
+        Assert.Contains("coinsBar/counter text=\"700\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // With 500 coins the barrel's upgrade takes 100: level 1, its damage 20 -> 24 and its explosion 40 -> 48.
+    [Fact]
+    public void ABattleItemUpgradesForCoins()
+    {
+        string data = SaveState.AfterTutorial(profile => profile["MoneyManager.coins_acc"] = 500);
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click groupButtons/prefabUnitButton(Clone)/button#2", "wait 2",
+            "click CardMenu(Clone)/currentContent/buttonUpgrade", "wait 4", "show", "quit");
+        Assert.Contains("CardMenu(Clone)/currentContent/textLevelNumber text=\"Level 1\"", run.Output);
+        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue text=\"24\"", run.Output);
+        Assert.Contains("characteristicPanelPrefab(Clone)/caption text=\"Explosion damage\"", run.Output);
+        Assert.Contains("characteristicPanelPrefab(Clone)/currentValue text=\"48\"", run.Output);
+        Assert.Contains("coinsBar/counter text=\"400\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The naked man's three slots take the cap, the bandana and the clover through the put item menu; his upgrade takes
+    // 50 coins and the items: level 1, health 60 -> 70, melee 8 -> 10, fortune 11 -> 12.
+    [Fact]
+    public void AFighterUpgradesWithCoinsAndHisThreeItems()
+    {
+        string data = SaveState.AfterTutorial(profile => { profile["MoneyManager.coins_acc"] = 500; profile["ItemStorage.inventory"] = "item_cap 1|item_bandana 1|item_clover 1"; });
+        string slot = "click CardMenu(Clone)/currentContent/itemsGroup/upgradeItemSlotPrefab(Clone)/sectionSelectorButtons/buttonEmpty#1";
+        string item = "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button";
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            slot, "wait 0.5", item, "wait 1", slot, "wait 0.5", item, "wait 1", slot, "wait 0.5", item, "wait 1",
+            "click CardMenu(Clone)/currentContent/buttonUpgrade", "wait 5", "show", "quit");
+        Assert.Contains("CardMenu(Clone)/currentContent/textLevelNumber text=\"Level 1\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"70\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"10\"", run.Output);
+        Assert.Contains("CardMenu(Clone)/currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"12\"", run.Output);
+        Assert.Contains("coinsBar/counter text=\"450\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+        Assert.DoesNotContain("error inside a tween callback", run.Log);
+    }
+
+    // The medkit takes the naked man's place in the deck; the next battle from the map (mission 1-2, after the driver's
+    // barrel lesson) offers the deck's hires: the medkit (15) and the barrel as actions, four fighters, no naked man (8).
+    [Fact]
+    public void TheNextBattleHiresFollowTheDeck()
+    {
+        string data = SaveState.AfterTutorial(profile => {
+            profile["UnitsManager.ClaimedUnits"] = "1 2 4 7 9 101 102";
+            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_sheriff h_policeman item_barrel";
+        });
+        GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            "click CardMenu(Clone)/content/currentContent(Clone)/buttonUse", "wait 1", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2",
+            "click TeamMenu(Clone)/buttonClose", "wait 1", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 10",
+            "tap 400 300", "wait 6", "click actionHireBtnPref(Clone)#2", "wait 1", "tap 700 300", "wait 5", "tap 400 300", "wait 5", "show", "quit");
+        Assert.Contains("scene Battle", run.Output);
+        Assert.Contains("unitsPanel/actionHireBtnPref(Clone)/costText text=\"15\"", run.Output);
+        Assert.Contains("unitsPanel/actionHireBtnPref(Clone)/costText text=\"10\"", run.Output);
+        foreach (string cost in new[] { "14", "20", "16", "18" })
+            Assert.Contains("unitsPanel/unitHireBtnPref(Clone)/costText text=\"" + cost + "\"", run.Output);
+        Assert.DoesNotContain("unitsPanel/unitHireBtnPref(Clone)/costText text=\"8\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The garage's wheels slot takes the second wheels and its paint slot the blue paint, each through the put item menu;
+    // the saved profile holds the new wheels on the bus (the old ones off it) and the blue paint.
+    [Fact]
+    public void ASecondCarPartAndPaintGoOnTheBus()
+    {
+        string data = SaveState.AfterTutorial(profile => { profile["CarPartsManager.OwnedParts"] = "BusWheels1 Bus1 13;BusWheels2 None -1"; profile["PaintManager.Unlocked"] = "yellow;blue"; });
+        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2",
+            "click slotBtnNoEmptyState(Clone)/sectionSelectorButtons/buttonWithItem#2", "wait 0.5", "show", "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button#2", "wait 1",
+            "click slotBtnNoEmptyState(Clone)/sectionSelectorButtons/buttonWithItem#1", "wait 0.5", "show", "click PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/button#2", "wait 1", "quit");
+        Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Wheels 2\"", run.Output);
+        Assert.Contains("PutItemMenu(Clone)/itemPanelsParent/prefab(Clone)/itemNameText text=\"Blue paint\"", run.Output);
+        Newtonsoft.Json.Linq.JObject saved = null;
+        SaveState.Edit(data, profile => saved = profile);
+        Assert.Equal("BusWheels1 None -1;BusWheels2 Bus1 13", (string)saved["CarPartsManager.OwnedParts"]);
+        Assert.Equal("blue", (string)saved["PaintManager.Current"]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }
