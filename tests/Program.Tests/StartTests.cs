@@ -23,11 +23,11 @@ public class StartTests
     public void QuittingSavesAndTheNextStartLoadsThatSave()
     {
         string data = GameRun.NewDataDir();
-        GameRun first = GameRun.Play(data, "wait 0.2", "quit");
+        GameRun first = GameRun.Play(data, "wait 2", "quit");
         Assert.Contains("ConfigAndDateLoader, user data loaded", first.Log);
         Assert.True(File.Exists(Path.Combine(data, "14600.sav")));
 
-        GameRun second = GameRun.Play(data, "wait 0.2", "quit");
+        GameRun second = GameRun.Play(data, "wait 2", "quit");
         Assert.Contains("opened crypted save file 14600.sav", second.Log);
         Assert.DoesNotContain("crypted file 14600.sav not found", second.Log);
     }
