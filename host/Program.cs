@@ -237,7 +237,8 @@ public static class HostProgram
         // Project settings: the battle's controller wakes before the scene's other scripts, which use what its Awake sets up.
         Engine.ExecutionOrder(game.GetType("GameController"), -100);
         // GameController.Awake shows the fade and the tutorial manager; the tutorial manager shows one step at a time.
-        Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController");
+        // The battle's debug panel (win, lose, kill all) is a developers' tool: the shipped scene has it switched off.
+        Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController", "debugManager");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
         // The shop's open button greys out through its material group replacer while there is no pack to open.
