@@ -184,6 +184,9 @@ public static class HostProgram
         // The generator drop leaves a generator; the medkit's heal explosion waits hidden until the medkit lands.
         Engine.AuthorPrefabs(game.GetType("GeneratorSpawner"), "generatorInstance");
         Engine.SavedInactive(game.GetType("MedkitBehaviour"), "explosion");
+        // A loot dropped in battle (the generator's courage): its button's click picks it up (the prefab's click event calls Collect).
+        ClickCall.Calls[game.GetType("FxLoot")] = new[] { "button", "Collect" };
+        Engine.AuthorCompanions(game.GetType("FxLoot"), typeof(ClickCall));
         // The driver menu: the driver and his balloon wait hidden until a tutorial step shows them.
         // The driver is a character that a tap anywhere sends away.
         Engine.AuthorType(game.GetType("DriverMenu"), "driver", game.GetType("CharacterAppear"));

@@ -69,7 +69,7 @@ namespace UnityEngine
                         foreach (string child in head.Substring(owner.Length + 1).Split('/'))
                             go = Child(go, child);
                     foreach (string typeName in line.Substring(colon + 1).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-                        go.AddComponent(ComponentType(typeName));
+                        if (go != prefab || owned.GetType() != ComponentType(typeName)) go.AddComponent(ComponentType(typeName));
                     continue;
                 }
                 if (line.Length == 0 || line[0] == '#' || colon < 0 || !line.StartsWith(owner + ".", StringComparison.Ordinal)) continue;
@@ -87,6 +87,17 @@ namespace UnityEngine
             using (Engine.AssetScope()) go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);
             return go;
+        }
+
+        // The type of the field's among the components that the line "NAME: Type ..." of the bundle gives the asset NAME, if any.
+        private static Type DeclaredType(string bundle, string name, Type fieldType)
+        {
+            TextAsset text = Resources.Load<TextAsset>(BundlesFolder + bundle);
+            foreach (string raw in text == null ? new string[0] : text.text.Split('\n'))
+                if (raw.StartsWith(name + ":", StringComparison.Ordinal))
+                    foreach (string typeName in raw.Substring(name.Length + 1).Split(new[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries))
+                        if (fieldType.IsAssignableFrom(ComponentType(typeName))) return ComponentType(typeName);
+            return null;
         }
 
         private static Type ComponentType(string fullName)
@@ -132,7 +143,8 @@ namespace UnityEngine
                 }
                 if (names.Length == 1 && typeof(Object).IsAssignableFrom(type))
                 {
-                    Object asset = Filler.MakeAsset(type, names[0]);
+                    // The named asset's own line may name the script it is (one of the field's type): a prefab of that script.
+                    Object asset = Filler.MakeAsset(DeclaredType(bundle, names[0], type) ?? type, names[0]);
                     Inventory(asset, bundle, names[0]);
                     field.SetValue(target, asset);
                     return true;
