@@ -6,17 +6,6 @@ using Xunit;
 
 public class BattleTests
 {
-    // A player's save right after the tutorial mission, played once; each test starts from a copy of it.
-    private static readonly Lazy<string> AfterTutorial = new Lazy<string>(TutorialTests.PlayTutorial);
-
-    private static string SaveAfterTutorial()
-    {
-        string data = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(AfterTutorial.Value))
-            File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-        return data;
-    }
-
     // From the map into mission 1-2: tap its tile, OK (spends fuel), the driver's barrel lesson (hire the barrel, drop it).
     private static readonly string[] EnterMission102 =
     {
@@ -36,7 +25,7 @@ public class BattleTests
         commands.AddRange(new[] { HireButton, "wait 2.5", HireButton, "wait 2.5", "show", HireButton, "show" });
         for (int i = 0; i < 150; i++) commands.AddRange(new[] { HireButton, "wait 1" });
         commands.AddRange(new[] { "wait 25", "show", "click buttonOk", "wait 20", "show", "quit" });
-        GameRun run = GameRun.Play(SaveAfterTutorial(), commands.ToArray());
+        GameRun run = GameRun.Play(SaveState.AfterTutorial(save => { }), commands.ToArray());
 
         Assert.Contains("text=\"Mission 1-2\"", run.Output);
         // Too little courage (a fighter costs 8): the tap leaves courage as it was, and nobody comes out.
@@ -64,7 +53,7 @@ public class BattleTests
     public void MissionWithoutHiresEndsInDefeat()
     {
         var commands = new List<string>(EnterMission102) { "wait 75", "show", "click buttonMap", "wait 10", "show", "quit" };
-        GameRun run = GameRun.Play(SaveAfterTutorial(), commands.ToArray());
+        GameRun run = GameRun.Play(SaveState.AfterTutorial(save => { }), commands.ToArray());
 
         Assert.Contains("level_end mission=102 result=Loss", run.Log);
         Assert.Contains("units=item_barrel:1\n", run.Log.Replace("\r", ""));

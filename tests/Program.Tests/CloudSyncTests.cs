@@ -9,23 +9,6 @@ using Record = Amazon.CognitoSync.SyncManager.Record;
 
 public class CloudSyncTests
 {
-    // An install right after the tutorial mission (2 stars, 60 coins; Data/AfterTutorial), whose synced progress
-    // (the dataset record "json" in the local Cognito store) the change edits.
-    private static string InstallAfterTutorial(Action<JObject> change)
-    {
-        string data = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(Path.Combine(GameRun.Root, "tests/Program.Tests/Data/AfterTutorial")))
-            File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-        string store = Path.Combine(data, "aws_cognito_sync.db");
-        JObject db = JObject.Parse(File.ReadAllText(store));
-        JObject record = (JObject)db["Datasets"][0]["Records"][0];
-        JObject json = JObject.Parse(CryptUtils.DecryptString((string)record["Value"], SyncManager.CognitoXorKey));
-        change(json);
-        record["Value"] = CryptUtils.EncryptString(json.ToString(), SyncManager.CognitoXorKey);
-        File.WriteAllText(store, db.ToString());
-        return data;
-    }
-
     // Edits the progress the first install uploaded, in the Cognito stand-in's remote folder.
     private static void EditCloudSave(string remote, Action<JObject> change)
     {
@@ -57,13 +40,13 @@ public class CloudSyncTests
     public void SecondInstallOfTheSignedInPlayerTakesTheCloudCopy()
     {
         string remote = GameRun.NewDataDir();
-        string first = InstallAfterTutorial(json => json["MoneyManager.coins_acc"] = 500);
+        string first = SaveState.AfterTutorial(json => json["MoneyManager.coins_acc"] = 500);
         GameRun a = PlaySignedIn(remote, first, "wait 6", "show", "quit");
         Assert.Contains("signed in as test player test-player-1", a.Log);
         Assert.Contains("coinsBar/counter text=\"500\"", a.Output);
         Assert.Contains("SyncManager.OnSyncFinished result=SuccessNoReloadNeeded", a.Log);
 
-        string second = InstallAfterTutorial(json => { });
+        string second = SaveState.AfterTutorial(json => { });
         GameRun b = PlaySignedIn(remote, second, "wait 10", "show", "quit");
         Assert.Contains("AWSCognito.OnRemoteRecordsReceived remoteRecords.Count=1", b.Log);
         Assert.Contains("downloading because having low stars", b.Log);
@@ -78,9 +61,9 @@ public class CloudSyncTests
     public void PlayerWithMoreThanSixStarsChoosesInTheAlert()
     {
         string remote = GameRun.NewDataDir();
-        PlaySignedIn(remote, InstallAfterTutorial(json => json["MoneyManager.coins_acc"] = 500), "wait 6", "quit");
+        PlaySignedIn(remote, SaveState.AfterTutorial(json => json["MoneyManager.coins_acc"] = 500), "wait 6", "quit");
 
-        string second = InstallAfterTutorial(json => { json["Missions.Stars.102"] = 3; json["Missions.Stars.103"] = 3; });
+        string second = SaveState.AfterTutorial(json => { json["Missions.Stars.102"] = 3; json["Missions.Stars.103"] = 3; });
         GameRun b = PlaySignedIn(remote, second, "wait 6", "show", "click NativeAlert/Buttons/Cancel", "wait 4", "show", "quit");
         Assert.Contains("NativeAlert/Message text=\"The saved game in the cloud differs", b.Output);
         Assert.Contains("NativeAlert/Buttons/OK/Text text=\"Save to cloud\"", b.Output);
@@ -95,17 +78,17 @@ public class CloudSyncTests
     public void CloudCopyWithMorePurchasesOrForcedIsTakenWithoutAsking()
     {
         string remote = GameRun.NewDataDir();
-        PlaySignedIn(remote, InstallAfterTutorial(json => json["MoneyManager.coins_acc"] = 500), "wait 6", "quit");
+        PlaySignedIn(remote, SaveState.AfterTutorial(json => json["MoneyManager.coins_acc"] = 500), "wait 6", "quit");
         EditCloudSave(remote, json => json["StoreService.BoughtIAPCount"] = 1);
         Action<JObject> eightStars = json => { json["Missions.Stars.102"] = 3; json["Missions.Stars.103"] = 3; };
 
-        GameRun b = PlaySignedIn(remote, InstallAfterTutorial(eightStars), "wait 6", "show", "quit");
+        GameRun b = PlaySignedIn(remote, SaveState.AfterTutorial(eightStars), "wait 6", "show", "quit");
         Assert.Contains("downloading because hasRemoteIAPCount == true && remoteIAPCount > localIAPCount", b.Log);
         Assert.Contains("coinsBar/counter text=\"500\"", b.Output);
         Assert.DoesNotContain("NativeAlert", b.Output);
 
         EditCloudSave(remote, json => { json["StoreService.BoughtIAPCount"] = 0; json["MoneyManager.coins_acc"] = 700; json["forceDownload"] = 1; });
-        GameRun c = PlaySignedIn(remote, InstallAfterTutorial(eightStars), "wait 6", "show", "quit");
+        GameRun c = PlaySignedIn(remote, SaveState.AfterTutorial(eightStars), "wait 6", "show", "quit");
         Assert.Contains("downloading because forceDownload == 1", c.Log);
         Assert.Contains("coinsBar/counter text=\"700\"", c.Output);
     }
@@ -116,10 +99,10 @@ public class CloudSyncTests
     public void CloudSaveOfANewerVersionAsksForAnUpdate()
     {
         string remote = GameRun.NewDataDir();
-        PlaySignedIn(remote, InstallAfterTutorial(json => { }), "wait 6", "quit");
+        PlaySignedIn(remote, SaveState.AfterTutorial(json => { }), "wait 6", "quit");
         EditCloudSave(remote, json => json["saver.version"] = 14700);
 
-        GameRun b = PlaySignedIn(remote, InstallAfterTutorial(json => { }), "wait 6", "show", "quit");
+        GameRun b = PlaySignedIn(remote, SaveState.AfterTutorial(json => { }), "wait 6", "show", "quit");
         Assert.Contains("NativeAlert/Message text=\"Please update the game to version 14700\"", b.Output);
         Assert.Contains("SyncManager.OnSyncFinished result=Failed", b.Log);
     }

@@ -11,37 +11,13 @@ public class MapProgressTests
 {
     private const string TileNextToTheWonMission = "click MapController/mapScroller 640 520";
 
-    private static readonly Lazy<string> afterTutorial = new Lazy<string>(TutorialTests.PlayTutorial);
-
-    // A new data folder with the save of a player who has just won the tutorial mission.
-    private static string AfterTutorial()
-    {
-        string dir = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(afterTutorial.Value))
-            if (Path.GetFileName(file) != "commands.txt" && Path.GetFileName(file) != "servers.log")
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-        return dir;
-    }
-
-    // Changes the saved game where the game keeps it: the sync dataset's record "json", crypted with the game's key.
-    private static void EditSave(string dataDir, Action<JObject> edit)
-    {
-        string file = Path.Combine(dataDir, "aws_cognito_sync.db");
-        JObject db = JObject.Parse(File.ReadAllText(file));
-        JToken record = db["Datasets"][0]["Records"].First(r => (string)r["Key"] == "json");
-        JObject save = JObject.Parse(CryptUtils.DecryptString((string)record["Value"], SyncManager.CognitoXorKey));
-        edit(save);
-        record["Value"] = CryptUtils.EncryptString(save.ToString(Formatting.None), SyncManager.CognitoXorKey);
-        File.WriteAllText(file, db.ToString());
-    }
-
     // With no fuel left, a closed tile stays closed and the fuel menu says how to get more.
     [Fact]
     public void AClosedTileIsRefusedForWantOfFuel()
     {
-        string data = AfterTutorial();
+        string data = SaveState.AfterTutorial(save => { });
         // The last fuel point was gained at the start (a later date in the save: the game takes its clock's).
-        EditSave(data, save =>
+        SaveState.Edit(data, save =>
         {
             save["StaminaManager.stamina"] = 0;
             save["StaminaManager.lastGainTime"] = DateTime.UtcNow.AddDays(1).ToBinary();
@@ -59,7 +35,7 @@ public class MapProgressTests
     [Fact]
     public void SpentFuelComesBackAfterTheConfiguredMinutes()
     {
-        string data = AfterTutorial();
+        string data = SaveState.AfterTutorial(save => { });
         string config = Path.Combine(data, "served-config.json");
         string json = File.ReadAllText(Path.Combine(GameRun.Root, "src/Assets/Resources/primarydata.json"));
         File.WriteAllText(config, json.Replace("\"param_staminaMinutesToGain\": 6,", "\"param_staminaMinutesToGain\": 1,"));
@@ -80,7 +56,7 @@ public class MapProgressTests
     [Fact]
     public void ARewardTileIsClaimedForItsFind()
     {
-        string data = AfterTutorial();
+        string data = SaveState.AfterTutorial(save => { });
         GameRun run = GameRun.Play(data, "wait 10", "click MapController/mapScroller 720 390", "wait 1", "show",
             "click TileRewardMenu(Clone)/buttonOK", "wait 5", "show", "quit");
 
@@ -97,9 +73,9 @@ public class MapProgressTests
     [Fact]
     public void ARankReachedByATileIsClaimedForItsReward()
     {
-        string data = AfterTutorial();
-        EditSave(data, save => save["RankStorage.xp"] = 98);
-        GameRun run = GameRun.Play(data, "wait 10", TileNextToTheWonMission, "wait 4", "show",
+        string data = SaveState.AfterTutorial(save => { });
+        SaveState.Edit(data, save => save["RankStorage.xp"] = 98);
+        GameRun run = GameRun.Play(data, "wait 10", TileNextToTheWonMission, "wait 6", "show",
             "click RankGainedMenu(Clone)/buttonOk", "wait 5", "show", "quit");
 
         string[] shows = run.Output.Split("\nend\n");
@@ -119,9 +95,9 @@ public class MapProgressTests
     [Fact]
     public void AClearedLocationLeadsToTheNextAndGivesItsReward()
     {
-        string data = AfterTutorial();
+        string data = SaveState.AfterTutorial(save => { });
         int[] missions = { 1, 102, 103, 104, 105, 106, 107, 108 };
-        EditSave(data, save =>
+        SaveState.Edit(data, save =>
         {
             foreach (int id in missions)
             {
