@@ -638,6 +638,10 @@ public static class HostProgram
         // The speakers: what the player hears.
         foreach (AudioSource a in go.GetComponents<AudioSource>())
             if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
+        // A bar (a raw image pivoted at its left end, as wide as what it measures: a health bar's part): its width, while no group hides it.
+        RawImage bar = go.GetComponent<RawImage>();
+        if (bar != null && bar.enabled && bar.rectTransform.pivot.x == 0 && go.GetComponentsInParent<CanvasGroup>().All(g => g.alpha > 0))
+            sb.Append(" [width ").Append(bar.rectTransform.sizeDelta.x.ToString("0.##", CultureInfo.InvariantCulture)).Append(']');
         if (sb.Length > 0) Console.WriteLine(path + sb);
         // A graphic drawing a camera's picture: the texts in the picture.
         foreach (Graphic g in go.GetComponents<Graphic>())

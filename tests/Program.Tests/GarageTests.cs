@@ -91,15 +91,19 @@ public class GarageTests
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
-    // At rank 2 with 1000 coins the garage's upgrade takes 300 coins: the bus is at level 2 with 1250 durability.
+    // At rank 2 with 1000 coins the garage's upgrade takes 300 coins: the bus is at level 2 with 1250 durability. In the
+    // next battle (mission 1-2) four bites of 6 in its first 35 s leave the bus's health bar at 58 * 1286 / 1310 of its 58
+    // (1250 and the wheels' 60; at level 1, 58 * 1036 / 1060 = 56.69).
     [Fact]
     public void TheBusUpgradesAtRankTwoForCoins()
     {
         string data = SaveState.AfterTutorial(profile => { profile["MoneyManager.coins_acc"] = 1000; profile["RankStorage.xp"] = 150; profile["RankStorage.LevelToTakeReward"] = 3; });
-        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2", "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 3", "show", "quit");
+        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2", "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 3", "show",
+            "click BusUpgradeMenu(Clone)/buttonClose", "wait 1", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 10", "tap 400 300", "wait 25", "show", "quit");
         Assert.Contains("BusUpgradeMenu(Clone)/textCurrentLevel text=\"Level 2\"", run.Output);
         Assert.Contains("unitParamPanelPrefab(Clone)/currentValue text=\"1250\"", run.Output);
         Assert.Contains("coinsBar/counter text=\"700\"", run.Output);
+        Assert.Contains("busPrefab(Clone)/healthBar/FxHealthBar(Clone)/health/HP_Part_0 [width 56.94]", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
