@@ -181,4 +181,24 @@ public class GarageTests
         Assert.Equal("blue", (string)saved["PaintManager.Current"]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // With 12 stars (the config's param_buffUnlockStars) and the bus at level 4, a pack from the shop turns up a buff card:
+    // it stocks buff_EnhancedTeam's CraftCountAtOnce for level 4, two buffs, which fly to the bottom panel, are saved and
+    // are offered by the next battle's entry menu.
+    [Fact]
+    public void ABuffFromAPackIsStockedByTheBusLevel()
+    {
+        string data = SaveState.AfterTutorial(profile => {
+            profile["Shop.UnopenedAssistantPacks"] = "shop_box1 1"; profile["BusManager.Level"] = 4;
+            foreach (string mission in new[] { "1", "103", "104", "105" }) profile["Missions.Stars." + mission] = 3;
+        });
+        var commands = new System.Collections.Generic.List<string> { "wait 6", "click shopButton", "wait 2", "click buttonOpen", "wait 4" };
+        for (int i = 0; i < 5; i++) commands.AddRange(new[] { "click itemPrefab(Clone)/button#1", "wait 1" });
+        commands.AddRange(new[] { "wait 2", "click AssistantPackOpenMenu(Clone)/FullscreenCloseButton", "wait 2", "click AssistantPackShopMenu(Clone)/buttonClose", "wait 1",
+            "click mapScroller 800 440", "wait 1", "show", "quit" });
+        GameRun run = GameRun.Play(data, commands.ToArray());
+        Assert.Contains("EnterTheBattleMenu(Clone)/buffsViewerHolder/buffsViewerPrefab(Clone)/buttonsHolder/buffButtonPrefab(Clone)/buffCount text=\"2\"", run.Output);
+        Assert.Contains("\"BuffManager.JBuffCounts\":{\"EnhancedTeam\":2}", run.Log);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
