@@ -91,15 +91,19 @@ public class GarageTests
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
-    // At rank 2 with 1000 coins the garage's upgrade takes 300 coins: the bus is at level 2 with 1250 durability.
+    // At rank 2 with 1000 coins the garage's upgrade takes 300 coins: the bus is at level 2 with 1250 durability. In the
+    // next battle (mission 1-2) four bites of 6 in its first 35 s leave the bus's health bar at 58 * 1286 / 1310 of its 58
+    // (1250 and the wheels' 60; at level 1, 58 * 1036 / 1060 = 56.69).
     [Fact]
     public void TheBusUpgradesAtRankTwoForCoins()
     {
         string data = SaveState.AfterTutorial(profile => { profile["MoneyManager.coins_acc"] = 1000; profile["RankStorage.xp"] = 150; profile["RankStorage.LevelToTakeReward"] = 3; });
-        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2", "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 3", "show", "quit");
+        GameRun run = GameRun.Play(data, "wait 6", "click busUpgradeButton", "wait 2", "click BusUpgradeMenu(Clone)/buttonUpgrade", "wait 3", "show",
+            "click BusUpgradeMenu(Clone)/buttonClose", "wait 1", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 10", "tap 400 300", "wait 25", "show", "quit");
         Assert.Contains("BusUpgradeMenu(Clone)/textCurrentLevel text=\"Level 2\"", run.Output);
         Assert.Contains("unitParamPanelPrefab(Clone)/currentValue text=\"1250\"", run.Output);
         Assert.Contains("coinsBar/counter text=\"700\"", run.Output);
+        Assert.Contains("busPrefab(Clone)/healthBar/FxHealthBar(Clone)/health/HP_Part_0 [width 56.94]", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
@@ -175,6 +179,26 @@ public class GarageTests
         SaveState.Edit(data, profile => saved = profile);
         Assert.Equal("BusWheels1 None -1;BusWheels2 Bus1 13", (string)saved["CarPartsManager.OwnedParts"]);
         Assert.Equal("blue", (string)saved["PaintManager.Current"]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // With 12 stars (the config's param_buffUnlockStars) and the bus at level 4, a pack from the shop turns up a buff card:
+    // it stocks buff_EnhancedTeam's CraftCountAtOnce for level 4, two buffs, which fly to the bottom panel, are saved and
+    // are offered by the next battle's entry menu.
+    [Fact]
+    public void ABuffFromAPackIsStockedByTheBusLevel()
+    {
+        string data = SaveState.AfterTutorial(profile => {
+            profile["Shop.UnopenedAssistantPacks"] = "shop_box1 1"; profile["BusManager.Level"] = 4;
+            foreach (string mission in new[] { "1", "103", "104", "105" }) profile["Missions.Stars." + mission] = 3;
+        });
+        var commands = new System.Collections.Generic.List<string> { "wait 6", "click shopButton", "wait 2", "click buttonOpen", "wait 4" };
+        for (int i = 0; i < 5; i++) commands.AddRange(new[] { "click itemPrefab(Clone)/button#1", "wait 1" });
+        commands.AddRange(new[] { "wait 2", "click AssistantPackOpenMenu(Clone)/FullscreenCloseButton", "wait 2", "click AssistantPackShopMenu(Clone)/buttonClose", "wait 1",
+            "click mapScroller 800 440", "wait 1", "show", "quit" });
+        GameRun run = GameRun.Play(data, commands.ToArray());
+        Assert.Contains("EnterTheBattleMenu(Clone)/buffsViewerHolder/buffsViewerPrefab(Clone)/buttonsHolder/buffButtonPrefab(Clone)/buffCount text=\"2\"", run.Output);
+        Assert.Contains("\"BuffManager.JBuffCounts\":{\"EnhancedTeam\":2}", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }
