@@ -241,6 +241,34 @@ public static class HostProgram
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController", "debugManager");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
+        // The battle's HUD canvas also holds the noise bar and the final wave bar (its timer), each fading its own canvas group;
+        // the main camera carries the screen's colour overlay that the final wave tints.
+        Engine.Author(game.GetType("GameController"), "canvasHudBattle", () =>
+        {
+            GameObject hud = new GameObject("canvasHudBattle", typeof(RectTransform), game.GetType("CanvasHudBattle"));
+            Component noise = new GameObject("noiseUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("NoiseUI")).GetComponent(game.GetType("NoiseUI"));
+            noise.transform.SetParent(hud.transform, false);
+            // The noise bar: the red glow, and the front image (its designed size) inside the mask whose width shows the noise.
+            Image glow = new GameObject("imageRedGlow", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            glow.transform.SetParent(noise.transform, false);
+            RectTransform mask = new GameObject("imageFrontMask", typeof(RectTransform), typeof(Mask)).GetComponent<RectTransform>();
+            mask.SetParent(noise.transform, false);
+            Image front = new GameObject("imageFront", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            front.transform.SetParent(mask, false);
+            front.rectTransform.sizeDelta = new Vector2(200, 24);
+            Designed(noise, "imageRedGlow", glow);
+            Designed(noise, "imageFrontMask", mask);
+            Designed(noise, "imageFront", front);
+            // The final wave bar's own timer text.
+            Component final = new GameObject("finalWaveUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("FinalWaveUI")).GetComponent(game.GetType("FinalWaveUI"));
+            final.transform.SetParent(hud.transform, false);
+            Component timer = new GameObject("timer", typeof(RectTransform)).AddComponent(game.GetType("TextV2"));
+            timer.transform.SetParent(final.transform, false);
+            Designed(final, "timer", timer);
+            return hud.GetComponent(game.GetType("CanvasHudBattle"));
+        });
+        Engine.Author(game.GetType("GameController"), "mainCamera",
+            () => new GameObject("mainCamera", typeof(Camera), game.GetType("ScreenColorOverlay")).GetComponent<Camera>());
         // The shop's open button greys out through its material group replacer while there is no pack to open.
         Engine.Author(game.GetType("AssistantPackShopMenu"), "buttonOpen",
             () => new GameObject("buttonOpen", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
@@ -638,6 +666,9 @@ public static class HostProgram
         // The speakers: what the player hears.
         foreach (AudioSource a in go.GetComponents<AudioSource>())
             if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
+        // A mask over a bar's image: the part of the image's width it lets through (the noise bar).
+        if (go.GetComponent<Mask>() != null && go.transform.childCount > 0 && go.transform.GetChild(0) is RectTransform inner && inner.sizeDelta.x > 0)
+            sb.Append(" [bar ").Append(Mathf.RoundToInt(100f * ((RectTransform)go.transform).sizeDelta.x / inner.sizeDelta.x)).Append("%]");
         if (sb.Length > 0) Console.WriteLine(path + sb);
         // A graphic drawing a camera's picture: the texts in the picture.
         foreach (Graphic g in go.GetComponents<Graphic>())
