@@ -41,6 +41,8 @@ public static class HostProgram
         // The battle's explosions are prefabs that the units instantiate; the heal explosion's prefab carries its trigger capsule.
         Engine.AuthorPrefabs(game.GetType("Explosions"), "barrelExplosion", "damageExplosion", "healExplosion");
         Engine.AuthorCompanions(game.GetType("HealExplosion"), typeof(CapsuleCollider));
+        // A shot (a bullet the shooters instantiate) flies as a trigger sphere.
+        Engine.AuthorCompanions(game.GetType("Bullet"), typeof(SphereCollider));
         // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
         Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
         Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));
