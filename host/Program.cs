@@ -41,12 +41,22 @@ public static class HostProgram
         // The battle's explosions are prefabs that the units instantiate; the heal explosion's prefab carries its trigger capsule.
         Engine.AuthorPrefabs(game.GetType("Explosions"), "barrelExplosion", "damageExplosion", "healExplosion");
         Engine.AuthorCompanions(game.GetType("HealExplosion"), typeof(CapsuleCollider));
+        // A shot (a bullet the shooters instantiate) flies as a trigger sphere.
+        Engine.AuthorCompanions(game.GetType("Bullet"), typeof(SphereCollider));
         // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
         Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
         Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));
         // The bus prefab: its body's collider, behaviour and the spawner of its fighters; the driver stays in the bus until a tutorial step shows him.
         Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"), game.GetType("HumanSpawner"));
         Engine.SavedInactive(game.GetType("BattleBus"), "driverMoveFromBus");
+        // The project's physics layers: a team's attackers (its bullets, layers 11 left, 12 right) touch only the other team's
+        // and the neutral victims (units: 8 left, 9 right, 10 neutral); friendly fire's attackers (13) every victim.
+        for (int layer = 0; layer < 32; layer++)
+        {
+            Physics.IgnoreLayerCollision(11, layer, layer != 9 && layer != 10);
+            Physics.IgnoreLayerCollision(12, layer, layer != 8 && layer != 10);
+            Physics.IgnoreLayerCollision(13, layer, layer < 8 || layer > 10);
+        }
         // The battle's bases stand at the ends of the road: the bus's front at the spawners' left limit (x -189), the barricade
         // as PvP's second bus (x 349), mirrored.
         Engine.AuthorPosition(game.GetType("GameController"), "busPrefab", new Vector3(-349, 0, 0));
@@ -89,6 +99,8 @@ public static class HostProgram
         // Its paid start's cost nameplate is a text that shows the cost.
         Engine.Author(game.GetType("LeaderBoardMenu"), "badgesCost",
             () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
+        // The rage bar's count (its bar's resourceCount) is its own text beside the rage button's cost (rageNeedCountText).
+        Engine.Author(game.GetType("RageBar"), "resourceCount", () => new GameObject("resourceCount", typeof(RectTransform), game.GetType("TextV2")).GetComponent(game.GetType("TextV2")));
         // A unit button is a button (the battle deck's units turn it off: they only show the unit).
         Engine.AuthorCompanions(game.GetType("UnitButton"), typeof(Button));
         // The rank gained menu's OK button moves between two places (a position changer on it; its places are the map bundle's data).
@@ -638,6 +650,9 @@ public static class HostProgram
         // The speakers: what the player hears.
         foreach (AudioSource a in go.GetComponents<AudioSource>())
             if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
+        // A unit's health bar while it shows: how full its drawn parts are.
+        Component bar = go.GetComponent(game.GetType("FxHealthBar"));
+        if (bar != null) HealthBarFill(bar, sb);
         if (sb.Length > 0) Console.WriteLine(path + sb);
         // A graphic drawing a camera's picture: the texts in the picture.
         foreach (Graphic g in go.GetComponents<Graphic>())
@@ -646,6 +661,18 @@ public static class HostProgram
             if (picture != null) ShowPicture(picture, path + "/[" + picture.name + "]");
         }
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
+    }
+
+    // The bar's HP parts (HP_Part_N under its health group, shown when the group is) share the bar's width less a pixel
+    // at each end and between parts; each is drawn as wide as its part is full.
+    private static void HealthBarFill(Component bar, StringBuilder sb)
+    {
+        Transform health = bar.transform.Find("health");
+        if (health == null || health.GetComponent<CanvasGroup>().alpha <= 0f) return;
+        List<RectTransform> parts = health.Cast<Transform>().Where(t => t.name.StartsWith("HP_Part_", StringComparison.Ordinal)).Cast<RectTransform>().ToList();
+        float width = ((RectTransform)bar.transform).sizeDelta.x - 2 - (parts.Count - 1);
+        if (parts.Count > 0 && width > 0)
+            sb.Append(" [health ").Append(Mathf.RoundToInt(100f * parts.Sum(p => p.sizeDelta.x) / width)).Append("%]");
     }
 
     private static void ShowPicture(GameObject go, string path)

@@ -186,7 +186,7 @@ public class CorpseManager : IDisposable
             case CreatureTemplate.CreatureType.z_undead: return true;
             case CreatureTemplate.CreatureType.h_ballisticShielder: return false;
             case CreatureTemplate.CreatureType.h_soldierCap: return false;
-            default: return !IsEvilUnit(unitId);
+            default: return !IsEvilUnit(unitId) && IsResurrectingCreature(unitId);
         }
     }
 

@@ -1,12 +1,26 @@
 // Stand-in for Unity's physics step (Unity engine): after each FixedUpdate the engine calls Step, which finds the
 // colliders of live, active objects that began to overlap and sends OnTriggerEnter(Collider other) to the scripts of
-// both objects, as Unity does for trigger colliders (the only physics message the game's scripts handle).
+// both objects, as Unity does for trigger colliders (the only physics message the game's scripts handle); and Physics,
+// the project's layer collision matrix: layers set to ignore each other never touch.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine
 {
+	public static class Physics
+	{
+		private static readonly HashSet<int> ignored = new HashSet<int>();
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			if (ignore) { ignored.Add(layer1 * 32 + layer2); ignored.Add(layer2 * 32 + layer1); }
+			else { ignored.Remove(layer1 * 32 + layer2); ignored.Remove(layer2 * 32 + layer1); }
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return ignored.Contains(layer1 * 32 + layer2); }
+	}
+
 	internal static class PhysicsTriggers
 	{
 		private static HashSet<long> touching = new HashSet<long>();
@@ -26,7 +40,7 @@ namespace UnityEngine
 				for (int j = i + 1; j < colliders.Count; j++)
 				{
 					Collider a = colliders[i], b = colliders[j];
-					if (a.gameObject == b.gameObject || !Overlap(a, b)) continue;
+					if (a.gameObject == b.gameObject || Physics.GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || !Overlap(a, b)) continue;
 					long key = Key(a, b);
 					now.Add(key);
 					if (!touching.Contains(key)) entered.Add(new KeyValuePair<Collider, Collider>(a, b));

@@ -5,11 +5,15 @@ using UnityEngine;
 /// <summary>
 /// Bill, the shooter sitting on his team's car: while engaged he shoots, now and then,
 /// the nearest enemy in his range ahead of the car. He is no unit of the road: nobody targets him.
+/// The rage special (XRayManager's minigun, from the rage bar's button when it is full) is his minigun: for the
+/// special's action time it fires at the nearest enemy ahead (at the enemy base when none is on the road) with the
+/// special's damage, while the rage it spends drains from the bar; then the special ends.
 /// </summary>
 public class BillBehaviour : CommonBehaviour
 {
     private const float DefaultShootRange = 200f;
     private const float ShootInterval = 2f;
+    private const float MinigunShotInterval = 0.25f;
 
     private CreatureTemplate.CreatureType creatureType;
     private CreatureTemplate creature;
@@ -66,6 +70,40 @@ public class BillBehaviour : CommonBehaviour
             battleUnit.PlayClip(clipIdle);
 
         StartCoroutine(CoMain());
+        XRayManager.Instance.SpecialActivated += OnSpecialActivated;
+    }
+
+    private void OnDestroy()
+    {
+        XRayManager.Instance.SpecialActivated -= OnSpecialActivated;
+    }
+
+    private void OnSpecialActivated(XRayManager.SpecialsType type)
+    {
+        if (type == XRayManager.SpecialsType.Minigun && Team == UnitTeam.Left)
+            StartCoroutine(CoMinigun(XRayManager.Instance.Specials[type]));
+    }
+
+    private IEnumerator CoMinigun(XRayManager.SpecialsInfo minigun)
+    {
+        var rage = GameController.Instance.GetTeam(Team).WaterManager.Rage;
+        float endTime = Time.fixedTime + minigun.ActionTime;
+        while (Time.fixedTime < endTime && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress)
+        {
+            SoundManager.Instance.PlayMinigun(battleUnit.AudioSource);
+            ICommonBehaviour enemy = FindTarget(float.MaxValue);
+            if (enemy != null)
+                AttackManager.DoAttack(this, enemy, minigun.Damage, DamageType.Range, directionX);
+            else
+                AttackManager.DoAttack(this, GameController.Instance.GetOtherTeam(Team).Base, minigun.DamageToBase, DamageType.Range, directionX);
+            rage.Resource = Mathf.CeilToInt(rage.MaxValue * (endTime - Time.fixedTime) / minigun.ActionTime);
+
+            float shotTime = Time.fixedTime + MinigunShotInterval;
+            while (Time.fixedTime < shotTime)
+                yield return new WaitForFixedUpdate();
+        }
+        rage.Resource = 0;
+        XRayManager.Instance.DeactivateSpecial();
     }
 
     public void SetShouldEngage(bool engage)
@@ -89,7 +127,7 @@ public class BillBehaviour : CommonBehaviour
     {
         while (true)
         {
-            target = CanEngage ? FindTarget() : null;
+            target = CanEngage ? FindTarget(ShootRange) : null;
             if (target == null)
             {
                 yield return new WaitForFixedUpdate();
@@ -120,10 +158,9 @@ public class BillBehaviour : CommonBehaviour
         }
     }
 
-    private ICommonBehaviour FindTarget()
+    private ICommonBehaviour FindTarget(float range)
     {
         float x = XYZ.x;
-        float range = ShootRange;
         return GameController.Instance.UnitRegister.GetUnitsForOtherTeam(Team)
             .Where(u => !u.IsDead && u.Type != UnitType.Base && u.Type != UnitType.Support)
             .Where(u => (u.XYZ.x - x) * directionX >= 0 && (u.XYZ.x - x) * directionX <= range)
