@@ -56,6 +56,7 @@ public class PsyBehaviour : ZombieBehaviour {
             if (!target.IsDead) {
                 float duration = dist / pushVelocity;
                 GameController.Instance.PushManager.ApplyPushTo(target, dist, pushDir, duration);
+                Debug.Log("Psy pushes " + target.CreatureType + " by " + Mathf.RoundToInt(dist) + " with damage " + damage);
             }
         }
     }

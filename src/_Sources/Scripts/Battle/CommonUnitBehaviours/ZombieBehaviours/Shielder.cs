@@ -46,6 +46,7 @@ public class ShielderBehaviour : ZombieBehaviour {
             int dist = (int)Vector2.Distance(XZ, zb.XZ);
             if(dist > range) continue;
             zb.Creature.HealthPoints.RestoreFullShield();
+            Debug.Log("Shielder: shield " + zb.Creature.HealthPoints.ShieldCurrent + " for " + zb.CreatureType);
         }
     }
 

@@ -52,6 +52,7 @@ public class SmokerBehaviour : ZombieBehaviour {
 
     private void Shoot() {
         Creature.Weapon.Cage.SpendAmmo(1);
+        Debug.Log("Smoker shoots " + Creature.Weapon.Charges + " shots");
         for (int i = 0; i < Creature.Weapon.Charges; i++) {
             SpawnBullet(i);
         }

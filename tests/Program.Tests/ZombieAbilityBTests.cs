@@ -1,0 +1,63 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Zombies' specials in the battles of location 4 that field them (missions 4-2 and 4-3, entered from the map).
+public class ZombieAbilityBTests
+{
+    // Location 4 current, its first mission (4-1, in the middle) won: the missions next to it can be played.
+    private static string Location4(string deck)
+    {
+        return SaveState.AfterTutorial(save =>
+        {
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["SetManager.ActiveSet"] = 4;
+            save["SetManager.ShowedSets"] = "1_4";
+            save["TilesStorage.Set4.TappedTiles"] = "1,1,401";
+            save["Missions.Stars.401"] = 3;
+            save["Missions.Wins.401_acc"] = 1;
+            save["UnitsManager.ClaimedUnits"] = "1 2 101";
+            save["UnitsManager.UnitsSelectedForBattle"] = deck;
+        });
+    }
+
+    // Mission 4-2 fields the shielder and the smoker: the shielder's sneeze of smoke gives the zombies around it full
+    // shields (the config's battleparam_ShieldSize, 30), the smoker spits its charges of shots.
+    [Fact]
+    public void TheShielderShieldsTheZombiesAroundAndTheSmokerShoots()
+    {
+        string data = Location4("h_naked item_barrel");
+        GameRun run = GameRun.Play(data, "wait 10", "click mapScroller 720 400", "wait 1", "show", "click buttonOK", "wait 12",
+            "click unitHireBtnPref(Clone)", "wait 12", "quit");
+
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-2\"", run.Output);
+        Assert.Contains("level_begin mission=402", run.Log);
+        Assert.Matches("Shielder: shield 30 for z_(smoker|puke|undead)", run.Log);
+        Assert.Contains("Smoker shoots 3 shots", run.Log);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // Mission 4-3 fields the psy: its telekinetic blast pushes the fighters coming at it (PushManager), the nearer the
+    // farther, and hurts them in proportion (up to its melee damage, 20).
+    [Fact]
+    public void ThePsyPushesTheFightersAway()
+    {
+        string data = Location4("h_naked h_farmer item_barrel");
+        var commands = new[] { "wait 10", "click mapScroller 560 400", "wait 1", "show", "click buttonOK", "wait 12" }.ToList();
+        for (int i = 0; i < 7; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i % 2 + 1), "wait 8" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
+
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-3\"", run.Output);
+        MatchCollection pushes = Regex.Matches(run.Log, "Psy pushes h_[a-z]+ by ([0-9]+) with damage ([0-9]+)");
+        Assert.NotEmpty(pushes);
+        foreach (Match m in pushes)
+        {
+            int dist = int.Parse(m.Groups[1].Value), damage = int.Parse(m.Groups[2].Value);
+            Assert.InRange(dist, 3, 97);
+            Assert.InRange(damage, 0, 20);
+        }
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+}
