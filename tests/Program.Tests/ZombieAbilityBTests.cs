@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 // Zombies' specials in the battles of location 4 that field them (missions 4-2 and 4-3, entered from the map).
@@ -22,32 +21,39 @@ public class ZombieAbilityBTests
         });
     }
 
-    // Mission 4-2 fields the shielder and the smoker: the shielder's sneeze of smoke gives the zombies around it full
-    // shields (the config's battleparam_ShieldSize, 30), the smoker spits its charges of shots.
-    [Fact]
-    public void TheShielderShieldsTheZombiesAroundAndTheSmokerShoots()
+    // Enters the mission on the tile at that screen point and hires a naked man and a farmer in turn every 8 seconds.
+    private static GameRun Battle(string tile, int hires)
     {
-        string data = Location4("h_naked item_barrel");
-        GameRun run = GameRun.Play(data, "wait 10", "click mapScroller 720 400", "wait 1", "show", "click buttonOK", "wait 12",
-            "click unitHireBtnPref(Clone)", "wait 12", "quit");
+        string data = Location4("h_naked h_farmer item_barrel");
+        var commands = new[] { "wait 10", "click mapScroller " + tile, "wait 1", "show", "click buttonOK", "wait 12" }.ToList();
+        for (int i = 0; i < hires; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i % 2 + 1), "wait 8" });
+        commands.Add("quit");
+        return GameRun.Play(data, commands.ToArray());
+    }
+
+    // Mission 4-2 fields the shielder, the smoker and the undead: the shielder's sneeze of smoke gives the zombies around
+    // it full shields (the config's battleparam_ShieldSize, 30), the smoker spits its charges of shots, and the undead,
+    // killed, rises from its corpse with a fifth less of its 80 HP each time.
+    [Fact]
+    public void TheShielderShieldsTheSmokerShootsTheUndeadRisesAgain()
+    {
+        GameRun run = Battle("720 400", 10);
 
         Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-2\"", run.Output);
         Assert.Contains("level_begin mission=402", run.Log);
-        Assert.Matches("Shielder: shield 30 for z_(smoker|puke|undead)", run.Log);
+        Assert.Matches("Shielder: shield 30 for z_(smoker|puke|undead|naked)", run.Log);
         Assert.Contains("Smoker shoots 3 shots", run.Log);
+        Assert.Contains("Undead rises again (1) with 64 HP", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
-    // Mission 4-3 fields the psy: its telekinetic blast pushes the fighters coming at it (PushManager), the nearer the
-    // farther, and hurts them in proportion (up to its melee damage, 20).
+    // Mission 4-3 fields the psy and the pre-alien: the psy's telekinetic blast pushes the fighters coming at it
+    // (PushManager), the nearer the farther, and hurts them in proportion (up to its melee damage, 20); the pre-alien,
+    // killed, bursts and leaves no corpse.
     [Fact]
-    public void ThePsyPushesTheFightersAway()
+    public void ThePsyPushesTheFightersAwayAndThePreAlienBursts()
     {
-        string data = Location4("h_naked h_farmer item_barrel");
-        var commands = new[] { "wait 10", "click mapScroller 560 400", "wait 1", "show", "click buttonOK", "wait 12" }.ToList();
-        for (int i = 0; i < 7; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i % 2 + 1), "wait 8" });
-        commands.Add("quit");
-        GameRun run = GameRun.Play(data, commands.ToArray());
+        GameRun run = Battle("560 400", 7);
 
         Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-3\"", run.Output);
         MatchCollection pushes = Regex.Matches(run.Log, "Psy pushes h_[a-z]+ by ([0-9]+) with damage ([0-9]+)");
@@ -58,6 +64,7 @@ public class ZombieAbilityBTests
             Assert.InRange(dist, 3, 97);
             Assert.InRange(damage, 0, 20);
         }
+        Assert.Contains("PreAlien bursts, leaving no corpse", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }

@@ -17,5 +17,6 @@ public class UndeadBehaviour : ZombieBehaviour {
             hp = 1;
         }
         Creature.HealthPoints.Subtract(Creature.HealthPoints.Current - hp, false);
+        Debug.Log("Undead rises again (" + ResurrectCounter + ") with " + Creature.HealthPoints.Current + " HP");
     }
 }
