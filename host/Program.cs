@@ -43,6 +43,8 @@ public static class HostProgram
         Engine.AuthorCompanions(game.GetType("HealExplosion"), typeof(CapsuleCollider));
         // A shot (a bullet the shooters instantiate) flies as a trigger sphere.
         Engine.AuthorCompanions(game.GetType("Bullet"), typeof(SphereCollider));
+        // A unit's explosion (the fat zombie's bursts) hits what its trigger sphere reaches.
+        Engine.AuthorCompanions(game.GetType("DamageExplosion"), typeof(SphereCollider));
         // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
         Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
         Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));

@@ -67,4 +67,19 @@ public class ZombieAbilityBTests
         Assert.Contains("PreAlien bursts, leaving no corpse", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // Mission 4-4 fields the pukewalkers and the yellow fat one: the fat one, killed, bursts three times, each burst an
+    // explosion of its melee damage (20) that poisons (4 a second) the fighters it reaches.
+    [Fact]
+    public void TheYellowFatBurstsThreeTimes()
+    {
+        GameRun run = Battle("720 320", 5);
+
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-4\"", run.Output);
+        Assert.Contains("YellowFat bursts (1) with damage 20 and poison 4", run.Log);
+        Assert.Contains("YellowFat bursts (2) with damage 20 and poison 4", run.Log);
+        Assert.Contains("YellowFat bursts (3) with damage 20 and poison 4", run.Log);
+        Assert.DoesNotContain("ExpStrength > 3", run.Log);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }

@@ -29,5 +29,6 @@ public class YellowFatBehaviour : ZombieBehaviour, IPoisonExplosionApplyer {
         expl.transform.position = XYZ;
         int damage = Creature.Template.MeleeDamage.Value;
         expl.InitUnitExplosion(expStrength, this, damage);
+        Debug.Log("YellowFat bursts (" + expStrength + ") with damage " + damage + " and poison " + PoisonDamage);
     }
 }
