@@ -51,6 +51,17 @@ public static class HostProgram
         // as PvP's second bus (x 349), mirrored.
         Engine.AuthorPosition(game.GetType("GameController"), "busPrefab", new Vector3(-349, 0, 0));
         Engine.AuthorPosition(game.GetType("GameController"), "barricadeBehaviourPrefab", new Vector3(349, 0, 0));
+        // The bandits' truck prefab (bundle battleunits/bandittruck): its body carries the truck's behaviour (the base of the
+        // bandits' team); its door is an animated sprite whose clip's event the door's handler passes on.
+        Engine.AuthorCompanions(game.GetType("BanditTruckController"), game.GetType("BanditTruckBehaviour"));
+        Component truckDoor = null;
+        Engine.Author(game.GetType("BanditTruckController"), "doorAnimator", () =>
+        {
+            GameObject door = new GameObject("door", typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
+            truckDoor = door.GetComponent(game.GetType("AnimationEventHandler"));
+            return door.GetComponent<Animator>();
+        });
+        Engine.Author(game.GetType("BanditTruckController"), "doorAnimationHandler", () => truckDoor);
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.
         Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
         {

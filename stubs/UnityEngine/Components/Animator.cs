@@ -97,7 +97,9 @@ namespace UnityEngine
 		private void LateUpdate()
 		{
 			// A controller with a default state (the artists' data) plays it from the first frame nothing else was played.
-			if (!layers.ContainsKey(0) && controller != null && !string.IsNullOrEmpty(controller.defaultState)) Play(controller.defaultState);
+			LayerState first;
+			bool played = layers.TryGetValue(0, out first) && first.hash != 0;
+			if (!played && controller != null && !string.IsNullOrEmpty(controller.defaultState)) Play(controller.defaultState);
 			Sync();
 			SendEvents();
 		}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using Xunit;
+
+// The bandits' missions of location 5: the bandit truck mission (BattleParams.BanditTruckMissionId) and the extras tied to missions.
+public class BanditTruckTests
+{
+    // A player in location 5 who has won its first mission: the mission next to it is the bandits' truck's.
+    private static string Location5AfterMission501()
+    {
+        return SaveState.AfterTutorial(save =>
+        {
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["SetManager.ActiveSet"] = 5;
+            save["Missions.Stars.501"] = 3;
+            save["Missions.Wins.501_acc"] = 1;
+            save["TilesStorage.Set5.TappedTiles"] = "1,1,501";
+            save["Missions.LastPlayedMissionIds"] = "1 -1 -1 -1 501 -1";
+        });
+    }
+
+    // The truck stands in the barricade's place: it drives at the bus and lets its bandits out; the fighters the player
+    // hires beat them and break the truck, and its destruction wins the mission.
+    [Fact]
+    public void DestroyingTheBanditTruckWinsTheMission()
+    {
+        var commands = new List<string> { "wait 10", "click mapScroller 720 400", "wait 1", "show", "click buttonOK", "wait 8" };
+        for (int i = 0; i < 165; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)", "wait 1" });
+        commands.AddRange(new[] { "wait 5", "show", "quit" });
+        GameRun run = GameRun.Play(Location5AfterMission501(), commands.ToArray());
+
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 5-2\"", run.Output);
+        Assert.Contains("Loaded bundle battleunits/bandittruck", run.Log);
+        Assert.Contains("Loaded bundle battleunits/b_naked", run.Log);
+        Assert.Contains("level_end mission=502 result=Win", run.Log);
+        Assert.Contains("VictoryMenu(Clone)/textVictory text=\"Victory!\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+}
