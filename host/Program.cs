@@ -41,16 +41,41 @@ public static class HostProgram
         // The battle's explosions are prefabs that the units instantiate; the heal explosion's prefab carries its trigger capsule.
         Engine.AuthorPrefabs(game.GetType("Explosions"), "barrelExplosion", "damageExplosion", "healExplosion");
         Engine.AuthorCompanions(game.GetType("HealExplosion"), typeof(CapsuleCollider));
+        // The units' damage explosion (boomer, demon, megavolt's lightning) carries its trigger sphere.
+        Engine.AuthorCompanions(game.GetType("DamageExplosion"), typeof(SphereCollider));
+        // A shot (a bullet the shooters instantiate) flies as a trigger sphere.
+        Engine.AuthorCompanions(game.GetType("Bullet"), typeof(SphereCollider));
+        // A unit's explosion (the fat zombie's bursts) hits what its trigger sphere reaches.
+        Engine.AuthorCompanions(game.GetType("DamageExplosion"), typeof(SphereCollider));
         // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
         Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
         Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));
         // The bus prefab: its body's collider, behaviour and the spawner of its fighters; the driver stays in the bus until a tutorial step shows him.
         Engine.AuthorCompanions(game.GetType("BattleBus"), typeof(BoxCollider), game.GetType("BusBehaviour"), game.GetType("HumanSpawner"));
         Engine.SavedInactive(game.GetType("BattleBus"), "driverMoveFromBus");
+        // The project's physics layers: a team's attackers (its bullets, layers 11 left, 12 right) touch only the other team's
+        // and the neutral victims (units: 8 left, 9 right, 10 neutral); friendly fire's attackers (13) every victim.
+        for (int layer = 0; layer < 32; layer++)
+        {
+            Physics.IgnoreLayerCollision(11, layer, layer != 9 && layer != 10);
+            Physics.IgnoreLayerCollision(12, layer, layer != 8 && layer != 10);
+            Physics.IgnoreLayerCollision(13, layer, layer < 8 || layer > 10);
+        }
         // The battle's bases stand at the ends of the road: the bus's front at the spawners' left limit (x -189), the barricade
         // as PvP's second bus (x 349), mirrored.
         Engine.AuthorPosition(game.GetType("GameController"), "busPrefab", new Vector3(-349, 0, 0));
         Engine.AuthorPosition(game.GetType("GameController"), "barricadeBehaviourPrefab", new Vector3(349, 0, 0));
+        // The bandits' truck prefab (bundle battleunits/bandittruck): its body carries the truck's behaviour (the base of the
+        // bandits' team); its door is an animated sprite whose clip's event the door's handler passes on.
+        Engine.AuthorCompanions(game.GetType("BanditTruckController"), game.GetType("BanditTruckBehaviour"));
+        Component truckDoor = null;
+        Engine.Author(game.GetType("BanditTruckController"), "doorAnimator", () =>
+        {
+            GameObject door = new GameObject("door", typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
+            truckDoor = door.GetComponent(game.GetType("AnimationEventHandler"));
+            return door.GetComponent<Animator>();
+        });
+        Engine.Author(game.GetType("BanditTruckController"), "doorAnimationHandler", () => truckDoor);
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.
         Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
         {
@@ -89,6 +114,8 @@ public static class HostProgram
         // Its paid start's cost nameplate is a text that shows the cost.
         Engine.Author(game.GetType("LeaderBoardMenu"), "badgesCost",
             () => new GameObject("badgesCost", typeof(RectTransform), game.GetType("TextV2"), game.GetType("CostNameplate")).GetComponent(game.GetType("CostNameplate")));
+        // The rage bar's count (its bar's resourceCount) is its own text beside the rage button's cost (rageNeedCountText).
+        Engine.Author(game.GetType("RageBar"), "resourceCount", () => new GameObject("resourceCount", typeof(RectTransform), game.GetType("TextV2")).GetComponent(game.GetType("TextV2")));
         // A unit button is a button (the battle deck's units turn it off: they only show the unit).
         Engine.AuthorCompanions(game.GetType("UnitButton"), typeof(Button));
         // The rank gained menu's OK button moves between two places (a position changer on it; its places are the map bundle's data).
@@ -244,6 +271,34 @@ public static class HostProgram
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController", "debugManager");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
+        // The battle's HUD canvas also holds the noise bar and the final wave bar (its timer), each fading its own canvas group;
+        // the main camera carries the screen's colour overlay that the final wave tints.
+        Engine.Author(game.GetType("GameController"), "canvasHudBattle", () =>
+        {
+            GameObject hud = new GameObject("canvasHudBattle", typeof(RectTransform), game.GetType("CanvasHudBattle"));
+            Component noise = new GameObject("noiseUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("NoiseUI")).GetComponent(game.GetType("NoiseUI"));
+            noise.transform.SetParent(hud.transform, false);
+            // The noise bar: the red glow, and the front image (its designed size) inside the mask whose width shows the noise.
+            Image glow = new GameObject("imageRedGlow", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            glow.transform.SetParent(noise.transform, false);
+            RectTransform mask = new GameObject("imageFrontMask", typeof(RectTransform), typeof(Mask)).GetComponent<RectTransform>();
+            mask.SetParent(noise.transform, false);
+            Image front = new GameObject("imageFront", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            front.transform.SetParent(mask, false);
+            front.rectTransform.sizeDelta = new Vector2(200, 24);
+            Designed(noise, "imageRedGlow", glow);
+            Designed(noise, "imageFrontMask", mask);
+            Designed(noise, "imageFront", front);
+            // The final wave bar's own timer text.
+            Component final = new GameObject("finalWaveUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("FinalWaveUI")).GetComponent(game.GetType("FinalWaveUI"));
+            final.transform.SetParent(hud.transform, false);
+            Component timer = new GameObject("timer", typeof(RectTransform)).AddComponent(game.GetType("TextV2"));
+            timer.transform.SetParent(final.transform, false);
+            Designed(final, "timer", timer);
+            return hud.GetComponent(game.GetType("CanvasHudBattle"));
+        });
+        Engine.Author(game.GetType("GameController"), "mainCamera",
+            () => new GameObject("mainCamera", typeof(Camera), game.GetType("ScreenColorOverlay")).GetComponent<Camera>());
         // The shop's open button greys out through its material group replacer while there is no pack to open.
         Engine.Author(game.GetType("AssistantPackShopMenu"), "buttonOpen",
             () => new GameObject("buttonOpen", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
@@ -641,6 +696,16 @@ public static class HostProgram
         // The speakers: what the player hears.
         foreach (AudioSource a in go.GetComponents<AudioSource>())
             if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
+        // A bar (a raw image pivoted at its left end, as wide as what it measures: a health bar's part): its width, while no group hides it.
+        RawImage bar = go.GetComponent<RawImage>();
+        if (bar != null && bar.enabled && bar.rectTransform.pivot.x == 0 && go.GetComponentsInParent<CanvasGroup>().All(g => g.alpha > 0))
+            sb.Append(" [width ").Append(bar.rectTransform.sizeDelta.x.ToString("0.##", CultureInfo.InvariantCulture)).Append(']');
+        // A mask over a bar's image: the part of the image's width it lets through (the noise bar).
+        if (go.GetComponent<Mask>() != null && go.transform.childCount > 0 && go.transform.GetChild(0) is RectTransform inner && inner.sizeDelta.x > 0)
+            sb.Append(" [bar ").Append(Mathf.RoundToInt(100f * ((RectTransform)go.transform).sizeDelta.x / inner.sizeDelta.x)).Append("%]");
+        // A unit's health bar while it shows: how full its drawn parts are.
+        Component healthBar = go.GetComponent(game.GetType("FxHealthBar"));
+        if (healthBar != null) HealthBarFill(healthBar, sb);
         if (sb.Length > 0) Console.WriteLine(path + sb);
         // A graphic drawing a camera's picture: the texts in the picture.
         foreach (Graphic g in go.GetComponents<Graphic>())
@@ -649,6 +714,18 @@ public static class HostProgram
             if (picture != null) ShowPicture(picture, path + "/[" + picture.name + "]");
         }
         foreach (Transform child in go.transform) Show(child.gameObject, path + "/" + child.name);
+    }
+
+    // The bar's HP parts (HP_Part_N under its health group, shown when the group is) share the bar's width less a pixel
+    // at each end and between parts; each is drawn as wide as its part is full.
+    private static void HealthBarFill(Component bar, StringBuilder sb)
+    {
+        Transform health = bar.transform.Find("health");
+        if (health == null || health.GetComponent<CanvasGroup>().alpha <= 0f) return;
+        List<RectTransform> parts = health.Cast<Transform>().Where(t => t.name.StartsWith("HP_Part_", StringComparison.Ordinal)).Cast<RectTransform>().ToList();
+        float width = ((RectTransform)bar.transform).sizeDelta.x - 2 - (parts.Count - 1);
+        if (parts.Count > 0 && width > 0)
+            sb.Append(" [health ").Append(Mathf.RoundToInt(100f * parts.Sum(p => p.sizeDelta.x) / width)).Append("%]");
     }
 
     private static void ShowPicture(GameObject go, string path)
