@@ -96,8 +96,9 @@ namespace UnityEngine
 		// as messages to the scripts of the animator's object (a looping clip's every round, another's first only).
 		private void LateUpdate()
 		{
-			// A controller with a default state (the artists' data) plays it from the first frame nothing else was played.
-			if (!layers.ContainsKey(0) && controller != null && !string.IsNullOrEmpty(controller.defaultState)) Play(controller.defaultState);
+			// A controller with a default state (the artists' data) plays it from the first frame nothing else was played (a script
+			// that only asked for the state meanwhile played nothing).
+			if ((!layers.ContainsKey(0) || layers[0].hash == 0) && controller != null && !string.IsNullOrEmpty(controller.defaultState)) Play(controller.defaultState);
 			Sync();
 			SendEvents();
 		}

@@ -71,7 +71,9 @@ public class GrenaderBehaviour : HumanRangeBehaviour
     {
         var grenade = Instantiate(GetGrenadePrefab());
         grenade.transform.SetParent(GameController.Instance.EffectsParent, true);
-        grenade.transform.position = XYZ;
+        // the grenade blows up (148, 0, -85) from where it starts (GrenadeBehaviour): it starts that far behind his depth,
+        // so that it lands on his line, ahead of him
+        grenade.transform.position = XYZ + new Vector3(0f, 0f, 85f);
         grenade.transform.localScale = new Vector3(Targeter.MoveDirectionX, 1f, 1f);
     }
 
