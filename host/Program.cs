@@ -41,8 +41,12 @@ public static class HostProgram
         // The battle's explosions are prefabs that the units instantiate; the heal explosion's prefab carries its trigger capsule.
         Engine.AuthorPrefabs(game.GetType("Explosions"), "barrelExplosion", "damageExplosion", "healExplosion");
         Engine.AuthorCompanions(game.GetType("HealExplosion"), typeof(CapsuleCollider));
+        // The units' damage explosion (boomer, demon, megavolt's lightning) carries its trigger sphere.
+        Engine.AuthorCompanions(game.GetType("DamageExplosion"), typeof(SphereCollider));
         // A shot (a bullet the shooters instantiate) flies as a trigger sphere.
         Engine.AuthorCompanions(game.GetType("Bullet"), typeof(SphereCollider));
+        // A unit's explosion (the fat zombie's bursts) hits what its trigger sphere reaches.
+        Engine.AuthorCompanions(game.GetType("DamageExplosion"), typeof(SphereCollider));
         // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
         Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
         Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));
@@ -61,6 +65,17 @@ public static class HostProgram
         // as PvP's second bus (x 349), mirrored.
         Engine.AuthorPosition(game.GetType("GameController"), "busPrefab", new Vector3(-349, 0, 0));
         Engine.AuthorPosition(game.GetType("GameController"), "barricadeBehaviourPrefab", new Vector3(349, 0, 0));
+        // The bandits' truck prefab (bundle battleunits/bandittruck): its body carries the truck's behaviour (the base of the
+        // bandits' team); its door is an animated sprite whose clip's event the door's handler passes on.
+        Engine.AuthorCompanions(game.GetType("BanditTruckController"), game.GetType("BanditTruckBehaviour"));
+        Component truckDoor = null;
+        Engine.Author(game.GetType("BanditTruckController"), "doorAnimator", () =>
+        {
+            GameObject door = new GameObject("door", typeof(Animator), typeof(SpriteRenderer), game.GetType("AnimationEventHandler"));
+            truckDoor = door.GetComponent(game.GetType("AnimationEventHandler"));
+            return door.GetComponent<Animator>();
+        });
+        Engine.Author(game.GetType("BanditTruckController"), "doorAnimationHandler", () => truckDoor);
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.
         Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
         {
@@ -253,6 +268,34 @@ public static class HostProgram
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController", "debugManager");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
+        // The battle's HUD canvas also holds the noise bar and the final wave bar (its timer), each fading its own canvas group;
+        // the main camera carries the screen's colour overlay that the final wave tints.
+        Engine.Author(game.GetType("GameController"), "canvasHudBattle", () =>
+        {
+            GameObject hud = new GameObject("canvasHudBattle", typeof(RectTransform), game.GetType("CanvasHudBattle"));
+            Component noise = new GameObject("noiseUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("NoiseUI")).GetComponent(game.GetType("NoiseUI"));
+            noise.transform.SetParent(hud.transform, false);
+            // The noise bar: the red glow, and the front image (its designed size) inside the mask whose width shows the noise.
+            Image glow = new GameObject("imageRedGlow", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            glow.transform.SetParent(noise.transform, false);
+            RectTransform mask = new GameObject("imageFrontMask", typeof(RectTransform), typeof(Mask)).GetComponent<RectTransform>();
+            mask.SetParent(noise.transform, false);
+            Image front = new GameObject("imageFront", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            front.transform.SetParent(mask, false);
+            front.rectTransform.sizeDelta = new Vector2(200, 24);
+            Designed(noise, "imageRedGlow", glow);
+            Designed(noise, "imageFrontMask", mask);
+            Designed(noise, "imageFront", front);
+            // The final wave bar's own timer text.
+            Component final = new GameObject("finalWaveUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("FinalWaveUI")).GetComponent(game.GetType("FinalWaveUI"));
+            final.transform.SetParent(hud.transform, false);
+            Component timer = new GameObject("timer", typeof(RectTransform)).AddComponent(game.GetType("TextV2"));
+            timer.transform.SetParent(final.transform, false);
+            Designed(final, "timer", timer);
+            return hud.GetComponent(game.GetType("CanvasHudBattle"));
+        });
+        Engine.Author(game.GetType("GameController"), "mainCamera",
+            () => new GameObject("mainCamera", typeof(Camera), game.GetType("ScreenColorOverlay")).GetComponent<Camera>());
         // The shop's open button greys out through its material group replacer while there is no pack to open.
         Engine.Author(game.GetType("AssistantPackShopMenu"), "buttonOpen",
             () => new GameObject("buttonOpen", typeof(RectTransform), typeof(Button), game.GetType("MaterialGroupReplacer")).GetComponent<Button>());
@@ -650,9 +693,16 @@ public static class HostProgram
         // The speakers: what the player hears.
         foreach (AudioSource a in go.GetComponents<AudioSource>())
             if (a.enabled && a.isPlaying) sb.Append(" [playing ").Append(a.clip.name).Append(']');
+        // A bar (a raw image pivoted at its left end, as wide as what it measures: a health bar's part): its width, while no group hides it.
+        RawImage bar = go.GetComponent<RawImage>();
+        if (bar != null && bar.enabled && bar.rectTransform.pivot.x == 0 && go.GetComponentsInParent<CanvasGroup>().All(g => g.alpha > 0))
+            sb.Append(" [width ").Append(bar.rectTransform.sizeDelta.x.ToString("0.##", CultureInfo.InvariantCulture)).Append(']');
+        // A mask over a bar's image: the part of the image's width it lets through (the noise bar).
+        if (go.GetComponent<Mask>() != null && go.transform.childCount > 0 && go.transform.GetChild(0) is RectTransform inner && inner.sizeDelta.x > 0)
+            sb.Append(" [bar ").Append(Mathf.RoundToInt(100f * ((RectTransform)go.transform).sizeDelta.x / inner.sizeDelta.x)).Append("%]");
         // A unit's health bar while it shows: how full its drawn parts are.
-        Component bar = go.GetComponent(game.GetType("FxHealthBar"));
-        if (bar != null) HealthBarFill(bar, sb);
+        Component healthBar = go.GetComponent(game.GetType("FxHealthBar"));
+        if (healthBar != null) HealthBarFill(healthBar, sb);
         if (sb.Length > 0) Console.WriteLine(path + sb);
         // A graphic drawing a camera's picture: the texts in the picture.
         foreach (Graphic g in go.GetComponents<Graphic>())
