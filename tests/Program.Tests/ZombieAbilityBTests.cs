@@ -22,11 +22,12 @@ public class ZombieAbilityBTests
     }
 
     // Enters the mission on the tile at that screen point and hires a naked man and a farmer in turn every 8 seconds.
-    private static GameRun Battle(string tile, int hires)
+    private static GameRun Battle(string tile, int hires, params string[] then)
     {
         string data = Location4("h_naked h_farmer item_barrel");
         var commands = new[] { "wait 10", "click mapScroller " + tile, "wait 1", "show", "click buttonOK", "wait 12" }.ToList();
         for (int i = 0; i < hires; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i % 2 + 1), "wait 8" });
+        commands.AddRange(then);
         commands.Add("quit");
         return GameRun.Play(data, commands.ToArray());
     }
@@ -68,18 +69,25 @@ public class ZombieAbilityBTests
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
-    // Mission 4-4 fields the pukewalkers and the yellow fat one: the fat one, killed, bursts three times, each burst an
-    // explosion of its melee damage (20) that poisons (4 a second) the fighters it reaches.
+    // Mission 4-4 fields the pukewalkers and the yellow fat one. The fat one, killed, bursts three times, each burst an
+    // explosion of its melee damage (20) that poisons (4 a second) the fighters it reaches. A pukewalker's critical blow
+    // (twice its 8) poisons the fighter it hits (PoisonManager): from then on he loses the pukewalker's poison, 3 HP, every second.
     [Fact]
-    public void TheYellowFatBurstsThreeTimes()
+    public void TheYellowFatBurstsThreeTimesAndThePukewalkerPoisons()
     {
-        GameRun run = Battle("720 320", 5);
+        GameRun run = Battle("720 320", 9, "wait 0.5", "show", "wait 0.7", "show", "wait 1", "show");
 
         Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-4\"", run.Output);
         Assert.Contains("YellowFat bursts (1) with damage 20 and poison 4", run.Log);
         Assert.Contains("YellowFat bursts (2) with damage 20 and poison 4", run.Log);
         Assert.Contains("YellowFat bursts (3) with damage 20 and poison 4", run.Log);
         Assert.DoesNotContain("ExpStrength > 3", run.Log);
+        string[] shows = run.Output.Split("\nend\n");
+        // The critical blow, then the poison's hits a second apart.
+        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"16\"", shows[1]);
+        Assert.DoesNotContain("fxDamageTextPrefab(Clone)/text text=\"3\"", shows[1]);
+        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"3\"", shows[2]);
+        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"3\"", shows[3]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }
