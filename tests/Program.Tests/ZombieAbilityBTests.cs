@@ -90,4 +90,18 @@ public class ZombieAbilityBTests
         Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"3\"", shows[3]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // Mission 4-5 fields witches: a witch that sees a fighter coming on her way (within 300) cries and runs at him
+    // twice as fast (about 200 instead of 110).
+    [Fact]
+    public void TheWitchCriesAndRunsFaster()
+    {
+        GameRun run = Battle("560 320", 1);
+
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-5\"", run.Output);
+        Match cry = Regex.Match(run.Log, "Witch cries: runs at ([0-9]+) instead of ([0-9]+)");
+        Assert.True(cry.Success, "no witch cried");
+        Assert.True(int.Parse(cry.Groups[1].Value) > int.Parse(cry.Groups[2].Value));
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }

@@ -102,6 +102,7 @@ public class WitchBehaviour : ZombieBehaviour {
         IsRunningFast = true;
         SpeedPPS = SpeedFastPPS;
         cry.gameObject.SetActive(true);
+        Debug.Log("Witch cries: runs at " + Mathf.RoundToInt(SpeedFastPPS) + " instead of " + Mathf.RoundToInt(SpeedSlowPPS));
         SoundManager.Instance.WitchCry(BattleUnit.AudioSource);
     }
 
