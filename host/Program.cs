@@ -250,6 +250,8 @@ public static class HostProgram
         // GameController.Awake shows the fade and the tutorial manager; the tutorial manager shows one step at a time.
         // The battle's debug panel (win, lose, kill all) is a developers' tool: the shipped scene has it switched off.
         Engine.SavedInactive(game.GetType("GameController"), "tutorialManager", "fadeController", "debugManager");
+        // The battle HUD's stripes (a tutorial step's frame) wait hidden until a step shows them.
+        Engine.SavedInactive(game.GetType("CanvasHudBattle"), "stripes");
         Engine.SavedInactive(game.GetType("TutorialManager"), "tutorialHireNaked", "tutorialBarrel", "tutorialMedkit", "tutorialMorale",
             "noiseStep", "finalBarStep", "minigunStep", "tutorialEliteUnit");
         // The shop's open button greys out through its material group replacer while there is no pack to open.

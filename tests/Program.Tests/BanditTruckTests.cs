@@ -35,4 +35,24 @@ public class BanditTruckTests
         Assert.Contains("VictoryMenu(Clone)/textVictory text=\"Victory!\"", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // Mission 5-3 (the bandits' base): its own extra (SpecificMissionManager) is a bandit cap on the road who says the bandits'
+    // word; its van (the mission's extraWave), kicked twice, opens and lets out its loot (extraReward: badges, an item); a tap
+    // on a sitting crow sends the crows flying away.
+    [Fact]
+    public void TheBanditsBaseMissionHasItsCapItsVanAndItsCrows()
+    {
+        GameRun run = GameRun.Play(Location5AfterMission501(), "wait 10", "click mapScroller 560 400", "wait 1", "show", "click buttonOK", "wait 4",
+            "show", "click van1/vanButton", "wait 1", "click van1/vanButton", "wait 3", "show", "click sittingCrowPrefab(Clone)/button", "wait 8", "show", "quit");
+
+        string[] shows = run.Output.Split("\nend\n");
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 5-3\"", shows[0]);
+        Assert.Contains("b_cap_1/spriteContainer/fxBalloonPrefab(Clone)/text text=\"You shall not pass!\"", shows[1]);
+        Assert.Contains("van1/vanButton [button]", shows[1]);
+        Assert.Contains("sittingCrowPrefab(Clone)/button [button]", shows[1]);
+        Assert.DoesNotContain("fxLootItemPrefab(Clone)", shows[1]);
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(shows[2], "fxLootItemPrefab\\(Clone\\)/button").Count);
+        Assert.DoesNotContain("sittingCrowPrefab(Clone)/button [button]", shows[3]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }

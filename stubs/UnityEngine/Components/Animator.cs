@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Animator, AnimatorStateInfo, RuntimeAnimatorController, AnimationClip and AnimationEvent (Unity
 // engine): states played by name or hash whose normalized time runs with the game clock; nothing is drawn. A controller's
 // states are its clips (a state is named as its clip); a clip's length, looping and events are the artists' data (bundle
-// inventories fill them), and each frame the animator sends the events its state passed to its object's scripts.
+// inventories fill them), and each frame the animator sends the events its state passed to its object's scripts, then
+// takes a transition of its controller whose bool or trigger is set.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,6 +24,7 @@ namespace UnityEngine
 		private readonly Dictionary<int, LayerState> layers = new Dictionary<int, LayerState>();
 		private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 		private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
+		private readonly HashSet<int> triggers = new HashSet<int>();
 		private float speedValue = 1f;
 		private float lastSync = float.NaN;
 
@@ -102,6 +104,25 @@ namespace UnityEngine
 			if (!played && controller != null && !string.IsNullOrEmpty(controller.defaultState)) Play(controller.defaultState);
 			Sync();
 			SendEvents();
+			Transit();
+		}
+
+		// The controller's transitions (the artists' data): from the base layer's state, when its bool is set or its trigger
+		// was set, to another state, at once or when the state's clip has played to its end.
+		private void Transit()
+		{
+			LayerState state;
+			if (controller == null || !layers.TryGetValue(0, out state) || state.hash == 0) return;
+			foreach (AnimatorTransition t in controller.transitions)
+			{
+				int parameter = StringToHash(t.parameter);
+				bool set;
+				if (StringToHash(t.from) != state.hash || !((bools.TryGetValue(parameter, out set) && set) || triggers.Contains(parameter))) continue;
+				if (t.atEnd && state.normalizedTime < 1f) continue;
+				triggers.Remove(parameter);
+				Play(t.to);
+				return;
+			}
 		}
 
 		private void SendEvents()
@@ -161,6 +182,7 @@ namespace UnityEngine
 			Sync();
 			Advance(deltaTime * speedValue);
 			SendEvents();
+			Transit();
 		}
 
 		public void StopPlayback() { }
@@ -178,8 +200,8 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }
 
-		// Nothing in the stand-in's state machine waits on a trigger: it is set and consumed at once.
-		public void SetTrigger(string name) { }
+		// A trigger stays set until a transition of the controller takes it.
+		public void SetTrigger(string name) { triggers.Add(StringToHash(name)); }
 	}
 
 	public struct AnimatorStateInfo
@@ -210,6 +232,8 @@ namespace UnityEngine
 		[SerializeField] internal AnimationClip[] clips = new AnimationClip[0];
 		// The state the controller enters by itself (a clip's name); none: it waits for a script to play one.
 		[SerializeField] internal string defaultState = "";
+		// The transitions between its states (the artists' data; none in a blank controller).
+		[SerializeField] internal List<AnimatorTransition> transitions = new List<AnimatorTransition>();
 
 		public AnimationClip[] animationClips { get { return clips; } }
 	}
@@ -221,6 +245,16 @@ namespace UnityEngine
 		[SerializeField] internal List<AnimationEvent> events = new List<AnimationEvent>();
 
 		public float length { get { return clipLength; } }
+	}
+
+	// A transition of a controller: from a state to another when a bool or trigger parameter is set, at once or at the clip's end.
+	[System.Serializable]
+	internal class AnimatorTransition
+	{
+		[SerializeField] internal string from = "";
+		[SerializeField] internal string parameter = "";
+		[SerializeField] internal string to = "";
+		[SerializeField] internal bool atEnd;
 	}
 
 	// An event of a clip: at that time (seconds) the function of that name is called on the animator's object.
