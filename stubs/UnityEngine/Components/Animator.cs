@@ -34,7 +34,8 @@ namespace UnityEngine
 		public float speed
 		{
 			get { return speedValue; }
-			set { Sync(); speedValue = value; }
+			// An animator brought to a stand (a frozen unit's): the stand-in's trace, as nothing on the screen shows it.
+			set { Sync(); if (value == 0f && speedValue != 0f) Debug.Log("[Animator] " + Engine.RootOf(transform).name + " stands still"); speedValue = value; }
 		}
 
 		// Any string gives the same number for the whole run; never 0 but for "".
