@@ -211,6 +211,15 @@ public static class HostProgram
         // The generator drop leaves a generator; the medkit's heal explosion waits hidden until the medkit lands.
         Engine.AuthorPrefabs(game.GetType("GeneratorSpawner"), "generatorInstance");
         Engine.SavedInactive(game.GetType("MedkitBehaviour"), "explosion");
+        // A barrel's drop blast: a trigger box over the drop area (the artists' size is not known here: 30 wide, 30 deep) that
+        // lasts a tenth of a second.
+        Engine.Author(game.GetType("Explosions"), "barrelExplosion", () =>
+        {
+            GameObject blast = Engine.Prefab("barrelExplosion", game.GetType("BarrelExplosion"), typeof(BoxCollider));
+            blast.GetComponent<BoxCollider>().size = new Vector3(30, 60, 30);
+            Designed(blast.GetComponent(game.GetType("BarrelExplosion")), "explosionTime", 0.1f);
+            return blast.GetComponent(game.GetType("BarrelExplosion"));
+        });
         // A loot dropped in battle (the generator's courage): its button's click picks it up (the prefab's click event calls Collect).
         ClickCall.Calls[game.GetType("FxLoot")] = new[] { "button", "Collect" };
         Engine.AuthorCompanions(game.GetType("FxLoot"), typeof(ClickCall));

@@ -90,17 +90,22 @@ public class BattleItemTests
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
-    // The nitrogen (25 rage) dropped on the front freezes who stands there: the zombies' animations stand still.
+    // The nitrogen (25 rage) dropped on the front blasts who it falls on (its drop's barrel blast, level 2: 56) and freezes
+    // who stands there: the zombies' animations stand still; the barrel (10) dropped on a zombie blasts it (level 5: 80).
     [Fact]
-    public void TheNitrogenFreezesTheZombiesAtTheFront()
+    public void TheNitrogenFreezesTheFrontAndTheBarrelsBlastHits()
     {
         List<string> commands = ToTheFront();
-        commands.AddRange(new[] { "click actionHireBtnPref(Clone)#4", "wait 0.2", "tap 944 367", "wait 1.5", "show", "quit" });
+        commands.AddRange(new[] { "click actionHireBtnPref(Clone)#4", "wait 0.2", "tap 944 367", "wait 1", "show",
+            "click actionHireBtnPref(Clone)#1", "wait 0.2", "tap 999 372", "wait 0.4", "show", "quit" });
         GameRun run = GameRun.Play(PlayerWithUpgradedItems(), commands.ToArray());
 
         string[] shows = run.Output.Split("\nend\n");
-        Assert.InRange(Number(shows[1], "rageBar/resourceCount"), Number(shows[0], "rageBar/resourceCount") - 25, Number(shows[0], "rageBar/resourceCount") - 20);
+        Assert.Equal(Number(shows[0], "rageBar/resourceCount") - 25, Number(shows[1], "rageBar/resourceCount"));
+        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"56\"", shows[1]);
         Assert.Matches(@"\[Animator\] z_naked\w* stands still", run.Log);
+        Assert.InRange(Number(shows[2], "rageBar/resourceCount"), Number(shows[1], "rageBar/resourceCount") - 10, Number(shows[1], "rageBar/resourceCount") - 5);
+        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"80\"", shows[2]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
