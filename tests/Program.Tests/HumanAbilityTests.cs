@@ -38,4 +38,29 @@ public class HumanAbilityTests
         Assert.True(rage.Count > 2 && rage.Last() > rage.First(), string.Join(" ", rage));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // Morale (MoraleV2Manager, battleparam_moraleOn): the lumberjack's chainsaw frightens his own side (a teammates' debuffer,
+    // morale aura -100 within his reach), so a redneck (morale 50) who comes out after him falls to low morale; the driver's
+    // morale lesson, which waits for a fighter with low morale, then shows. Before the redneck nobody's morale is low.
+    [Fact]
+    public void TheLumberjacksSawLowersTheMoraleOfTheRedneckNearHim()
+    {
+        string data = SaveState.AfterTutorial(save =>
+        {
+            save["UnitsManager.ClaimedUnits"] = "1 25";
+            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_saw";
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["Missions.Stars.103"] = 3;
+        });
+        var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 24" };
+        for (int i = 0; i < 3; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "wait 1" });
+        commands.AddRange(new[] { "wait 6", "show", "click unitHireBtnPref(Clone)#1", "wait 8", "show", "quit" });
+        GameRun run = GameRun.Play(data, commands.ToArray());
+
+        string[] shows = run.Output.Split("\nend\n");
+        Assert.Contains("Loaded bundle battleunits/h_saw", run.Log);
+        Assert.DoesNotContain("balloon/descTop text=\"Killing zombies raises morale\"", shows[0]);
+        Assert.Contains("driverMenu(Clone)/balloon/descTop text=\"Killing zombies raises morale\"", shows[1]);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
