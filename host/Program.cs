@@ -62,6 +62,8 @@ public static class HostProgram
             return door.GetComponent<Animator>();
         });
         Engine.Author(game.GetType("BanditTruckController"), "doorAnimationHandler", () => truckDoor);
+        // Its spawner carries the skeleton spawner that raises a mission's dead from under the road (spawnUnderTheRoad).
+        Engine.AuthorCompanions(game.GetType("BanditSpawner"), game.GetType("SkeletonSpawner"));
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.
         Engine.Author(game.GetType("BusBehaviour"), "explosionOnDeath", () =>
         {

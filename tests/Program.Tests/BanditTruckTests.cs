@@ -18,13 +18,14 @@ public class BanditTruckTests
         });
     }
 
-    // The truck stands in the barricade's place: it drives at the bus and lets its bandits out; the fighters the player
-    // hires beat them and break the truck, and its destruction wins the mission.
+    // The truck stands in the barricade's place: it drives at the bus and lets its bandits out (its skeleton spawner raises
+    // a zombie from under the road now and then); the fighters the player hires beat them and break the truck, and its
+    // destruction wins the mission.
     [Fact]
     public void DestroyingTheBanditTruckWinsTheMission()
     {
         var commands = new List<string> { "wait 10", "click mapScroller 720 400", "wait 1", "show", "click buttonOK", "wait 8" };
-        for (int i = 0; i < 165; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)", "wait 1" });
+        for (int i = 0; i < 150; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)", "wait 1" });
         commands.AddRange(new[] { "wait 5", "show", "quit" });
         GameRun run = GameRun.Play(Location5AfterMission501(), commands.ToArray());
 
