@@ -259,14 +259,11 @@ public static class HostProgram
             Designed(noise, "imageRedGlow", glow);
             Designed(noise, "imageFrontMask", mask);
             Designed(noise, "imageFront", front);
-            // The final wave bar's own timer text.
-            Component final = new GameObject("finalWaveUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("FinalWaveUI")).GetComponent(game.GetType("FinalWaveUI"));
-            final.transform.SetParent(hud.transform, false);
-            Component timer = new GameObject("timer", typeof(RectTransform)).AddComponent(game.GetType("TextV2"));
-            timer.transform.SetParent(final.transform, false);
-            Designed(final, "timer", timer);
+            new GameObject("finalWaveUI", typeof(RectTransform), typeof(CanvasGroup), game.GetType("FinalWaveUI")).transform.SetParent(hud.transform, false);
             return hud.GetComponent(game.GetType("CanvasHudBattle"));
         });
+        // The final wave bar's timer is its own text (not the buff panel's timer).
+        Engine.Author(game.GetType("FinalWaveUI"), "timer", () => new GameObject("timer", typeof(RectTransform), game.GetType("TextV2")).GetComponent(game.GetType("TextV2")));
         Engine.Author(game.GetType("GameController"), "mainCamera",
             () => new GameObject("mainCamera", typeof(Camera), game.GetType("ScreenColorOverlay")).GetComponent<Camera>());
         // The shop's open button greys out through its material group replacer while there is no pack to open.

@@ -35,7 +35,7 @@ public class BattleTests
         // Two hires, 2.5 s apart (past the cooldown), leave too little courage for a third.
         commands.AddRange(new[] { HireButton, "wait 2.5", HireButton, "wait 2.5", "show", HireButton, "show" });
         for (int i = 0; i < 150; i++) commands.AddRange(new[] { HireButton, "wait 1" });
-        commands.AddRange(new[] { "wait 25", "show", "click buttonOk", "wait 20", "show", "quit" });
+        commands.AddRange(new[] { "wait 35", "show", "click buttonOk", "wait 20", "show", "quit" });
         GameRun run = GameRun.Play(SaveAfterTutorial(), commands.ToArray());
 
         Assert.Contains("text=\"Mission 1-2\"", run.Output);
