@@ -62,6 +62,14 @@ public static class HostProgram
             return door.GetComponent<Animator>();
         });
         Engine.Author(game.GetType("BanditTruckController"), "doorAnimationHandler", () => truckDoor);
+        // Its front bumper: the trigger box (switched on while the truck rams) that hurts whom it touches.
+        Engine.Author(game.GetType("BanditTruckController"), "attackCollider", () =>
+        {
+            BoxCollider bumper = new GameObject("bumper", typeof(BoxCollider), game.GetType("BanditTruckBumper")).GetComponent<BoxCollider>();
+            bumper.center = new Vector3(-123, 0, 0);
+            bumper.size = new Vector3(30, 400, 200);
+            return bumper;
+        });
         // Its spawner carries the skeleton spawner that raises a mission's dead from under the road (spawnUnderTheRoad).
         Engine.AuthorCompanions(game.GetType("BanditSpawner"), game.GetType("SkeletonSpawner"));
         // The bus's explosion on death: four animated explosions, hidden until the bus dies.

@@ -267,6 +267,7 @@ namespace UnityEngine
                 {
                     RunStarts();
                     Broadcast("FixedUpdate");
+                    PhysicsTriggers.Step();
                     Coroutines.Resume(Coroutines.Phase.Fixed);
                 }
                 finally { Time.inFixedStep = false; }
