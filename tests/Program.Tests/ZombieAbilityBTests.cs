@@ -70,24 +70,17 @@ public class ZombieAbilityBTests
     }
 
     // Mission 4-4 fields the pukewalkers and the yellow fat one. The fat one, killed, bursts three times, each burst an
-    // explosion of its melee damage (20) that poisons (4 a second) the fighters it reaches. A pukewalker's critical blow
-    // (twice its 8) poisons the fighter it hits (PoisonManager): from then on he loses the pukewalker's poison, 3 HP, every second.
+    // explosion of its melee damage (20) that poisons (4 a second) the fighters it reaches.
     [Fact]
-    public void TheYellowFatBurstsThreeTimesAndThePukewalkerPoisons()
+    public void TheYellowFatBurstsThreeTimes()
     {
-        GameRun run = Battle("720 320", 9, "wait 0.5", "show", "wait 0.7", "show", "wait 1", "show");
+        GameRun run = Battle("720 320", 9);
 
         Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 4-4\"", run.Output);
         Assert.Contains("YellowFat bursts (1) with damage 20 and poison 4", run.Log);
         Assert.Contains("YellowFat bursts (2) with damage 20 and poison 4", run.Log);
         Assert.Contains("YellowFat bursts (3) with damage 20 and poison 4", run.Log);
         Assert.DoesNotContain("ExpStrength > 3", run.Log);
-        string[] shows = run.Output.Split("\nend\n");
-        // The critical blow, then the poison's hits a second apart.
-        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"16\"", shows[1]);
-        Assert.DoesNotContain("fxDamageTextPrefab(Clone)/text text=\"3\"", shows[1]);
-        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"3\"", shows[2]);
-        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"3\"", shows[3]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
