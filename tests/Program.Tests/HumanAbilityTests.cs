@@ -63,4 +63,37 @@ public class HumanAbilityTests
         Assert.Contains("driverMenu(Clone)/balloon/descTop text=\"Killing zombies raises morale\"", shows[1]);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // The soldier in a cap (claimed unit 21) has a special (probability 70 on a new target): he makes his side's fighters elite,
+    // and the driver's elite lesson, left unpassed in the save, shows once one turns elite; before the soldier nobody is. The medic
+    // (unit 22), hired behind the hurt soldier, heals him: his health bar rises between two looks.
+    [Fact]
+    public void TheSoldierMakesTheRedneckEliteAndTheMedicHealsTheSoldier()
+    {
+        string data = SaveState.AfterTutorial(save =>
+        {
+            save["UnitsManager.ClaimedUnits"] = "1 21 22";
+            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_soldierCap h_medic";
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun";
+            save["Missions.Stars.103"] = 3;
+        });
+        var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 17" };
+        for (int i = 0; i < 2; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#1", "wait 1" });
+        commands.AddRange(new[] { "wait 12", "show" });
+        for (int i = 0; i < 3; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#3", "wait 1" });
+        commands.AddRange(new[] { "wait 4", "show" });
+        for (int i = 0; i < 4; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "wait 3" });
+        for (int i = 0; i < 14; i++) commands.AddRange(new[] { "wait 2", "show" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
+
+        string[] shows = run.Output.Split("\nend\n");
+        Assert.DoesNotContain("balloon/descTop text=\"An elite fighter joined you\"", shows[0]);
+        Assert.Contains("driverMenu(Clone)/balloon/descTop text=\"An elite fighter joined you\"", shows[1]);
+        Assert.Contains("Loaded bundle battleunits/h_medic", run.Log);
+        List<int> health = Regex.Matches(run.Output, @"h_soldierCap_\d+/spriteContainer/fxHealthBarPrefab\(Clone\) \[health (\d+)%\]")
+            .Select(m => int.Parse(m.Groups[1].Value)).ToList();
+        Assert.True(health.Zip(health.Skip(1)).Any(p => p.Second > p.First), string.Join(" ", health));
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
