@@ -96,4 +96,35 @@ public class HumanAbilityTests
         Assert.True(health.Zip(health.Skip(1)).Any(p => p.Second > p.First), string.Join(" ", health));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // The minigun (the rage special): zombies' kills fill the rage bar (3 a zombie, 40 more for an elite one) to its 100 while
+    // Charlotte, the soldier and rednecks fight; the driver's minigun lesson, left unpassed in the save, then shows. The player
+    // taps the rage button: Bill fires the minigun at the zombies (25 a shot) for 8 seconds, and the rage bar drains as he fires.
+    [Fact]
+    public void FullRageLetsBillFireTheMinigun()
+    {
+        string data = SaveState.AfterTutorial(save =>
+        {
+            save["UnitsManager.ClaimedUnits"] = "1 3 21";
+            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_charlotte h_soldierCap";
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialEliteUnit";
+            save["Missions.Stars.103"] = 3;
+        });
+        var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 17" };
+        for (int i = 0; i < 24; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "click unitHireBtnPref(Clone)#3", "click unitHireBtnPref(Clone)#1", "wait 3" });
+        commands.AddRange(new[] { "wait 3", "show" });
+        for (int i = 0; i < 2; i++) commands.AddRange(new[] { "click MenuManager/rageBar/rageButtonCollider", "wait 1", "show" });
+        for (int i = 0; i < 4; i++) commands.AddRange(new[] { "wait 1", "show" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
+
+        string[] shows = run.Output.Split("\nend\n");
+        Assert.Contains("rageBar/resourceCount text=\"100\"", shows[0]);
+        Assert.Contains("driverMenu(Clone)/balloon/descTop text=\"Rage is full: use the minigun!\"", shows[0]);
+        Assert.DoesNotContain("fxDamageTextPrefab(Clone)/text text=\"25\"", shows[0]);
+        List<int> rage = Regex.Matches(string.Join("", shows.Skip(1)), "rageBar/resourceCount text=\"(\\d+)\"").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+        Assert.True(rage.Count > 3 && rage.Last() < rage.First() && rage.Last() < 100, string.Join(" ", rage));
+        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"25\"", string.Join("", shows.Skip(1)));
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
