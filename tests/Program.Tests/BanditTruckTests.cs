@@ -7,15 +7,7 @@ public class BanditTruckTests
     // A player in location 5 who has won its first mission: the mission next to it is the bandits' truck's.
     private static string Location5AfterMission501()
     {
-        return SaveState.AfterTutorial(save =>
-        {
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
-            save["SetManager.ActiveSet"] = 5;
-            save["Missions.Stars.501"] = 3;
-            save["Missions.Wins.501_acc"] = 1;
-            save["TilesStorage.Set5.TappedTiles"] = "1,1,501";
-            save["Missions.LastPlayedMissionIds"] = "1 -1 -1 -1 501 -1";
-        });
+        return SaveState.InLocation(5, save => save["Missions.LastPlayedMissionIds"] = "1 -1 -1 -1 501 -1");
     }
 
     // The truck stands in the barricade's place: it drives at the bus and lets its bandits out (its skeleton spawner raises

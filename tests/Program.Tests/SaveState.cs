@@ -28,6 +28,22 @@ public static class SaveState
         return data;
     }
 
+    // A player past the battle lessons whose current location is set, its first mission (in the middle of the map) won with
+    // three stars, so that the missions next to it can be played; the profile then changed by edit.
+    public static string InLocation(int set, Action<JObject> edit)
+    {
+        string first = set + "01";
+        return AfterTutorial(save =>
+        {
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["SetManager.ActiveSet"] = set;
+            save["Missions.Stars." + first] = 3;
+            save["Missions.Wins." + first + "_acc"] = 1;
+            save["TilesStorage.Set" + set + ".TappedTiles"] = "1,1," + first;
+            edit(save);
+        });
+    }
+
     public static void Edit(string data, Action<JObject> edit)
     {
         string path = Path.Combine(data, "aws_cognito_sync.db");

@@ -8,14 +8,9 @@ public class ZombieAbilityBTests
     // Location 4 current, its first mission (4-1, in the middle) won: the missions next to it can be played.
     private static string Location4(string deck)
     {
-        return SaveState.AfterTutorial(save =>
+        return SaveState.InLocation(4, save =>
         {
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
-            save["SetManager.ActiveSet"] = 4;
             save["SetManager.ShowedSets"] = "1_4";
-            save["TilesStorage.Set4.TappedTiles"] = "1,1,401";
-            save["Missions.Stars.401"] = 3;
-            save["Missions.Wins.401_acc"] = 1;
             save["UnitsManager.ClaimedUnits"] = "1 2 101";
             save["UnitsManager.UnitsSelectedForBattle"] = deck;
         });

@@ -12,15 +12,7 @@ public class ZombieAbilityTests
     // Location 3 is the current one and its first mission is won, so missions 3-2 and 3-3 next to it can be played.
     private static string Location3()
     {
-        return SaveState.AfterTutorial(save =>
-        {
-            save["SetManager.ActiveSet"] = 3;
-            save["SetManager.ShowedSets"] = "1_2_3";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
-            save["Missions.Stars.301"] = 3;
-            save["Missions.Wins.301_acc"] = 1;
-            save["TilesStorage.Set3.TappedTiles"] = "1,1,301";
-        });
+        return SaveState.InLocation(3, save => save["SetManager.ShowedSets"] = "1_2_3");
     }
 
     // Into the mission on the tile at that screen point, then a hire and a look every second.
