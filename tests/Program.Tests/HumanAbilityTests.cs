@@ -127,4 +127,29 @@ public class HumanAbilityTests
         Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"25\"", string.Join("", shows.Skip(1)));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // The lumberjack (unit 25), the flamethrower (17) and the grenader (24) fight: on a critical blow the lumberjack's saw keeps
+    // cutting (SawBehaviour's loop: a critical 28 a cut, twice his 14, while the target stands in reach; nothing else deals 28),
+    // and the flamethrower's fire sets zombies burning (FireManager: his 6 a second, give or take a fifth: 7s, which no other
+    // fighter or zombie deals).
+    [Fact]
+    public void TheLumberjacksSawKeepsCuttingAndTheFlamethrowerSetsZombiesBurning()
+    {
+        string data = SaveState.AfterTutorial(save =>
+        {
+            save["UnitsManager.ClaimedUnits"] = "1 17 24 25";
+            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_flamethrower h_grenader h_saw";
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["Missions.Stars.103"] = 3;
+        });
+        var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 21", "click unitHireBtnPref(Clone)#3" };
+        for (int i = 0; i < 70; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i < 30 ? 4 : 2), "wait 1", "show" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
+
+        List<string> damage = Regex.Matches(run.Output, "fxDamageTextPrefab\\(Clone\\)/text text=\"(\\d+)\"").Select(m => m.Groups[1].Value).ToList();
+        Assert.True(damage.Count(d => d == "28") >= 2, string.Join(" ", damage));
+        Assert.Contains("7", damage);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }
