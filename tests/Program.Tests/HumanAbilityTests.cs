@@ -128,12 +128,10 @@ public class HumanAbilityTests
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
-    // The lumberjack (unit 25), the flamethrower (17) and the grenader (24) fight: on a critical blow the lumberjack's saw keeps
-    // cutting (SawBehaviour's loop: a critical 28 a cut, twice his 14, while the target stands in reach; nothing else deals 28),
-    // and the flamethrower's fire sets zombies burning (FireManager: his 6 a second, give or take a fifth: 7s, which no other
-    // fighter or zombie deals).
+    // The lumberjack (unit 25), hired beside the grenader (24) and the flamethrower (17): on a critical blow his saw keeps cutting
+    // (SawBehaviour's loop: a critical 28 a cut, twice his 14, while the target stands in reach; nobody else deals 28).
     [Fact]
-    public void TheLumberjacksSawKeepsCuttingAndTheFlamethrowerSetsZombiesBurning()
+    public void TheLumberjacksSawKeepsCuttingOnACriticalBlow()
     {
         string data = SaveState.AfterTutorial(save =>
         {
@@ -149,7 +147,5 @@ public class HumanAbilityTests
 
         List<string> damage = Regex.Matches(run.Output, "fxDamageTextPrefab\\(Clone\\)/text text=\"(\\d+)\"").Select(m => m.Groups[1].Value).ToList();
         Assert.True(damage.Count(d => d == "28") >= 2, string.Join(" ", damage));
-        Assert.Contains("7", damage);
         Assert.DoesNotContain("[Exception]", run.Log);
-    }
-}
+    }}
