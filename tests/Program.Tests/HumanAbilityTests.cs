@@ -148,4 +148,5 @@ public class HumanAbilityTests
         List<string> damage = Regex.Matches(run.Output, "fxDamageTextPrefab\\(Clone\\)/text text=\"(\\d+)\"").Select(m => m.Groups[1].Value).ToList();
         Assert.True(damage.Count(d => d == "28") >= 2, string.Join(" ", damage));
         Assert.DoesNotContain("[Exception]", run.Log);
-    }}
+    }
+}
