@@ -17,12 +17,11 @@ public class ZombieAbilityBTests
     }
 
     // Enters the mission on the tile at that screen point and hires a naked man and a farmer in turn every 8 seconds.
-    private static GameRun Battle(string tile, int hires, params string[] then)
+    private static GameRun Battle(string tile, int hires)
     {
         string data = Location4("h_naked h_farmer item_barrel");
         var commands = new[] { "wait 10", "click mapScroller " + tile, "wait 1", "show", "click buttonOK", "wait 12" }.ToList();
         for (int i = 0; i < hires; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i % 2 + 1), "wait 8" });
-        commands.AddRange(then);
         commands.Add("quit");
         return GameRun.Play(data, commands.ToArray());
     }
