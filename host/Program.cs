@@ -41,12 +41,13 @@ public static class HostProgram
         // The battle's explosions are prefabs that the units instantiate; the heal explosion's prefab carries its trigger capsule.
         Engine.AuthorPrefabs(game.GetType("Explosions"), "barrelExplosion", "damageExplosion", "healExplosion");
         Engine.AuthorCompanions(game.GetType("HealExplosion"), typeof(CapsuleCollider));
-        // The units' damage explosion (boomer, demon, megavolt's lightning) carries its trigger sphere.
+        // The units' damage explosion (boomer, demon, megavolt's lightning, the fat zombie's bursts) carries its trigger sphere.
         Engine.AuthorCompanions(game.GetType("DamageExplosion"), typeof(SphereCollider));
         // A shot (a bullet the shooters instantiate) flies as a trigger sphere.
         Engine.AuthorCompanions(game.GetType("Bullet"), typeof(SphereCollider));
-        // A unit's explosion (the fat zombie's bursts) hits what its trigger sphere reaches.
-        Engine.AuthorCompanions(game.GetType("DamageExplosion"), typeof(SphereCollider));
+        // A battle unit's body, the capsule that bullets and blasts hit, is on the unit's own object (on its team's layer).
+        Engine.AuthorCompanions(game.GetType("BattleUnit"), typeof(CapsuleCollider));
+        Engine.AuthorOwn(game.GetType("BattleUnit"), "capsuleCollider");
         // The battle's fade is a raw image over the screen; a canvas made in the editor comes with its scaler.
         Engine.AuthorCompanions(game.GetType("BattleFadeController"), typeof(RawImage));
         Engine.AuthorCompanions(typeof(Canvas), typeof(CanvasScaler));

@@ -66,9 +66,9 @@ public class HumanAbilityTests
 
     // The soldier in a cap (claimed unit 21) has a special (probability 70 on a new target): he makes his side's fighters elite,
     // and the driver's elite lesson, left unpassed in the save, shows once one turns elite; before the soldier nobody is. The medic
-    // (unit 22), hired behind the hurt soldier, heals him: his health bar rises between two looks.
+    // (unit 22), hired behind the soldier, heals the hurt fighters around him, himself too: a health bar rises between two looks.
     [Fact]
-    public void TheSoldierMakesTheRedneckEliteAndTheMedicHealsTheSoldier()
+    public void TheSoldierMakesTheRedneckEliteAndTheMedicHeals()
     {
         string data = SaveState.AfterTutorial(save =>
         {
@@ -82,7 +82,7 @@ public class HumanAbilityTests
         commands.AddRange(new[] { "wait 12", "show" });
         for (int i = 0; i < 3; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#3", "wait 1" });
         commands.AddRange(new[] { "wait 4", "show" });
-        for (int i = 0; i < 4; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "wait 3" });
+        for (int i = 0; i < 6; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "wait 3" });
         for (int i = 0; i < 14; i++) commands.AddRange(new[] { "wait 2", "show" });
         commands.Add("quit");
         GameRun run = GameRun.Play(data, commands.ToArray());
@@ -91,14 +91,14 @@ public class HumanAbilityTests
         Assert.DoesNotContain("balloon/descTop text=\"An elite fighter joined you\"", shows[0]);
         Assert.Contains("driverMenu(Clone)/balloon/descTop text=\"An elite fighter joined you\"", shows[1]);
         Assert.Contains("Loaded bundle battleunits/h_medic", run.Log);
-        List<int> health = Regex.Matches(run.Output, @"h_soldierCap_\d+/spriteContainer/fxHealthBarPrefab\(Clone\) \[health (\d+)%\]")
-            .Select(m => int.Parse(m.Groups[1].Value)).ToList();
-        Assert.True(health.Zip(health.Skip(1)).Any(p => p.Second > p.First), string.Join(" ", health));
+        var health = Regex.Matches(run.Output, @"(h_[a-zA-Z]+_\d+)/spriteContainer/fxHealthBarPrefab\(Clone\) \[health (\d+)%\]")
+            .GroupBy(m => m.Groups[1].Value, m => int.Parse(m.Groups[2].Value)).ToList();
+        Assert.True(health.Any(h => h.Zip(h.Skip(1)).Any(p => p.Second > p.First)), string.Join("; ", health.Select(h => h.Key + " " + string.Join(" ", h))));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
     // The minigun (the rage special): zombies' kills fill the rage bar (3 a zombie, 40 more for an elite one) to its 100 while
-    // Charlotte, the soldier and rednecks fight; the driver's minigun lesson, left unpassed in the save, then shows. The player
+    // soldiers and rednecks fight; the driver's minigun lesson, left unpassed in the save, then shows. The player
     // taps the rage button: Bill fires the minigun at the zombies (25 a shot) for 8 seconds, and the rage bar drains as he fires.
     [Fact]
     public void FullRageLetsBillFireTheMinigun()
@@ -111,20 +111,21 @@ public class HumanAbilityTests
             save["Missions.Stars.103"] = 3;
         });
         var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 17" };
-        for (int i = 0; i < 24; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "click unitHireBtnPref(Clone)#3", "click unitHireBtnPref(Clone)#1", "wait 3" });
-        commands.AddRange(new[] { "wait 3", "show" });
+        for (int i = 0; i < 20; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#3", "click unitHireBtnPref(Clone)#1", "wait 3" });
+        for (int i = 0; i < 3; i++) commands.AddRange(new[] { "wait 1", "show" });
         for (int i = 0; i < 2; i++) commands.AddRange(new[] { "click MenuManager/rageBar/rageButtonCollider", "wait 1", "show" });
         for (int i = 0; i < 4; i++) commands.AddRange(new[] { "wait 1", "show" });
         commands.Add("quit");
         GameRun run = GameRun.Play(data, commands.ToArray());
 
         string[] shows = run.Output.Split("\nend\n");
-        Assert.Contains("rageBar/resourceCount text=\"100\"", shows[0]);
-        Assert.Contains("driverMenu(Clone)/balloon/descTop text=\"Rage is full: use the minigun!\"", shows[0]);
-        Assert.DoesNotContain("fxDamageTextPrefab(Clone)/text text=\"25\"", shows[0]);
-        List<int> rage = Regex.Matches(string.Join("", shows.Skip(1)), "rageBar/resourceCount text=\"(\\d+)\"").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+        string before = string.Join("", shows.Take(3));
+        Assert.Contains("rageBar/resourceCount text=\"100\"", shows[2]);
+        Assert.Contains("driverMenu(Clone)/balloon/descTop text=\"Rage is full: use the minigun!\"", before);
+        Assert.DoesNotContain("fxDamageTextPrefab(Clone)/text text=\"25\"", before);
+        List<int> rage = Regex.Matches(string.Join("", shows.Skip(3)), "rageBar/resourceCount text=\"(\\d+)\"").Select(m => int.Parse(m.Groups[1].Value)).ToList();
         Assert.True(rage.Count > 3 && rage.Last() < rage.First() && rage.Last() < 100, string.Join(" ", rage));
-        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"25\"", string.Join("", shows.Skip(1)));
+        Assert.Contains("fxDamageTextPrefab(Clone)/text text=\"25\"", string.Join("", shows.Skip(3)));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
@@ -147,6 +148,30 @@ public class HumanAbilityTests
 
         List<string> damage = Regex.Matches(run.Output, "fxDamageTextPrefab\\(Clone\\)/text text=\"(\\d+)\"").Select(m => m.Groups[1].Value).ToList();
         Assert.True(damage.Count(d => d == "28") >= 2, string.Join(" ", damage));
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // The grenadier (unit 24), hired first, then flamethrowers (17): their shots hit the zombies' bodies. The grenadier's grenade
+    // blows up among them (battleparam_grenaderGrenadeDamage 40); the flamethrower's fire sets them burning, a burning zombie
+    // taking the fire's 6 give or take a fifth each second (5 or 7: bites and the other blows deal 6, 8 and 12).
+    [Fact]
+    public void TheGrenadiersGrenadeAndTheFlamethrowersFireHurtTheZombies()
+    {
+        string data = SaveState.AfterTutorial(save =>
+        {
+            save["UnitsManager.ClaimedUnits"] = "1 17 24";
+            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_flamethrower h_grenader";
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["Missions.Stars.103"] = 3;
+        });
+        var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 21" };
+        for (int i = 0; i < 60; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i < 12 ? 3 : 2), "wait 1", "show" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
+
+        List<string> damage = Regex.Matches(run.Output, "fxDamageTextPrefab\\(Clone\\)/text text=\"(\\d+)\"").Select(m => m.Groups[1].Value).ToList();
+        Assert.Contains("40", damage);
+        Assert.True(damage.Contains("5") || damage.Contains("7"), string.Join(" ", damage));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }

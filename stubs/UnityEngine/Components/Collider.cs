@@ -77,12 +77,15 @@ namespace UnityEngine
 		}
 	}
 
-	// Along the object's up axis.
+	// Along the object's up axis. Its size is prefab data (a bundle's inventory sets m_Radius and m_Height).
 	public class CapsuleCollider : Collider
 	{
+		[SerializeField] private float m_Radius = 0.5f;
+		[SerializeField] private float m_Height = 2f;
+
 		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
-		public float height { get; set; } = 2f;
+		public float radius { get { return m_Radius; } set { m_Radius = value; } }
+		public float height { get { return m_Height; } set { m_Height = value; } }
 
 		internal override bool WorldSegment(out Vector3 p0, out Vector3 p1, out float r)
 		{

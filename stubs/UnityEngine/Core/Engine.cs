@@ -89,6 +89,16 @@ namespace UnityEngine
         }
 
 
+        private static readonly HashSet<string> authoredOwn = new HashSet<string>();
+
+        /// <summary>Prefab data: these fields of every component of a type hold the component of their type on its own object.</summary>
+        public static void AuthorOwn(Type componentType, params string[] fields)
+        {
+            foreach (string f in fields) authoredOwn.Add(componentType.FullName + "." + f);
+        }
+
+        internal static bool IsAuthoredOwn(Type componentType, string field) { return authoredOwn.Contains(componentType.FullName + "." + field); }
+
         private static readonly Dictionary<string, Vector3> authoredPositions = new Dictionary<string, Vector3>();
 
         /// <summary>Scene or prefab data: the object made for a serialized field of every component of a type stands at this local position.</summary>

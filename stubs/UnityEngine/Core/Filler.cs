@@ -196,11 +196,12 @@ namespace UnityEngine
             return go;
         }
 
-        // A component already there: one made for a field of the same name in the same tree, or, for the game's own
-        // scripts, one on the tree's root or an object the scene or the code made (not the filling), in the same tree, then in the scene.
+        // A component already there: the one on its own object (Engine.AuthorOwn), one made for a field of the same name in the same
+        // tree, or, for the game's own scripts, one on the tree's root or an object the scene or the code made (not the filling), in the same tree, then in the scene.
         private static Component FindExisting(Type type, Component owner, string name)
         {
             if (owner == null) return null;
+            if (Engine.IsAuthoredOwn(owner.GetType(), name)) return owner.GetComponent(type);
             bool script = !SerializedData.IsEngineType(type);
             GameObject root = Engine.RootOf(owner.transform).gameObject;
             // The root of a prefab made for a field is the prefab itself: its scripts are the prefab's own.
