@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Zombies' specials in the battles of location 4 that field them (missions 4-2 and 4-3, entered from the map).
+// Zombies' specials in the battles of location 4 that field them (missions 4-2 to 4-5, entered from the map).
 public class ZombieAbilityBTests
 {
     // Location 4 current, its first mission (4-1, in the middle) won: the missions next to it can be played.
@@ -89,6 +89,21 @@ public class ZombieAbilityBTests
         Match cry = Regex.Match(run.Log, "Witch cries: runs at ([0-9]+) instead of ([0-9]+)");
         Assert.True(cry.Success, "no witch cried");
         Assert.True(int.Parse(cry.Groups[1].Value) > int.Parse(cry.Groups[2].Value));
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // Mission 4-4 again, rednecks only and a longer fight: a pukewalker's critical bite (5%: 16, twice its 8) poisons the
+    // redneck it bites, who then loses the pukewalker's poison, 3, every second (PoisonManager); nobody else deals 3 here.
+    [Fact]
+    public void APukewalkersCriticalBitePoisonsARedneck()
+    {
+        var commands = new[] { "wait 10", "click mapScroller 720 320", "wait 1", "show", "click buttonOK", "wait 12" }.ToList();
+        for (int i = 0; i < 100; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#1", "wait 1", "show", "wait 1", "show" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(Location4("h_naked h_farmer item_barrel"), commands.ToArray());
+
+        int poisoned = run.Output.Split("\nend\n").Count(look => look.Contains("fxDamageTextPrefab(Clone)/text text=\"3\""));
+        Assert.True(poisoned >= 3, poisoned + " looks show a 3");
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }
