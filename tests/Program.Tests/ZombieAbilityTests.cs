@@ -18,7 +18,7 @@ public class ZombieAbilityTests
     // Into the mission on the tile at that screen point, then a hire and a look every second.
     private static GameRun Battle(string tile, int seconds)
     {
-        var commands = new List<string> { "wait 10", "click mapScroller " + tile, "wait 1", "click buttonOK", "wait 8" };
+        var commands = new List<string> { "wait 10", "click mapScroller " + tile, "wait 1", "click buttonOK", "wait 6" };
         for (int i = 0; i < seconds; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)", "wait 1", "show" });
         commands.Add("quit");
         return GameRun.Play(Location3(), commands.ToArray());
