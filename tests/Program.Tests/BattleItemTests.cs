@@ -24,7 +24,7 @@ public class BattleItemTests
     {
         var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 8" };
         for (int i = 0; i < 9; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)", i < 8 ? "wait 4" : "wait 1.5" });
-        commands.AddRange(new[] { "show", "click actionHireBtnPref(Clone)#2", "wait 0.2", "tap 944 367", "wait 1.5", "show",
+        commands.AddRange(new[] { "show", "click actionHireBtnPref(Clone)#2", "wait 0.2", "tap 944 318", "wait 1.5", "show",
             "click actionHireBtnPref(Clone)#3", "wait 0.2", "tap 638 331", "wait 7", "show",
             "click fxLootPrefab(Clone)/button#4", "click fxLootPrefab(Clone)/button#3", "click fxLootPrefab(Clone)/button#2", "click fxLootPrefab(Clone)/button#1",
             "show", "quit" });
@@ -96,8 +96,8 @@ public class BattleItemTests
     public void TheNitrogenFreezesTheFrontAndTheBarrelsBlastHits()
     {
         List<string> commands = ToTheFront();
-        commands.AddRange(new[] { "click actionHireBtnPref(Clone)#4", "wait 0.2", "tap 944 367", "wait 1", "show",
-            "click actionHireBtnPref(Clone)#1", "wait 0.2", "tap 999 372", "wait 0.4", "show", "quit" });
+        commands.AddRange(new[] { "wait 1.5", "click actionHireBtnPref(Clone)#4", "wait 0.2", "tap 932 325", "wait 1", "show",
+            "click actionHireBtnPref(Clone)#1", "wait 0.2", "tap 990 300", "wait 0.4", "show", "quit" });
         GameRun run = GameRun.Play(PlayerWithUpgradedItems(), commands.ToArray());
 
         string[] shows = run.Output.Split("\nend\n");
