@@ -196,8 +196,9 @@ namespace UnityEngine
             return go;
         }
 
-        // A component already there: the one on its own object (Engine.AuthorOwn), one made for a field of the same name in the same
-        // tree, or, for the game's own scripts, one on the tree's root or an object the scene or the code made (not the filling), in the same tree, then in the scene.
+        // A component already there: one made for a field of the same name in the same tree, or, for the game's own
+        // scripts, one on the tree's root or an object the scene or the code made (not the filling), in the same tree, then in the scene.
+        // A field that the prefab data ties to the component on its own object (Engine.AuthorOwn) holds that one.
         private static Component FindExisting(Type type, Component owner, string name)
         {
             if (owner == null) return null;
