@@ -6,14 +6,14 @@ using Xunit;
 // The fighters of the shipped config's special kinds in a battle entered from the map (mission 1-2), and the rage bar.
 public class HumanAbilityTests
 {
-    // A player who owns the medic and Charlotte (claimed units 22 and 3) and takes them into battle; the lessons are behind him.
-    private static string PlayerWithMedicAndCharlotte()
+    // A player who owns these units (claimed ids) and takes that deck into battle, past those lessons; mission 1-3 won with three stars.
+    private static string Player(string claimedUnits, string deck, string passedTutorials)
     {
         return SaveState.AfterTutorial(save =>
         {
-            save["UnitsManager.ClaimedUnits"] = "1 3 22";
-            save["UnitsManager.UnitsSelectedForBattle"] = "h_charlotte h_medic";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["UnitsManager.ClaimedUnits"] = claimedUnits;
+            save["UnitsManager.UnitsSelectedForBattle"] = deck;
+            save["TutorialStorage.passedTutorials"] = passedTutorials;
             save["Missions.Stars.103"] = 3;
         });
     }
@@ -30,7 +30,10 @@ public class HumanAbilityTests
         for (int i = 0; i < 4; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "wait 1" });
         for (int i = 0; i < 14; i++) commands.AddRange(new[] { "wait 3", "show" });
         commands.Add("quit");
-        GameRun run = GameRun.Play(PlayerWithMedicAndCharlotte(), commands.ToArray());
+        // The player owns the medic and Charlotte (claimed units 22 and 3) and takes them into battle; the lessons are behind him.
+        string data = Player("1 3 22", "h_charlotte h_medic",
+            "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
 
         Assert.Matches(@"h_medic_\d+/spriteContainer/fxHealthBarPrefab\(Clone\) \[health \d+%\]", run.Output);
         Assert.Matches(@"h_charlotte_\d+/spriteContainer/fxHealthBarPrefab\(Clone\) \[health \d+%\]", run.Output);
@@ -45,13 +48,8 @@ public class HumanAbilityTests
     [Fact]
     public void TheLumberjacksSawLowersTheMoraleOfTheRedneckNearHim()
     {
-        string data = SaveState.AfterTutorial(save =>
-        {
-            save["UnitsManager.ClaimedUnits"] = "1 25";
-            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_saw";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
-            save["Missions.Stars.103"] = 3;
-        });
+        string data = Player("1 25", "h_naked h_saw",
+            "TutorialStep1,TutorialBarrel,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit");
         var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 24" };
         for (int i = 0; i < 3; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#2", "wait 1" });
         commands.AddRange(new[] { "wait 6", "show", "click unitHireBtnPref(Clone)#1", "wait 8", "show", "quit" });
@@ -70,13 +68,8 @@ public class HumanAbilityTests
     [Fact]
     public void TheSoldierMakesTheRedneckEliteAndTheMedicHeals()
     {
-        string data = SaveState.AfterTutorial(save =>
-        {
-            save["UnitsManager.ClaimedUnits"] = "1 21 22";
-            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_soldierCap h_medic";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun";
-            save["Missions.Stars.103"] = 3;
-        });
+        string data = Player("1 21 22", "h_naked h_soldierCap h_medic",
+            "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun");
         var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 17" };
         for (int i = 0; i < 2; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#1", "wait 1" });
         commands.AddRange(new[] { "wait 12", "show" });
@@ -103,13 +96,8 @@ public class HumanAbilityTests
     [Fact]
     public void FullRageLetsBillFireTheMinigun()
     {
-        string data = SaveState.AfterTutorial(save =>
-        {
-            save["UnitsManager.ClaimedUnits"] = "1 3 21";
-            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_charlotte h_soldierCap";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialEliteUnit";
-            save["Missions.Stars.103"] = 3;
-        });
+        string data = Player("1 3 21", "h_naked h_charlotte h_soldierCap",
+            "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialEliteUnit");
         var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 17" };
         for (int i = 0; i < 20; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#3", "click unitHireBtnPref(Clone)#1", "wait 3" });
         for (int i = 0; i < 3; i++) commands.AddRange(new[] { "wait 1", "show" });
@@ -134,13 +122,8 @@ public class HumanAbilityTests
     [Fact]
     public void TheLumberjacksSawKeepsCuttingOnACriticalBlow()
     {
-        string data = SaveState.AfterTutorial(save =>
-        {
-            save["UnitsManager.ClaimedUnits"] = "1 17 24 25";
-            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_flamethrower h_grenader h_saw";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
-            save["Missions.Stars.103"] = 3;
-        });
+        string data = Player("1 17 24 25", "h_naked h_flamethrower h_grenader h_saw",
+            "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit");
         var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 21", "click unitHireBtnPref(Clone)#3" };
         for (int i = 0; i < 70; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i < 30 ? 4 : 2), "wait 1", "show" });
         commands.Add("quit");
@@ -157,13 +140,8 @@ public class HumanAbilityTests
     [Fact]
     public void TheGrenadiersGrenadeAndTheFlamethrowersFireHurtTheZombies()
     {
-        string data = SaveState.AfterTutorial(save =>
-        {
-            save["UnitsManager.ClaimedUnits"] = "1 17 24";
-            save["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_flamethrower h_grenader";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
-            save["Missions.Stars.103"] = 3;
-        });
+        string data = Player("1 17 24", "h_naked h_flamethrower h_grenader",
+            "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit");
         var commands = new List<string> { "wait 10", "click mapScroller 800 440", "wait 1", "click buttonOK", "wait 21" };
         for (int i = 0; i < 60; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + (i < 12 ? 3 : 2), "wait 1", "show" });
         commands.Add("quit");
