@@ -459,18 +459,12 @@ public static class HostProgram
         return instance;
     }
 
-    // A reward panel made in a menu from the reward panel prefab: the same row of counters.
+    // A reward panel made in a menu: an instance of the reward panel prefab.
     private static Component RewardPanel()
     {
-        Component rewardPanel = new GameObject("rewardPanel", typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter))
-            .AddComponent(game.GetType("RewardPanel"));
-        foreach (string text in new[] { "textCoins", "textExp", "textStamina", "textBuffs", "textBuffET", "textBuffIG", "textPacks", "textItems", "textBadges" })
-        {
-            GameObject group = new GameObject(text.Substring(4).ToLowerInvariant(), typeof(RectTransform), typeof(CanvasGroup), typeof(HorizontalLayoutGroup));
-            group.transform.SetParent(rewardPanel.transform, false);
-            Engine.PlaceUnder(rewardPanel, group.transform, text);
-        }
-        return rewardPanel;
+        GameObject panel = (GameObject)UnityEngine.Object.Instantiate(RewardPanelPrefab());
+        panel.name = "rewardPanel";
+        return panel.GetComponent(game.GetType("RewardPanel"));
     }
 
     private static Component ZombiepediaPagePrefab(string name, params string[] elements)

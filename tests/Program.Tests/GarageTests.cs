@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // The team, the unit cards and the bus garage, opened from the map's bottom buttons by a player just past the tutorial
@@ -20,6 +23,24 @@ public class GarageTests
         Assert.Contains("currentContent/textExclusiveUnit text=\"Exclusive fighter\"", run.Output);
         Assert.Contains("currentContent/characteristicPanelsGroup/characteristicPanelPrefab(Clone)/currentValue text=\"60\"", run.Output);
         Assert.Contains("CardMenu(Clone)/currentContent/upgradeCost text=\"50\"", run.Output);
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
+
+    // At rank 5 the team's collection offers the fighters that the battle fields up to that rank (Charlotte, the medic; the jailer) and a
+    // battle item, and no fighter that the battle could not draw: each of its cards is opened in turn.
+    [Fact]
+    public void AtRankFiveTheCollectionOffersOnlyWhatTheBattleFields()
+    {
+        string data = SaveState.AfterTutorial(profile => { profile["RankStorage.xp"] = 900; profile["RankStorage.LevelToTakeReward"] = 6; });
+        var commands = new List<string> { "wait 6", "click teamButton", "wait 2", "show" };
+        for (int card = 1; card <= 4; card++)
+            commands.AddRange(new[] { "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button#" + card, "wait 2", "show", "click CardMenu(Clone)/buttonClose", "wait 1" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
+        string[] shows = run.Output.Split("\nend\n");
+        Assert.Equal(4, Regex.Matches(shows[0], "teamMenuPanelCollection/gridButtons/prefabUnitButton\\(Clone\\)/button ").Count);
+        var captions = Regex.Matches(run.Output, "CardMenu\\(Clone\\)/currentContent/caption text=\"([^\"]*)\"").Select(m => m.Groups[1].Value);
+        Assert.Equal(new[] { "Charlotte", "Red barrel", "Jailer", "Medic" }, captions);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
@@ -78,8 +99,8 @@ public class GarageTests
     public void AFighterFromTheCollectionReplacesOneInTheDeck()
     {
         string data = SaveState.AfterTutorial(profile => {
-            profile["UnitsManager.ClaimedUnits"] = "1 2 4 7 9 101 102";
-            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_sheriff h_policeman item_barrel";
+            profile["UnitsManager.ClaimedUnits"] = "1 2 4 8 22 101 102";
+            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_chopper h_medic item_barrel";
         });
         GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button#1", "wait 2",
             "click CardMenu(Clone)/content/currentContent(Clone)/buttonUse", "wait 1", "show", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2", "show", "quit");
@@ -148,8 +169,8 @@ public class GarageTests
     public void TheNextBattleHiresFollowTheDeck()
     {
         string data = SaveState.AfterTutorial(profile => {
-            profile["UnitsManager.ClaimedUnits"] = "1 2 4 7 9 101 102";
-            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_sheriff h_policeman item_barrel";
+            profile["UnitsManager.ClaimedUnits"] = "1 2 4 8 22 101 102";
+            profile["UnitsManager.UnitsSelectedForBattle"] = "h_naked h_farmer h_builder h_chopper h_medic item_barrel";
         });
         GameRun run = GameRun.Play(data, "wait 6", "click teamButton", "wait 2", "click teamMenuPanelCollection/gridButtons/prefabUnitButton(Clone)/button#1", "wait 2",
             "click CardMenu(Clone)/content/currentContent(Clone)/buttonUse", "wait 1", "click groupButtons/prefabUnitButton(Clone)/button#1", "wait 2",
@@ -158,7 +179,7 @@ public class GarageTests
         Assert.Contains("scene Battle", run.Output);
         Assert.Contains("unitsPanel/actionHireBtnPref(Clone)/costText text=\"15\"", run.Output);
         Assert.Contains("unitsPanel/actionHireBtnPref(Clone)/costText text=\"10\"", run.Output);
-        foreach (string cost in new[] { "14", "20", "16", "18" })
+        foreach (string cost in new[] { "14", "20", "24", "16" })
             Assert.Contains("unitsPanel/unitHireBtnPref(Clone)/costText text=\"" + cost + "\"", run.Output);
         Assert.DoesNotContain("unitsPanel/unitHireBtnPref(Clone)/costText text=\"8\"", run.Output);
         Assert.DoesNotContain("[Exception]", run.Log);
@@ -192,7 +213,7 @@ public class GarageTests
             profile["Shop.UnopenedAssistantPacks"] = "shop_box1 1"; profile["BusManager.Level"] = 4;
             foreach (string mission in new[] { "1", "103", "104", "105" }) profile["Missions.Stars." + mission] = 3;
         });
-        var commands = new System.Collections.Generic.List<string> { "wait 6", "click shopButton", "wait 2", "click buttonOpen", "wait 4" };
+        var commands = new List<string> { "wait 6", "click shopButton", "wait 2", "click buttonOpen", "wait 4" };
         for (int i = 0; i < 5; i++) commands.AddRange(new[] { "click itemPrefab(Clone)/button#1", "wait 1" });
         commands.AddRange(new[] { "wait 2", "click AssistantPackOpenMenu(Clone)/FullscreenCloseButton", "wait 2", "click AssistantPackShopMenu(Clone)/buttonClose", "wait 1",
             "click mapScroller 800 440", "wait 1", "show", "quit" });

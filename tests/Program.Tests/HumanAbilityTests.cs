@@ -152,4 +152,39 @@ public class HumanAbilityTests
         Assert.True(damage.Contains("5") || damage.Contains("7"), string.Join(" ", damage));
         Assert.DoesNotContain("[Exception]", run.Log);
     }
+
+    // The config's plain fighters (the farmer 2, builder 4, Carlos 5, chopper 8 and jailer 18), each hired in turn in mission 1-7
+    // (its tiles opened, the missions before it won), whose zombies, the builder and the yellow one among them, strike back:
+    // each kind comes out of its battle data and hits (the farmer's shot 12, the builder's blow 14, the chopper's 20, the
+    // jailer's 18, Carlos's 24), and no blow crashes the battle.
+    [Fact]
+    public void ThePlainFightersEachHitInMission107()
+    {
+        string data = SaveState.AfterTutorial(save =>
+        {
+            save["UnitsManager.ClaimedUnits"] = "2 4 5 8 18";
+            save["UnitsManager.UnitsSelectedForBattle"] = "h_farmer h_builder h_chopper h_carlos h_jailer";
+            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
+            save["TilesStorage.Set1.TappedTiles"] = "1,1,1;3,1,102;5,1,103;7,2,104;7,4,105;5,5,106";
+            foreach (int id in new[] { 102, 103, 104, 105, 106 })
+            {
+                save["Missions.Stars." + id] = 3;
+                save["Missions.Wins." + id + "_acc"] = 1;
+            }
+        });
+        // The hire buttons go by cost, the jailer (exclusive) last: the redneck 8, farmer 14, builder 20, chopper 24, Carlos 30, jailer 28.
+        var commands = new List<string> { "wait 10", "click mapScroller 480 600", "wait 1", "show", "click buttonOK", "wait 6" };
+        foreach (int button in new[] { 6, 5, 4, 3, 2 })
+            for (int i = 0; i < 26; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + button, "wait 1", "show" });
+        commands.Add("quit");
+        GameRun run = GameRun.Play(data, commands.ToArray());
+
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 1-7\"", run.Output);
+        foreach (string kind in new[] { "h_farmer", "h_builder", "h_chopper", "h_carlos", "h_jailer", "z_builder", "z_yellow" })
+            Assert.Contains("Loaded bundle battleunits/" + kind, run.Log);
+        List<string> damage = Regex.Matches(run.Output, "fxDamageTextPrefab\\(Clone\\)/text text=\"(\\d+)\"").Select(m => m.Groups[1].Value).ToList();
+        foreach (string hit in new[] { "12", "14", "20", "18", "24" })
+            Assert.True(damage.Contains(hit), hit + " not in " + string.Join(" ", damage));
+        Assert.DoesNotContain("[Exception]", run.Log);
+    }
 }

@@ -52,15 +52,42 @@ public class ProfileTests
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
-    // The profile's language menu lists the languages; choosing French reloads the map in French.
+    // The profile's language menu lists the languages; choosing one reloads the map in it: French, then Russian and Chinese,
+    // whose map, mission menu and profile show their texts; a new player whose device speaks German starts the tutorial
+    // in German. No text is missing from the localization.
     [Fact]
-    public void ChoosingFrenchReloadsTheMapInFrench()
+    public void ChoosingALanguageReloadsTheGameInIt()
     {
-        GameRun run = GameRun.Play(AfterTutorial(), "wait 10", "click rankBtn", "wait 1", "click languageButton", "wait 1", "show",
-            "click prefabPanel(Clone)/button#2", "wait 10", "click rankBtn", "wait 1", "show", "quit");
+        string[] inLanguage = { "wait 10", "show", "click mapScroller 800 440", "wait 1", "show", "click EnterTheBattleMenu(Clone)/buttonClose",
+            "wait 1", "click rankBtn", "wait 1", "show", "click ProfileMenu(Clone)/buttonClose", "wait 1" };
+        var commands = new List<string> { "wait 10", "click rankBtn", "wait 1", "click languageButton", "wait 1", "show",
+            "click prefabPanel(Clone)/button#2", "wait 10", "click rankBtn", "wait 1", "show", "click ProfileMenu(Clone)/buttonClose", "wait 1" };
+        foreach (int language in new[] { 6, 7 })
+        {
+            commands.AddRange(new[] { "click rankBtn", "wait 1", "click languageButton", "wait 1", "click prefabPanel(Clone)/button#" + language });
+            commands.AddRange(inLanguage);
+        }
+        commands.Add("quit");
+        GameRun run = GameRun.Play(AfterTutorial(), commands.ToArray());
         Assert.Contains("prefabPanel(Clone)/textLanguage text=\"Français\"", run.Output);
         Assert.Contains("stageContent text=\"Région 1\"", run.Output);
         Assert.Contains("soundToggle/SettingsToggle(Clone)/caption text=\"Son\"", run.Output);
-        Assert.DoesNotContain("[Exception]", run.Log);
+        foreach (string text in new[] { "stageContent text=\"Локация 1\"", "textName text=\"Миссия 1-2\"", "caption text=\"Звук\"",
+            "stageContent text=\"区域 1\"", "textName text=\"任务 1-2\"", "caption text=\"音效\"" })
+            Assert.Contains(text, run.Output);
+
+        string old = Environment.GetEnvironmentVariable("UNITY_LANGUAGE");
+        Environment.SetEnvironmentVariable("UNITY_LANGUAGE", "German");
+        GameRun german;
+        try { german = GameRun.Play(GameRun.NewDataDir(), "wait 10", "show", "quit"); }
+        finally { Environment.SetEnvironmentVariable("UNITY_LANGUAGE", old); }
+        Assert.Contains("text=\"Tippe auf den Kämpfer, um ihn loszuschicken\"", german.Output);
+
+        foreach (string log in new[] { run.Log, german.Log })
+        {
+            Assert.DoesNotContain("Localization parse error", log);
+            Assert.DoesNotContain("translation not found", log);
+            Assert.DoesNotContain("[Exception]", log);
+        }
     }
 }

@@ -15,10 +15,10 @@ public class ZombieAbilityTests
         return SaveState.InLocation(3, save => save["SetManager.ShowedSets"] = "1_2_3");
     }
 
-    // Into the mission on the tile at that screen point, then a hire and a look every second.
+    // Into the mission on the tile at that screen point (a look at its menu), then a hire and a look every second.
     private static GameRun Battle(string tile, int seconds)
     {
-        var commands = new List<string> { "wait 10", "click mapScroller " + tile, "wait 1", "click buttonOK", "wait 6" };
+        var commands = new List<string> { "wait 10", "click mapScroller " + tile, "wait 1", "show", "click buttonOK", "wait 6" };
         for (int i = 0; i < seconds; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)", "wait 1", "show" });
         commands.Add("quit");
         return GameRun.Play(Location3(), commands.ToArray());
@@ -46,6 +46,7 @@ public class ZombieAbilityTests
     {
         GameRun run = Battle("720 400", 50);
 
+        Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 3-2\"", run.Output);
         Assert.Contains("scene Battle", run.Output);
         HashSet<int> damage = DamageNumbers(run.Output);
         Assert.Contains(7, damage);

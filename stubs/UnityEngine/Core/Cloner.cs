@@ -23,6 +23,8 @@ namespace UnityEngine
             Engine.BeginBatch();
             try
             {
+                // A prefab made in this batch is copied with its data complete, as Unity's asset is: its filling comes first.
+                FillPending(source);
                 GameObject copy;
                 using (Engine.AssetScope()) copy = CloneTree(source, map);
                 copy.name = source.name + "(Clone)";
@@ -70,6 +72,13 @@ namespace UnityEngine
                 return picture;
             }
             finally { Engine.EndBatch(); }
+        }
+
+        private static void FillPending(GameObject go)
+        {
+            foreach (Component c in go.components.ToArray())
+                if (c.needsFill && !c.isDestroyed) { c.needsFill = false; Filler.Fill(c); }
+            foreach (Transform child in go.transformComponent.children.ToArray()) FillPending(child.gameObject);
         }
 
         private static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
