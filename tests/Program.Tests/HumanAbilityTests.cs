@@ -160,11 +160,10 @@ public class HumanAbilityTests
     [Fact]
     public void ThePlainFightersEachHitInMission107()
     {
-        string data = SaveState.AfterTutorial(save =>
+        string data = Player("2 4 5 8 18", "h_farmer h_builder h_chopper h_carlos h_jailer",
+            "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit");
+        SaveState.Edit(data, save =>
         {
-            save["UnitsManager.ClaimedUnits"] = "2 4 5 8 18";
-            save["UnitsManager.UnitsSelectedForBattle"] = "h_farmer h_builder h_chopper h_carlos h_jailer";
-            save["TutorialStorage.passedTutorials"] = "TutorialStep1,TutorialBarrel,TutorialMorale,TutorialNoise,TutorialFinalBar,TutorialMinigun,TutorialEliteUnit";
             save["TilesStorage.Set1.TappedTiles"] = "1,1,1;3,1,102;5,1,103;7,2,104;7,4,105;5,5,106";
             foreach (int id in new[] { 102, 103, 104, 105, 106 })
             {
