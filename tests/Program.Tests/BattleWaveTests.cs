@@ -23,7 +23,7 @@ public class BattleWaveTests : IClassFixture<BattleWaveTests.Mission102>
     }
 
     // The weekly event's battle (mission 190, an event mission) started with a free try from the leaderboard: the HUD shows the
-    // zombies counter instead of the fuel bar, and the counter goes up with the kills.
+    // zombies counter instead of the fuel bar, and the counter goes up with the kills; the pause menu (Escape) names the event.
     [Fact]
     public void AnEventBattleCountsTheZombiesKilled()
     {
@@ -36,7 +36,7 @@ public class BattleWaveTests : IClassFixture<BattleWaveTests.Mission102>
         File.WriteAllText(server, "{\"Players\":[],\"GlobalKills\":0}");
         var commands = new List<string> { "wait 8", "click leaderBoardButton", "wait 3", "click freeStartButton", "wait 4", "show" };
         for (int i = 0; i < 8; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)", "wait 3" });
-        commands.AddRange(new[] { "wait 4", "show", "wait 8", "show", "quit" });
+        commands.AddRange(new[] { "wait 4", "show", "wait 8", "show", "key Escape", "wait 1", "show", "quit" });
         GameRun run = SocialTests.WithSetting("GAME_WEBCONFIG_FILE", config, () => SocialTests.WithSetting("GAME_WEEKLY_EVENTS_FILE", server,
             () => SocialTests.WithSetting("GAME_SIGNED_IN_PLAYER", "test-player-1", () => GameRun.Play(data, commands.ToArray()))));
 
@@ -45,6 +45,8 @@ public class BattleWaveTests : IClassFixture<BattleWaveTests.Mission102>
         foreach (string show in shows[..3]) Assert.DoesNotContain("staminaBar", show);
         int before = Kills(shows[1]), after = Kills(shows[2]);
         Assert.True(before >= 1 && after > before, before + " then " + after);
+        Assert.Contains("PauseMenu(Clone)/textLevelName text=\"Weekly event\"", shows[3]);
+        Assert.DoesNotContain("translation not found", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
