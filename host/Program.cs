@@ -221,6 +221,8 @@ public static class HostProgram
         Engine.AuthorCompanions(game.GetType("UnitsPanel"), typeof(HorizontalLayoutGroup));
         // The generator drop leaves a generator; the medkit's heal explosion waits hidden until the medkit lands.
         Engine.AuthorPrefabs(game.GetType("GeneratorSpawner"), "generatorInstance");
+        // The battle loot's earned item (its icon and "+ N" that rise when it is picked up) is a prefab that the pickup instantiates.
+        Engine.AuthorPrefabs(game.GetType("FxLootItem"), "earnedItemIcon");
         Engine.SavedInactive(game.GetType("MedkitBehaviour"), "explosion");
         // A barrel's drop blast: a trigger box over the drop area (the artists' size is not known here: 30 wide, 30 deep) that
         // lasts a tenth of a second.

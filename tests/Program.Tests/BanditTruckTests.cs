@@ -26,17 +26,20 @@ public class BanditTruckTests
         Assert.Contains("Loaded bundle battleunits/b_naked", run.Log);
         Assert.Contains("level_end mission=502 result=Win", run.Log);
         Assert.Contains("VictoryMenu(Clone)/textVictory text=\"Victory!\"", run.Output);
+        // The battle's art is there: the hire buttons' units, the bullets, the victory's loot (an item) and what it gave.
+        Assert.DoesNotContain("Sprite not found", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 
     // Mission 5-3 (the bandits' base): its own extra (SpecificMissionManager) is a bandit cap on the road who says the bandits'
-    // word; its van (the mission's extraWave), kicked twice, opens and lets out its loot (extraReward: badges, an item); a tap
-    // on a sitting crow sends the crows flying away.
+    // word; its van (the mission's extraWave), kicked twice, opens and lets out its loot (extraReward: badges, an item), which
+    // a tap picks up; a tap on a sitting crow sends the crows flying away.
     [Fact]
     public void TheBanditsBaseMissionHasItsCapItsVanAndItsCrows()
     {
         GameRun run = GameRun.Play(Location5AfterMission501(), "wait 10", "click mapScroller 560 400", "wait 1", "show", "click buttonOK", "wait 4",
-            "show", "click van1/vanButton", "wait 1", "click van1/vanButton", "wait 3", "show", "click sittingCrowPrefab(Clone)/button", "wait 8", "show", "quit");
+            "show", "click van1/vanButton", "wait 1", "click van1/vanButton", "wait 3", "show", "click fxLootItemPrefab(Clone)/button#1",
+            "click fxLootItemPrefab(Clone)/button#2", "wait 0.6", "show", "click sittingCrowPrefab(Clone)/button", "wait 8", "show", "quit");
 
         string[] shows = run.Output.Split("\nend\n");
         Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 5-3\"", shows[0]);
@@ -45,7 +48,10 @@ public class BanditTruckTests
         Assert.Contains("sittingCrowPrefab(Clone)/button [button]", shows[1]);
         Assert.DoesNotContain("fxLootItemPrefab(Clone)", shows[1]);
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(shows[2], "fxLootItemPrefab\\(Clone\\)/button").Count);
-        Assert.DoesNotContain("sittingCrowPrefab(Clone)/button [button]", shows[3]);
+        // Picked up, the loot shows what it gave: the badges' icon with their count, the item's icon.
+        Assert.Contains("earnedItemIcon(Clone)/amountText text=\"+ 2\"", shows[3]);
+        Assert.DoesNotContain("sittingCrowPrefab(Clone)/button [button]", shows[4]);
+        Assert.DoesNotContain("Sprite not found", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 }

@@ -45,6 +45,8 @@ public class BattleTests
         Assert.Contains("\"Missions.Wins.102_acc\":1", run.Log);
         MatchCollection xp = Regex.Matches(run.Log, "\"RankStorage.xp\":(\\d+)");
         Assert.True(int.Parse(xp[xp.Count - 1].Groups[1].Value) >= int.Parse(xp[0].Groups[1].Value) + 25);
+        // The barricade's pieces fly off with their animation as it breaks.
+        Assert.DoesNotContain("Not found animation for broken part of barricade", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }
 

@@ -168,7 +168,8 @@ namespace UnityEngine
                 for (int n = 0; n < names.Length; n++)
                 {
                     object blank = typeof(Object).IsAssignableFrom(e) ? Filler.MakeAsset(e, names[n]) : Cloner.New(e);
-                    Inventory(blank, bundle, names[n]);
+                    // An asset with no data of its own (a sprite, a sound) owns no lines: its name may be another asset's.
+                    if (blank is GameObject || blank is Component || SerializedData.Authored(e).Length > 0) Inventory(blank, bundle, names[n]);
                     if (type.IsArray) items[n] = blank;
                     else items.Add(blank);
                 }
