@@ -115,6 +115,7 @@ public class UnitTargeter
 
 	public ICommonBehaviour GetRandomTarget(bool isEnemyBaseCounted)
 	{
+		var targets = this.targets;
 		if (!isEnemyBaseCounted)
 			targets = targets.Where(t => !UnitsManager.IsBase(t.CreatureType));
 
