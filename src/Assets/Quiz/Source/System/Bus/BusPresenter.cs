@@ -65,6 +65,11 @@ public class BusPresenter : MonoBehaviour
 		SpawnAllParts();
 
 		// shadow
+		if (busShadow != null)
+		{
+			Destroy(busShadow.gameObject);
+		}
+
 		var go = new GameObject("BusShadow");
 		busShadow = go.AddComponent<SpriteRenderer>();
 		busShadow.sprite = shadowSprite;
