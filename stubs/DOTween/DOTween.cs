@@ -54,6 +54,12 @@ namespace DG.Tweening
             return new ShakeTweener(getter, setter, duration, strength, vibrato, randomness, fadeOut);
         }
 
+        // Kills the tweens that work on the target (DOKill, SetTarget), completing them first if asked.
+        public static int Kill(object targetOrId, bool complete = false)
+        {
+            return TweenManager.KillByTarget(targetOrId, complete);
+        }
+
         public static Sequence Sequence()
         {
             return new Sequence();

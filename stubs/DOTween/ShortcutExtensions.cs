@@ -65,6 +65,12 @@ namespace DG.Tweening
             }, endValue, duration, Lerps.Float), target);
         }
 
+        // Kills the tweens made by a shortcut on this component (a transform's moves, a canvas group's fade).
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         internal static Tweener Targeted(Tweener t, object target)
         {
             t.target = target;

@@ -51,6 +51,20 @@ namespace DG.Tweening
             }
         }
 
+        // Kills (completing first, if asked) the live top-level tweens that work on the target; returns how many.
+        internal static int KillByTarget(object target, bool complete)
+        {
+            int count = 0;
+            foreach (Tween t in live.ToArray())
+            {
+                Tweener tweener = t as Tweener;
+                if (tweener == null || tweener.killed || tweener.parent != null || !Equals(tweener.target, target)) continue;
+                tweener.Kill(complete);
+                count++;
+            }
+            return count;
+        }
+
         internal static void ReportCallbackError(Exception e)
         {
             Debug.LogWarning("DOTween: an error inside a tween callback was caught: " + e);

@@ -31,6 +31,7 @@ public class PutItemPanelOne : MonoBehaviour
         transform.position = position;
         var itemToShow = new PutItemPanel.CollectableItemsWrapper(item, count, holderItems);
         panel.Init(itemToShow, false, -1);
+        fadeGroup.DOKill();
         fadeGroup.alpha = 0;
         fadeGroup.DOFade(1, fadeTime);
     }
