@@ -103,7 +103,7 @@ public class RepaintableAnimation : MonoBehaviour
 		newTexture.SetPixels(pixels);
 		newTexture.Apply();
 		
-		Sprite s = Sprite.Create(newTexture, rect, pivot, originalSprite.pixelsPerUnit);
+		Sprite s = Sprite.Create(newTexture, new Rect(0, 0, width, height), pivot, originalSprite.pixelsPerUnit);
 		return s;
 	}
 	
