@@ -9,6 +9,13 @@ namespace DG.Tweening
             return t;
         }
 
+        // The object the tween works on, by which DOTween.Kill finds it.
+        public static T SetTarget<T>(this T t, object target) where T : Tweener
+        {
+            if (t != null) t.target = target;
+            return t;
+        }
+
         public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
             return t.SetLoops(loops, t == null ? LoopType.Restart : t.loopType);

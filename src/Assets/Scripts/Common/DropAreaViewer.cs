@@ -90,6 +90,7 @@ public class DropAreaViewer : MonoBehaviour
     public void Show(CreatureTemplate.CreatureType name, System.Func<bool> canBuyCardFunction)
     {
         this.canBuyCardFunction = canBuyCardFunction;
+        DOTween.Kill(icon);
         gameObject.SetActive(true);
         SetType(name);
         
@@ -143,7 +144,7 @@ public class DropAreaViewer : MonoBehaviour
             isHiding = true;
             visible = false;
 
-            DOTween.ToAlpha(() => icon.color, x => icon.color = x, 0f, 0.2f).SetUpdate(UpdateType.Fixed).OnComplete(
+            DOTween.ToAlpha(() => icon.color, x => icon.color = x, 0f, 0.2f).SetTarget(icon).SetUpdate(UpdateType.Fixed).OnComplete(
                 delegate
                 {
                     isHiding = false;
