@@ -67,7 +67,7 @@ public class CrashHandler
 
     private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
     {
-        HandleException(e.ToString());
+        HandleException(e.ExceptionObject.ToString());
     }
 
     private void OnHandleLogCallback(string logString, string stackTrace, LogType type)
@@ -81,7 +81,7 @@ public class CrashHandler
         if (Game.Instance.IsCrashed)
             return;
         Game.Instance.IsCrashed = true;
-        using (var file = new FileStream(Path.Combine(Application.persistentDataPath, ExceptionFilename), FileMode.Create, FileAccess.Write, FileShare.Read))
+        using (var file = new FileStream(ExceptionFilePath, FileMode.Create, FileAccess.Write, FileShare.Read))
         using (var writer = new StreamWriter(file))
             writer.Write(message);
 
