@@ -229,6 +229,13 @@ public class WeeklyEventsManager : CommonReader, ISaveable
         if (!success)
         {
             Debug.LogError("IdentityVerificationSignature error");
+
+            if (CommandStartBadCallbackBuffer != null)
+            {
+                CommandStartBadCallbackBuffer();
+                CommandStartBadCallbackBuffer = null;
+            }
+
             return;
         }
 
