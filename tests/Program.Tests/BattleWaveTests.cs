@@ -28,10 +28,12 @@ public class BattleWaveTests : IClassFixture<BattleWaveTests.Mission102>
     public void AnEventBattleCountsTheZombiesKilled()
     {
         string data = Save();
-        // The event started yesterday (5 days active), whatever the day the test runs.
+        // The event started yesterday (5 days active), whatever the day the test runs. The missions give no spawn density of
+        // their own: the spawner takes the default one (100 100).
         string config = Path.Combine(data, "primarydata.json");
         File.WriteAllText(config, Regex.Replace(File.ReadAllText(Path.Combine(GameRun.Root, "src/Assets/Resources/primarydata.json")),
-            "\"StartingTimePoint\": \"[^\"]*\"", "\"StartingTimePoint\": \"" + DateTime.UtcNow.Date.AddDays(-1).ToString("d.M.yyyy H:mm:ss") + "\""));
+            "\"StartingTimePoint\": \"[^\"]*\"", "\"StartingTimePoint\": \"" + DateTime.UtcNow.Date.AddDays(-1).ToString("d.M.yyyy H:mm:ss") + "\"")
+            .Replace("\"zombieSpawnDensity\": \"100 100\"", "\"zombieSpawnDensity\": \"\""));
         string server = Path.Combine(data, "weekly-events.json");
         File.WriteAllText(server, "{\"Players\":[],\"GlobalKills\":0}");
         var commands = new List<string> { "wait 8", "click leaderBoardButton", "wait 3", "click freeStartButton", "wait 4", "show" };

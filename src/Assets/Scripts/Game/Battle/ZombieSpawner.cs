@@ -307,9 +307,8 @@ public class ZombieSpawner : Spawner
         }
 
         // Missions params has the least priority
-        if (GameController.Settings.Mission != null)
+        if (GameController.Settings.Mission != null && ParseDensityPairs(GameController.Settings.Mission.ZombieSpawnDensity))
         {
-            ParseDensityPairs(GameController.Settings.Mission.ZombieSpawnDensity);
             return;
         }
 
