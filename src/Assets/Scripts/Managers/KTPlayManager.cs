@@ -417,6 +417,16 @@ public class KTPlayManager : SaveGame.ISaveable
 		else
 		{
 			Log("OnLoginByGameCenter(). Error: " + error.code + " " + error.description, true);
+
+			if (logInOutOperations.Count > 0)
+			{
+				logInOutOperations.Dequeue();
+			}
+
+			if (logInOutOperations.Count > 0)
+			{
+				NextLogInOutOperation();
+			}
 		}
 	}
 
