@@ -219,6 +219,10 @@ public class MapLoader : MonoBehaviour
                     yield return null;
                 }
             }
+            else
+            {
+                yield return null;
+            }
         }
 
         isShowingRankGainedMenu = false;
