@@ -377,6 +377,11 @@ public class MenuManager : MonoBehaviour
             }
         }, parentMenuToHideFade);
 
+        if (presentedMenu == null)
+        {
+            DecreaseBusyCounter();
+        }
+
         return presentedMenu;
     }
 
