@@ -713,7 +713,7 @@ public class MissionsStorage : CommonReader, ISaveable
 
         int newStars = missionsData[missionId].Stars;
 
-        int deltaStars = savedStars + newStars - oldTotalStars;
+        int deltaStars = oldTotalStars - savedStars + newStars;
         TilesStorage.Instance.CellCollection.AddTappedTileByMissionId(missionId);
         Analytics.Instance.EndEventLevelAchieved(LastMissionResult, busHP);
         TutorialStorage.Instance.UpdateTutorial("tutorialStartMissin", missionId);
