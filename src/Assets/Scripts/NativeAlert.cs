@@ -31,7 +31,7 @@ public class NativeAlert
 
         Debug.Log("NativeAlert: " + message);
 
-        var root = new GameObject("NativeAlert", typeof(RectTransform), typeof(Canvas));
+        var root = new GameObject("NativeAlert", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
         var canvas = root.GetComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         canvas.sortingOrder = short.MaxValue - 100 + (shownCount++ % 100);
