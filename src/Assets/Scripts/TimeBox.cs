@@ -278,7 +278,7 @@ public class TimeBoxes : CommonReader, ISaveable
         get
         {
             IEnumerable<TimeBoxInfo> infos = BoxInfos.Where(i => i.State == BoxState.Opening);
-            if (!infos.Any())
+            if (!infos.Any() || BoxInfos.Any(i => i.State == BoxState.ReadyToClaim))
                 return TimeSpan.Zero;
             return infos.Min(i => i.TimeRemaining);
         }
