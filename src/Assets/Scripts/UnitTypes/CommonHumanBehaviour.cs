@@ -482,7 +482,7 @@ public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEnti
 
     protected IEnumerator CoMoveWithoutTarget()
     {
-        if (!BattleUnit.IsPlayingClip(ClipMove))
+        if (!BattleUnit.IsPlayingClip(ClipMove) && !(GameController.Settings.Mission.IsEvent && XYZ.x > StopPositionX))
         {
             BattleUnit.PlayClip(ClipMove);
         }
