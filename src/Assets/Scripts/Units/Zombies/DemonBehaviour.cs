@@ -107,6 +107,8 @@ public class DemonBehaviour : ZombieBehaviour
         {
             yield return action.Current;
         }
+
+        extraDamage = 0;
     }
 
     private void OnMegahitAnimEvent()
