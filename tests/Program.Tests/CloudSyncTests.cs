@@ -116,14 +116,16 @@ public class CloudSyncTests
         var local = new JObject
         {
             ["MoneyManager.coins_acc"] = 70, ["Missions.Wins.1_acc"] = 2, ["Missions.IsUnlocked_lst"] = "1,102",
-            ["Shop.activeShopBundle_sel"] = "Starter", ["best_min"] = 5, ["Missions.Stars.1"] = 2, ["flag"] = false, ["localOnly"] = 1
+            ["Shop.activeShopBundle_sel"] = "Starter", ["best_min"] = 5, ["Missions.Stars.1"] = 2, ["flag"] = false, ["localOnly"] = 1,
+            ["Stats.distance_acc"] = 10
         };
         var remote = new JObject
         {
             ["MoneyManager.coins_acc"] = 100, ["Missions.Wins.1_acc"] = 3, ["Missions.IsUnlocked_lst"] = "102,103",
-            ["Shop.activeShopBundle_sel"] = "None", ["best_min"] = 3, ["Missions.Stars.1"] = 3, ["flag"] = true, ["remoteOnly"] = 2
+            ["Shop.activeShopBundle_sel"] = "None", ["best_min"] = 3, ["Missions.Stars.1"] = 3, ["flag"] = true, ["remoteOnly"] = 2,
+            ["Stats.distance_acc"] = 12.5
         };
-        var resolver = new ConflictResolver(new JObject { ["MoneyManager.coins_acc"] = 60 }, new JObject { ["Missions.Wins.1_acc"] = 0 });
+        var resolver = new ConflictResolver(new JObject { ["MoneyManager.coins_acc"] = 60, ["Stats.distance_acc"] = 8 }, new JObject { ["Missions.Wins.1_acc"] = 0 });
         var conflict = new SyncConflict(new Record("json", remote.ToString(), 7, DateTime.UtcNow, false), new Record("json", local.ToString(), 5, DateTime.UtcNow, true));
 
         Record resolved = resolver.ResolveConflict(conflict);
@@ -137,6 +139,7 @@ public class CloudSyncTests
         Assert.True((bool)merged["flag"]);
         Assert.Equal(1, (int)merged["localOnly"]);
         Assert.Equal(2, (int)merged["remoteOnly"]);
+        Assert.Equal(12.5, (double)merged["Stats.distance_acc"]); // an integer here and a decimal there: the remote value stays
         Assert.Equal(7, resolved.SyncCount);
         Assert.True(resolved.IsModified);
 

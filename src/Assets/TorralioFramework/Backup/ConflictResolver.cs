@@ -159,7 +159,7 @@ public class ConflictResolver
 		else
 		{
 			handled = false;
-			jvalue = new JValue((object)remote);
+			jvalue = (JValue)remote;
 		}
 		if (handled)
 		{
