@@ -99,7 +99,7 @@ public class CommonCar : MonoBehaviour
 
     protected virtual float CarcassLocalPositionY
     {
-        get { return CarcassSprite.transform.localPosition.y; }
+        get { return CarcassSprite.transform.localPosition.y - carcassIdlePosY; }
         set
         {
             CarcassSprite.transform.localPosition = new Vector3(CarcassSprite.transform.localPosition.x,
@@ -159,7 +159,7 @@ public class CommonCar : MonoBehaviour
         CarcassLocalPositionY = -1;
         transform.DOMoveX(maxXPos, speed).SetEase(Ease.InOutCubic);
 
-        DOTween.To(() => CarcassLocalPositionY, c1 => CarcassLocalPositionY = c1, carcassIdlePosY + 2, 1).SetDelay(1.5f).Play();
+        DOTween.To(() => CarcassLocalPositionY, c1 => CarcassLocalPositionY = c1, 2, 1).SetDelay(1.5f).Play();
 
         var timeStart = Time.fixedTime;
         while (Time.fixedTime - timeStart < 0.3f)
