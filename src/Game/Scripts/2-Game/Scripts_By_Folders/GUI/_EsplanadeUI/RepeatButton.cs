@@ -37,6 +37,11 @@ public class RepeatButton : MonoBehaviour
         pointer.PointerUp.AddListener(OnReleased);
     }
 
+    private void OnDisable()
+    {
+        OnReleased(null);
+    }
+
     private void OnPressed(UnityEngine.EventSystems.PointerEventData data)
     {
         if (coRaiseEvents == null)
