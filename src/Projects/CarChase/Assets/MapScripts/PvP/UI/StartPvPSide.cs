@@ -70,10 +70,10 @@ public class StartPvPSide : MonoBehaviour
         }
 
         var counter = 0;
-        var teamCount = Random.Range(5, 9);
+        var teamCount = Mathf.Min(Random.Range(5, 9), teamPresets.Count);
         while (counter < teamCount)
         {
-            var i = Random.Range(0, unitSprites.Count);
+            var i = Random.Range(0, teamPresets.Count);
 
             var teamImg = teamPresets[i];
             if (teamImg.gameObject.activeSelf)
