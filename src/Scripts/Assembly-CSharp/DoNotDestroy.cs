@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class DoNotDestroy : MonoBehaviour
 {
-    private DoNotDestroy instance;
+    private static DoNotDestroy instance;
 
     private void Awake()
     {
