@@ -74,7 +74,7 @@ public class RepaintableSprite : MonoBehaviour {
         clonedTexture.SetPixels(colors);
         clonedTexture.Apply();
 
-        Sprite newSprite = Sprite.Create(clonedTexture, new Rect(0, 0, width, height), originalSprite.pivot, originalSprite.pixelsPerUnit);
+        Sprite newSprite = Sprite.Create(clonedTexture, new Rect(0, 0, width, height), new Vector2(originalSprite.pivot.x / rect.width, originalSprite.pivot.y / rect.height), originalSprite.pixelsPerUnit);
         cloneSprite = newSprite;
         spriteRenderer.sprite = newSprite;
     }
