@@ -156,7 +156,8 @@ public class HumanAbilityTests
     // The config's plain fighters (the farmer 2, builder 4, Carlos 5, chopper 8 and jailer 18), each hired in turn in mission 1-7
     // (its tiles opened, the missions before it won), whose zombies, the builder and the yellow one among them, strike back:
     // each kind comes out of its battle data and hits (the farmer's shot 12, the builder's blow 14, the chopper's 20, the
-    // jailer's 18, Carlos's 24), and no blow crashes the battle.
+    // jailer's 18, Carlos's 24), and no blow crashes the battle. The device speaks German: its decimal comma changes none of the
+    // config's numbers (a crit chance of 0.05 is no sure crit).
     [Fact]
     public void ThePlainFightersEachHitInMission107()
     {
@@ -176,7 +177,7 @@ public class HumanAbilityTests
         foreach (int button in new[] { 6, 5, 4, 3, 2 })
             for (int i = 0; i < 26; i++) commands.AddRange(new[] { "click unitHireBtnPref(Clone)#" + button, "wait 1", "show" });
         commands.Add("quit");
-        GameRun run = GameRun.Play(data, commands.ToArray());
+        GameRun run = SocialTests.WithSetting("LC_ALL", "de_DE.UTF-8", () => GameRun.Play(data, commands.ToArray()));
 
         Assert.Contains("EnterTheBattleMenu(Clone)/textName text=\"Mission 1-7\"", run.Output);
         foreach (string kind in new[] { "h_farmer", "h_builder", "h_chopper", "h_carlos", "h_jailer", "z_builder", "z_yellow" })

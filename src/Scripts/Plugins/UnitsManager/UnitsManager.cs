@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using SaveGame;
 
@@ -715,7 +716,7 @@ public class UnitsManager : CommonReader, ISaveable
 	    creature.MeleeDamage.LoadConfigDamage(Convert.ToInt32(dict["damage"]));
         creature.PoisonDamage.TryLoadConfigDamage(dict, "poison");
 
-        creature.MeleeDamage.LoadConfigCrit( Convert.ToSingle((dict["critChance"]).ToString().Replace(",", ".")) );
+        creature.MeleeDamage.LoadConfigCrit( Convert.ToSingle((dict["critChance"]).ToString().Replace(",", "."), CultureInfo.InvariantCulture) );
         creature.MoveSpeedVisual = Convert.ToInt32(dict["moveSpeed"].ToString());
 
 		creature.PushInfo = new PushInfo(GetValue(dict, "push", 0).ToString());
@@ -727,12 +728,12 @@ public class UnitsManager : CommonReader, ISaveable
         creature.AoeRadius = Convert.ToSingle(dict["AoeX"]);
         creature.AoeHalfRadiusZ = Convert.ToSingle(dict["AoeHalfZ"]);
 		
-	    creature.DamageResist.SetResist(DamageType.Melee, Convert.ToSingle((dict["meleeResist"]).ToString().Replace(",", ".")));
-	    creature.DamageResist.SetResist(DamageType.Range, Convert.ToSingle((dict["rangeResist"]).ToString().Replace(",", ".")));
+	    creature.DamageResist.SetResist(DamageType.Melee, Convert.ToSingle((dict["meleeResist"]).ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+	    creature.DamageResist.SetResist(DamageType.Range, Convert.ToSingle((dict["rangeResist"]).ToString().Replace(",", "."), CultureInfo.InvariantCulture));
         creature.DamageResist.SetResist(DamageType.Explosion,
-            Convert.ToSingle((dict["explosionResist"]).ToString().Replace(",", ".")));
-        creature.DamageResist.SetResist(DamageType.Fire, Convert.ToSingle((dict["fireResist"]).ToString().Replace(",", ".")));
-        creature.DamageResist.SetResist(DamageType.Poison, Convert.ToSingle((dict["poisonResist"]).ToString().Replace(",", ".")));
+            Convert.ToSingle((dict["explosionResist"]).ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+        creature.DamageResist.SetResist(DamageType.Fire, Convert.ToSingle((dict["fireResist"]).ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+        creature.DamageResist.SetResist(DamageType.Poison, Convert.ToSingle((dict["poisonResist"]).ToString().Replace(",", "."), CultureInfo.InvariantCulture));
 
         creature.IdleCount = (int)(long)dict["IdleCount"];
 
@@ -764,14 +765,14 @@ public class UnitsManager : CommonReader, ISaveable
             }
 
 
-			creature.Weapon.RangeRadius = Convert.ToSingle(dict["rangeRadius"].ToString().Replace(",", "."));
+			creature.Weapon.RangeRadius = Convert.ToSingle(dict["rangeRadius"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
 
             creature.Weapon.NeedAmmoToShoot = Convert.ToInt32(dict["needAmmoToShoot"]);
 
 			creature.Weapon.Charges = Convert.ToInt32(dict["charges"]);
 
 		    creature.Weapon.Damage.LoadConfigDamage(Convert.ToInt32(dict["bulletDamage"]));
-			creature.Weapon.BulletSpeed = Convert.ToSingle(dict["bulletSpeed"].ToString().Replace(",", "."));
+			creature.Weapon.BulletSpeed = Convert.ToSingle(dict["bulletSpeed"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
 
 		    creature.Weapon.Cage.LoadConfigAmmoOnReload(Convert.ToInt32(dict["ammoOnReload"]));
 
