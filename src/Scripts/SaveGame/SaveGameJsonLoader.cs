@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Crypt;
 using ICSharpCode.SharpZipLib.GZip;
@@ -17,6 +18,7 @@ namespace SaveGame
         private string cryptedFileName;
         private JObject loadedDataRoot;
         private JObject loadedData;
+        private readonly Stack<JObject> skippedParents = new Stack<JObject>();
 
         public SaveGameJsonLoader(int versionToLoad = VERSION, string cryptedFileName = "14600.sav")
         {
@@ -330,14 +332,18 @@ namespace SaveGame
         {
             if (itemName == null)
             {
+                EnterMissingSubtree();
                 return;
             }
             if (arrayElement >= 0)
             {
                 var arrayToken = loadedData[itemName];
-                if (arrayToken != null && arrayToken.Type == JTokenType.Array)
+                if (arrayToken != null && arrayToken.Type == JTokenType.Array
+                    && arrayElement < ((JArray)arrayToken).Count
+                    && ((JArray)arrayToken)[arrayElement].Type == JTokenType.Object)
                 {
                     loadedData = (JObject)((JArray)arrayToken)[arrayElement];
+                    return;
                 }
             }
             else
@@ -346,12 +352,25 @@ namespace SaveGame
                 if (objToken != null && objToken.Type == JTokenType.Object)
                 {
                     loadedData = (JObject)objToken;
+                    return;
                 }
             }
+            EnterMissingSubtree();
+        }
+
+        private void EnterMissingSubtree()
+        {
+            skippedParents.Push(loadedData);
+            loadedData = new JObject();
         }
 
         public void LeaveSubtree()
         {
+            if (skippedParents.Count > 0)
+            {
+                loadedData = skippedParents.Pop();
+                return;
+            }
             JContainer up = loadedData.Parent;
             if (up.Type == JTokenType.Property)
             {
