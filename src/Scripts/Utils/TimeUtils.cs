@@ -155,7 +155,7 @@ public static class TimeUtils {
     }
 
     public static int ConvertToUnixTimestamp(DateTime date) {
-        TimeSpan diff = date.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, date.Kind));
+        TimeSpan diff = (date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : date).Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
         return (int)diff.TotalSeconds;
     }
 
