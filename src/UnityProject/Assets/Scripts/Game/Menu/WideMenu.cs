@@ -70,6 +70,7 @@ public class WideMenu : CommonMenu
 
         SoundManager.Instance.MenuShow();
 
+        movablePart.DOKill(true);
         Vector3 start = movablePart.localPosition;
 
         Vector3 stopPos = start;
