@@ -19,12 +19,18 @@ public static class SaveState
     }
 
     // A data folder right after the tutorial mission (Data/AfterTutorial: 2 stars, 60 coins), its profile changed by edit.
+    // The shop's first bundle (the starter pack, 24 hours) starts now, as it did when the state was saved, whatever the day.
     public static string AfterTutorial(Action<JObject> edit)
     {
         string data = GameRun.NewDataDir();
         foreach (string file in Directory.GetFiles(Path.Combine(GameRun.Root, "tests/Program.Tests/Data/AfterTutorial")))
             File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-        Edit(data, edit);
+        Edit(data, profile =>
+        {
+            profile["Shop.lastShopBundleStart"] = DateTime.UtcNow.ToBinary();
+            profile["Shop.lastShopBundleExpectEnd"] = DateTime.UtcNow.AddDays(1).ToBinary();
+            edit(profile);
+        });
         return data;
     }
 
