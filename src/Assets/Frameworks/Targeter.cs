@@ -122,8 +122,8 @@ public class UnitTargeter
 		// исключаем героев базы для случаев Event Mode
 		targets = targets.Where(t => t.XZ.x < GameController.Instance.ZombieBase.XZ.x);
 
-		var qwe = targets.Count();
-		if (qwe > 0)
+		var count = targets.Count();
+		if (count > 0)
 			return targets.ElementAt(UnityEngine.Random.Range(0, targets.Count()));
 		else
 			return null;
