@@ -1,6 +1,0 @@
-public interface ILoadScreenPresenter
-{
-    ILoadScreen View { get; }
-
-    void OnButtonClicked();
-}
