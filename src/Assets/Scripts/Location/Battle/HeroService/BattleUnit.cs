@@ -316,9 +316,9 @@ public class BattleUnit : MonoBehaviour
         if (behaviour is CommonUnitBehaviour unitBehaviour)
         {
             Vector3 dir = blackSmoke.transform.localPosition + FireManager.GetDeadFireOffset(unitBehaviour.PositionDirectionOffsetOnDeath);
-            const float durtion = 0.5f;
-            float dtm = durtion >= 4.6f ? 4.5f : durtion;
-            blackSmoke.transform.DOLocalMove(dir, dtm);
+            const float duration = 0.5f;
+            float moveDuration = duration >= 4.6f ? 4.5f : duration;
+            blackSmoke.transform.DOLocalMove(dir, moveDuration);
         }
     }
 
