@@ -82,65 +82,62 @@ public class FxHealthBar : BaseBattleUI
 
 	public void Init(IEnumerable<HealthPoints> healthBarParts, IEnumerable<HealthPoints> shieldBarParts, HealthPoints.ValueType healthBarLogicalType, HealthPoints.ValueType shieldBarLogicalType, bool big)
 	{
-		int num = (big ? 60 : 20);
-		barWidth = num - 2;
-		RectTransform val = (RectTransform)((Component)this).transform;
-		Vector2 sizeDelta = val.sizeDelta;
-		sizeDelta.x = num;
-		val.sizeDelta = sizeDelta;
+		int width = (big ? 60 : 20);
+		barWidth = width - 2;
+		RectTransform rectTransform = (RectTransform)transform;
+		Vector2 sizeDelta = rectTransform.sizeDelta;
+		sizeDelta.x = width;
+		rectTransform.sizeDelta = sizeDelta;
 		health.alpha = 0f;
 		shield.alpha = 0f;
 		barPartsList = new Dictionary<HealthPoints.ValueType, List<BarPartInfo>>();
 		barPartsList[HealthPoints.ValueType.HP] = new List<BarPartInfo>();
 		barPartsList[HealthPoints.ValueType.Shield] = new List<BarPartInfo>();
-		InstatiateBarParts(healthBarParts, healthBar, ((Component)health).transform, HealthPoints.ValueType.HP, healthBarLogicalType);
-		InstatiateBarParts(shieldBarParts, shieldBar, ((Component)shield).transform, HealthPoints.ValueType.Shield, shieldBarLogicalType);
+		InstatiateBarParts(healthBarParts, healthBar, health.transform, HealthPoints.ValueType.HP, healthBarLogicalType);
+		InstatiateBarParts(shieldBarParts, shieldBar, shield.transform, HealthPoints.ValueType.Shield, shieldBarLogicalType);
 		foreach (HealthPoints healthBarPart in healthBarParts)
 		{
 			healthBarPart.Changed += OnHealthChanged;
 		}
-		foreach (HealthPoints item in shieldBarParts.Except(healthBarParts))
+		foreach (HealthPoints shieldBarPart in shieldBarParts.Except(healthBarParts))
 		{
-			item.Changed += OnHealthChanged;
+			shieldBarPart.Changed += OnHealthChanged;
 		}
 	}
 
 	private void InstatiateBarParts(IEnumerable<HealthPoints> healthsList, RawImage template, Transform putTo, HealthPoints.ValueType visualType, HealthPoints.ValueType logicalType)
 	{
-		float x = ((Graphic)template).rectTransform.offsetMin.x;
-		float y = ((Graphic)template).rectTransform.offsetMin.y;
-		float y2 = ((Graphic)template).rectTransform.offsetMax.y;
-		float _height = ((RectTransform)((Component)this).transform).sizeDelta.y - y + y2;
-		int num = healthsList.Count();
-		float num2 = (float)(barWidth - (num - 1));
+		float left = template.rectTransform.offsetMin.x;
+		float bottom = template.rectTransform.offsetMin.y;
+		float top = template.rectTransform.offsetMax.y;
+		float _height = ((RectTransform)transform).sizeDelta.y - bottom + top;
+		int partsCount = healthsList.Count();
+		float widthWithoutGaps = barWidth - (partsCount - 1);
 		float totalMaxHP = healthsList.Sum((HealthPoints h) => h.GetMaxValue(logicalType));
-		float num3 = x;
-		for (int i = 0; i < num; i++)
+		float partX = left;
+		for (int i = 0; i < partsCount; i++)
 		{
-			RectTransform val = Object.Instantiate<RectTransform>(CommonUIPrefabs.Instance.Empty, putTo, false);
-			((Component)val).gameObject.name = visualType + "_Part_" + i;
-			RectTransform obj = val;
-			Vector2 pivot = (val.anchorMax = val.anchorMin = Vector2.zero);
-			obj.pivot = pivot;
+			RectTransform part = Object.Instantiate<RectTransform>(CommonUIPrefabs.Instance.Empty, putTo, false);
+			part.gameObject.name = visualType + "_Part_" + i;
+			part.pivot = part.anchorMax = part.anchorMin = Vector2.zero;
 			HealthPoints health = healthsList.ElementAt(i);
-			float num4 = (float)health.GetMaxValue(logicalType) / totalMaxHP * num2;
-			val.sizeDelta = new Vector2(0f, _height);
-			val.anchoredPosition = new Vector2(num3, y);
-			num3 += num4 + 1f;
-			RawImage val2 = ((Component)val).gameObject.AddComponent<RawImage>();
-			((Graphic)val2).color = ((Graphic)template).color;
-			((Graphic)val2).raycastTarget = false;
-			((Component)val).gameObject.SetActive(true);
+			float partWidth = health.GetMaxValue(logicalType) / totalMaxHP * widthWithoutGaps;
+			part.sizeDelta = new Vector2(0f, _height);
+			part.anchoredPosition = new Vector2(partX, bottom);
+			partX += partWidth + 1f;
+			RawImage partImage = part.gameObject.AddComponent<RawImage>();
+			partImage.color = template.color;
+			partImage.raycastTarget = false;
+			part.gameObject.SetActive(true);
 			BarPartInfo barPartInfo = new BarPartInfo();
 			barPartInfo.HP = health;
-			barPartInfo.MaxSize = num4;
-			barPartInfo.ResizeTransform = val;
+			barPartInfo.MaxSize = partWidth;
+			barPartInfo.ResizeTransform = part;
 			barPartInfo.LogicalType = logicalType;
-			BarPartInfo barPartInfo2 = barPartInfo;
-			barPartInfo2.Refresh();
-			barPartsList[visualType].Add(barPartInfo2);
+			barPartInfo.Refresh();
+			barPartsList[visualType].Add(barPartInfo);
 		}
-		((Component)template).gameObject.SetActive(false);
+		template.gameObject.SetActive(false);
 	}
 
 	private void OnHealthChanged()
@@ -155,49 +152,49 @@ public class FxHealthBar : BaseBattleUI
 
 	private void Refresh()
 	{
-		if ((Object)GameController.Instance == (Object)null || hiddenByPreparing)
+		if (GameController.Instance == null || hiddenByPreparing)
 		{
 			return;
 		}
-		bool flag = barPartsList[HealthPoints.ValueType.HP].All((BarPartInfo p) => p.IsEmpty());
-		bool flag2 = barPartsList[HealthPoints.ValueType.HP].All((BarPartInfo p) => p.IsMax());
-		bool flag3 = barPartsList[HealthPoints.ValueType.Shield].All((BarPartInfo p) => p.IsEmpty());
-		if (flag)
+		bool allHealthEmpty = barPartsList[HealthPoints.ValueType.HP].All((BarPartInfo p) => p.IsEmpty());
+		bool allHealthMax = barPartsList[HealthPoints.ValueType.HP].All((BarPartInfo p) => p.IsMax());
+		bool allShieldEmpty = barPartsList[HealthPoints.ValueType.Shield].All((BarPartInfo p) => p.IsEmpty());
+		if (allHealthEmpty)
 		{
 			Hide();
 			return;
 		}
-		foreach (BarPartInfo item in barPartsList[HealthPoints.ValueType.HP])
+		foreach (BarPartInfo healthPart in barPartsList[HealthPoints.ValueType.HP])
 		{
-			item.Refresh();
+			healthPart.Refresh();
 		}
-		if (!flag3)
+		if (!allShieldEmpty)
 		{
-			foreach (BarPartInfo item2 in barPartsList[HealthPoints.ValueType.Shield])
+			foreach (BarPartInfo shieldPart in barPartsList[HealthPoints.ValueType.Shield])
 			{
-				item2.Refresh();
+				shieldPart.Refresh();
 			}
 		}
-		bool flag4 = !flag3;
-		bool num = !flag2 || ShowHealthWhenFull;
-		bool flag5 = flag4 || (num && !flag);
-		if (flag5 != isHealthVisible)
+		bool showShield = !allShieldEmpty;
+		bool notFullOrShownWhenFull = !allHealthMax || ShowHealthWhenFull;
+		bool showHealth = showShield || (notFullOrShownWhenFull && !allHealthEmpty);
+		if (showHealth != isHealthVisible)
 		{
 			TweenUtils.KillAndNull(ref healthTween, false);
-			healthTween = ShortcutExtensions46.DOFade(health, (float)(flag5 ? 1 : 0), FadeDuration).OnKill(delegate
+			healthTween = ShortcutExtensions46.DOFade(health, showHealth ? 1 : 0, FadeDuration).OnKill(delegate
 			{
 				healthTween = null;
 			});
-			isHealthVisible = flag5;
+			isHealthVisible = showHealth;
 		}
-		if (flag4 != isShieldVisible)
+		if (showShield != isShieldVisible)
 		{
 			TweenUtils.KillAndNull(ref shieldTween, false);
-			shieldTween = ShortcutExtensions46.DOFade(shield, (float)(flag4 ? 1 : 0), FadeDuration).OnKill(delegate
+			shieldTween = ShortcutExtensions46.DOFade(shield, showShield ? 1 : 0, FadeDuration).OnKill(delegate
 			{
 				shieldTween = null;
 			});
-			isShieldVisible = flag4;
+			isShieldVisible = showShield;
 		}
 	}
 }
