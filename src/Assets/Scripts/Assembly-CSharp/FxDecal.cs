@@ -16,11 +16,11 @@ public class FxDecal : MonoBehaviour, IAoeEffectSubscriber
 	{
 		get
 		{
-			return ((Component)spriteRenderer).transform.localScale;
+			return spriteRenderer.transform.localScale;
 		}
 		set
 		{
-			((Component)spriteRenderer).transform.localScale = value;
+			spriteRenderer.transform.localScale = value;
 		}
 	}
 
@@ -31,9 +31,9 @@ public class FxDecal : MonoBehaviour, IAoeEffectSubscriber
 		spriteRenderer.sprite = sprite;
 		this.durationVisible = durationVisible;
 		this.durationHiding = durationHiding;
-		Vector3 localPosition = ((Component)spriteRenderer).transform.localPosition;
+		Vector3 localPosition = spriteRenderer.transform.localPosition;
 		localPosition.z = offsetZ;
-		((Component)spriteRenderer).transform.localPosition = localPosition;
+		spriteRenderer.transform.localPosition = localPosition;
 		StartCoroutine(CoMain());
 	}
 
@@ -48,8 +48,8 @@ public class FxDecal : MonoBehaviour, IAoeEffectSubscriber
 		{
 			spriteRenderer.color = c;
 		}, 0f, durationHiding);
-		yield return ((Tween)t).WaitForCompletion();
-		UnityEngine.Object.Destroy(((Component)this).gameObject);
+		yield return t.WaitForCompletion();
+		UnityEngine.Object.Destroy(gameObject);
 	}
 
 	public void AoeSubscribe(AoeObject aoe)
