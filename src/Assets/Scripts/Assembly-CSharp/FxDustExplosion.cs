@@ -15,6 +15,6 @@ public class FxDustExplosion : BaseBattleFx
 		{
 			yield return new WaitForFixedUpdate();
 		}
-		Object.Destroy(((Component)this).gameObject);
+		Object.Destroy(gameObject);
 	}
 }
