@@ -62,12 +62,12 @@ public class FxEarnedItem : MonoBehaviour
 	private void Start()
 	{
 		SetIcon();
-		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions.DOLocalMoveY(((Component)this).transform, ((Component)this).transform.localPosition.y + 36f, (float)crackLifeTime / 1000f, false), new TweenCallback(OnCompleteMove));
+		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions.DOLocalMoveY(transform, transform.localPosition.y + 36f, crackLifeTime / 1000f, false), new TweenCallback(OnCompleteMove));
 	}
 
 	private void SetIcon()
 	{
-		((Graphic)icon).SetNativeSize();
+		icon.SetNativeSize();
 		if (itemsHolder.TryGetSprite(ItemName, out var sprite))
 		{
 			icon.sprite = sprite;
@@ -82,7 +82,7 @@ public class FxEarnedItem : MonoBehaviour
 		}
 		else if (awardHolder.TryGetSprite($"award_{ItemName}", out sprite))
 		{
-			((Component)amountText).gameObject.SetActive(true);
+			amountText.gameObject.SetActive(true);
 			amountText.text = $"+ {ItemCount}";
 			icon.sprite = sprite;
 		}
@@ -94,9 +94,9 @@ public class FxEarnedItem : MonoBehaviour
 
 	private void OnCompleteMove()
 	{
-		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions46.DOFade(canvasGroup, 0f, (float)hidingLifeTime / 1000f), delegate
+		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions46.DOFade(canvasGroup, 0f, hidingLifeTime / 1000f), delegate
 		{
-			Object.Destroy(((Component)this).gameObject);
+			Object.Destroy(gameObject);
 		});
 	}
 }
