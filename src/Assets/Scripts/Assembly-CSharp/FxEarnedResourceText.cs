@@ -32,30 +32,30 @@ public class FxEarnedResourceText : MonoBehaviour
 		{
 		case BattleLoot.InBattleItemType.Coins:
 			icon.sprite = spriteHolder.GetSprite("award_coins");
-			((Graphic)text).color = new Color(1f, 1f, 0.4f, 1f);
+			text.color = new Color(1f, 1f, 0.4f, 1f);
 			break;
 		case BattleLoot.InBattleItemType.Fuel:
 			icon.sprite = spriteHolder.GetSprite("award_fuel");
-			((Graphic)text).color = new Color(1f, 1f, 1f, 1f);
+			text.color = new Color(1f, 1f, 1f, 1f);
 			break;
 		case BattleLoot.InBattleItemType.Water:
 			icon.sprite = spriteHolder.GetSprite("award_water");
-			((Graphic)text).color = Colors.ActiveBattleButtonColors[WaterManager.Resource.Water];
+			text.color = Colors.ActiveBattleButtonColors[WaterManager.Resource.Water];
 			break;
 		case BattleLoot.InBattleItemType.Rage:
 			icon.sprite = spriteHolder.GetSprite("award_rage");
-			((Graphic)text).color = Colors.ActiveBattleButtonColors[WaterManager.Resource.Rage];
+			text.color = Colors.ActiveBattleButtonColors[WaterManager.Resource.Rage];
 			break;
 		}
 		text.text = "+ " + ResourceCount;
-		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions.DOLocalMoveY(((Component)this).transform, ((Component)this).transform.position.y + 35f, (float)crackLifeTime / 1000f, false), new TweenCallback(OnCompleteMove));
+		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions.DOLocalMoveY(transform, transform.position.y + 35f, crackLifeTime / 1000f, false), new TweenCallback(OnCompleteMove));
 	}
 
 	private void OnCompleteMove()
 	{
-		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions46.DOFade(canvasGroup, 0f, (float)hidingLifeTime / 1000f), delegate
+		TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions46.DOFade(canvasGroup, 0f, hidingLifeTime / 1000f), delegate
 		{
-			Object.Destroy(((Component)this).gameObject);
+			Object.Destroy(gameObject);
 		});
 	}
 }
