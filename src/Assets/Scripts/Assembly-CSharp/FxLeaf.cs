@@ -28,10 +28,10 @@ public class FxLeaf : MonoBehaviour
 	{
 		float fixedDeltaTime = Time.fixedDeltaTime;
 		velocity += accel * fixedDeltaTime;
-		((Component)this).transform.position = ((Component)this).transform.position + velocity * fixedDeltaTime;
-		if (((Component)this).transform.position.x < -432f)
+		transform.position = transform.position + velocity * fixedDeltaTime;
+		if (transform.position.x < -432f)
 		{
-			Object.Destroy(((Component)this).gameObject);
+			Object.Destroy(gameObject);
 		}
 	}
 }
