@@ -20,12 +20,12 @@ public class FxLightingSpawner
 
 	private IEnumerator CoSpawnEffects()
 	{
-		if ((UnityEngine.Object)sourceUnit == (UnityEngine.Object)null)
+		if (sourceUnit == null)
 		{
 			throw new Exception("FxLightingSpawner.CoSpawnEffects: CommonUnitBehaviour is null");
 		}
 		Vector3 xyz = sourceUnit.XYZ;
-		if ((UnityEngine.Object)sourceUnit.BattleUnit == (UnityEngine.Object)null)
+		if (sourceUnit.BattleUnit == null)
 		{
 			throw new Exception("FxLightingSpawner.CoSpawnEffects: sourceUnit.BattleUnit is null. " + sourceUnit.CreatureType);
 		}
