@@ -62,7 +62,7 @@ public class FxLoot : MonoBehaviour
 
 	public void OnDestroy()
 	{
-		if ((Object)GameController.Instance != (Object)null)
+		if (GameController.Instance != null)
 		{
 			GameController.Instance.BattleEnded -= OnBattleEnded;
 		}
@@ -95,17 +95,17 @@ public class FxLoot : MonoBehaviour
 			icon.color = x;
 		}, 0f, duration), UpdateType.Fixed), delegate
 		{
-			Object.Destroy(((Component)this).gameObject);
+			Object.Destroy(gameObject);
 		});
 	}
 
 	public void Collect()
 	{
-		if (!((Behaviour)button).enabled)
+		if (!button.enabled)
 		{
 			return;
 		}
-		((Behaviour)button).enabled = false;
+		button.enabled = false;
 		switch (resType)
 		{
 		case BattleLoot.InBattleItemType.Coins:
@@ -120,7 +120,7 @@ public class FxLoot : MonoBehaviour
 		}
 		SoundManager.Instance.DoLoot();
 		FxEarnedResourceText obj = Object.Instantiate(GameController.Instance.BattleEffects.FxEarnedResourceText);
-		((Component)obj).transform.position = new Vector3(((Component)icon).transform.position.x, ((Component)icon).transform.position.y + 30f, 10f);
+		obj.transform.position = new Vector3(icon.transform.position.x, icon.transform.position.y + 30f, 10f);
 		obj.ResourceCount = resCount;
 		obj.ResourceType = resType;
 		HideItem(0.1f);
