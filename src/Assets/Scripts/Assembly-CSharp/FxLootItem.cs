@@ -67,13 +67,13 @@ public class FxLootItem : MonoBehaviour
 	{
 		isAlreadyOpened = false;
 		started = Time.fixedTime;
-		((Behaviour)animator).enabled = false;
+		animator.enabled = false;
 		animator.Play("start_items", 0, 0f);
 	}
 
 	private void Start()
 	{
-		((UnityEvent)button.onClick).AddListener(OpenTheBox);
+		button.onClick.AddListener(OpenTheBox);
 	}
 
 	public void Init(object item, int itemCount, float timeToAutoPick, bool giveItemOnOpen)
@@ -156,14 +156,14 @@ public class FxLootItem : MonoBehaviour
 	{
 		if (handlerCount == 1)
 		{
-			((Component)button).gameObject.SetActive(false);
+			button.gameObject.SetActive(false);
 			return;
 		}
 		FxEarnedItem fxEarnedItem = UnityEngine.Object.Instantiate(earnedItemIcon);
-		Vector3 position = ((Component)icon).transform.position;
+		Vector3 position = icon.transform.position;
 		position.y += 56f;
 		position.z += -0.01f;
-		((Component)fxEarnedItem).transform.position = position;
+		fxEarnedItem.transform.position = position;
 		fxEarnedItem.ItemName = GetItemName();
 		fxEarnedItem.ItemCount = itemCount;
 		fxEarnedItem.CrackLifeTime = 700;
@@ -198,12 +198,12 @@ public class FxLootItem : MonoBehaviour
 		TweenSettingsExtensions.OnComplete<Tweener>(DOTween.To(() => icon.color, delegate(Color c)
 		{
 			icon.color = c;
-		}, (Color)new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, 0), 0.3f), new TweenCallback(OnFadeCompleted));
+		}, new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, 0), 0.3f), new TweenCallback(OnFadeCompleted));
 	}
 
 	private void OnFadeCompleted()
 	{
 		this.Opened();
-		UnityEngine.Object.Destroy(((Component)this).gameObject);
+		UnityEngine.Object.Destroy(gameObject);
 	}
 }
