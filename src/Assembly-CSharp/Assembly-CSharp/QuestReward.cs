@@ -110,17 +110,17 @@ public partial class QuestReward
 	{
 		get
 		{
-			int num = 0;
-			foreach (int current in this.Items.Values)
+			int count = 0;
+			foreach (int itemCount in this.Items.Values)
 			{
-				num += current;
+				count += itemCount;
 			}
-			foreach (int current2 in this.CarParts.Values)
+			foreach (int carPartCount in this.CarParts.Values)
 			{
-				num += current2;
+				count += carPartCount;
 			}
-			num += this.RandomItems;
-			return num;
+			count += this.RandomItems;
+			return count;
 		}
 	}
 
@@ -154,147 +154,146 @@ public partial class QuestReward
 		}
 		int xp = 0;
 		int stamina = 0;
-		InGameCurrenciesList inGameCurrenciesList = new InGameCurrenciesList();
-		SortedDictionary<string, int> sortedDictionary = new SortedDictionary<string, int>();
-		Dictionary<CollectableItem, int> dictionary = new Dictionary<CollectableItem, int>();
-		Dictionary<CarPartId, int> dictionary2 = new Dictionary<CarPartId, int>();
-		SortedDictionary<BuffManager.Type, int> sortedDictionary2 = new SortedDictionary<BuffManager.Type, int>();
+		InGameCurrenciesList currencies = new InGameCurrenciesList();
+		SortedDictionary<string, int> packs = new SortedDictionary<string, int>();
+		Dictionary<CollectableItem, int> items = new Dictionary<CollectableItem, int>();
+		Dictionary<CarPartId, int> carParts = new Dictionary<CarPartId, int>();
+		SortedDictionary<BuffManager.Type, int> buffs = new SortedDictionary<BuffManager.Type, int>();
 		int randomItems = 0;
 		int randomBuffs = 0;
-		string[] array = s.Split(new string[]
+		string[] entries = s.Split(new string[]
 		{
 			";"
 		}, StringSplitOptions.RemoveEmptyEntries);
-		string[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < entries.Length; i++)
 		{
-			string text = array2[i];
-			string[] array3 = text.Split(new string[]
+			string entry = entries[i];
+			string[] tokens = entry.Split(new string[]
 			{
 				" "
 			}, StringSplitOptions.RemoveEmptyEntries);
-			if (array3.Length == 0)
+			if (tokens.Length == 0)
 			{
 				continue;
 			}
-			if (array3.Length == 3)
+			if (tokens.Length == 3)
 			{
-				if (array3[0].Equals("buff", StringComparison.InvariantCultureIgnoreCase))
+				if (tokens[0].Equals("buff", StringComparison.InvariantCultureIgnoreCase))
 				{
-					BuffManager.Type key;
-					if (BuffManager.ParseBuff(array3[1], out key, false))
+					BuffManager.Type buffType;
+					if (BuffManager.ParseBuff(tokens[1], out buffType, false))
 					{
-						int value = Convert.ToInt32(array3[2]);
-						sortedDictionary2.Add(key, value);
+						int buffCount = Convert.ToInt32(tokens[2]);
+						buffs.Add(buffType, buffCount);
 					}
 					else
 					{
-						UnityEngine.Debug.LogWarning("Failed to parse buff type " + array3[1]);
+						UnityEngine.Debug.LogWarning("Failed to parse buff type " + tokens[1]);
 					}
 				}
 				else
 				{
-					UnityEngine.Debug.LogWarning("Unknown reward type " + array3[0]);
+					UnityEngine.Debug.LogWarning("Unknown reward type " + tokens[0]);
 				}
 			}
 			else
 			{
-				if (array3.Length <= 2)
+				if (tokens.Length <= 2)
 				{
-					bool flag = false;
-					if (MoneyManager.AllCurrencies.Any((InGameCurrencies c) => array3[0].Equals(c.ToString(), StringComparison.InvariantCultureIgnoreCase)))
+					bool isCurrency = false;
+					if (MoneyManager.AllCurrencies.Any((InGameCurrencies c) => tokens[0].Equals(c.ToString(), StringComparison.InvariantCultureIgnoreCase)))
 					{
-						InGameCurrencies currency = MoneyManager.AllCurrencies.First((InGameCurrencies c) => array3[0].Equals(c.ToString(), StringComparison.InvariantCultureIgnoreCase));
-						if (array3.Length == 2)
+						InGameCurrencies currency = MoneyManager.AllCurrencies.First((InGameCurrencies c) => tokens[0].Equals(c.ToString(), StringComparison.InvariantCultureIgnoreCase));
+						if (tokens.Length == 2)
 						{
-							inGameCurrenciesList[currency] = Convert.ToInt32(array3[1]);
+							currencies[currency] = Convert.ToInt32(tokens[1]);
 						}
 						else
 						{
-							UnityEngine.Debug.LogWarning("Missing reward amount value for " + array3[0]);
+							UnityEngine.Debug.LogWarning("Missing reward amount value for " + tokens[0]);
 						}
-						flag = true;
+						isCurrency = true;
 					}
-                    if (flag)
+                    if (isCurrency)
                     {
                         continue;
                     }
-                    else if (array3[0].Equals("xp", StringComparison.InvariantCultureIgnoreCase))
+                    else if (tokens[0].Equals("xp", StringComparison.InvariantCultureIgnoreCase))
 					{
-						if (array3.Length == 2)
+						if (tokens.Length == 2)
 						{
-							xp = Convert.ToInt32(array3[1]);
+							xp = Convert.ToInt32(tokens[1]);
 						}
 						else
 						{
-							UnityEngine.Debug.LogWarning("Missing reward amount value for " + array3[0]);
+							UnityEngine.Debug.LogWarning("Missing reward amount value for " + tokens[0]);
 						}
 					}
-					else if (array3[0].Equals("stamina", StringComparison.InvariantCultureIgnoreCase))
+					else if (tokens[0].Equals("stamina", StringComparison.InvariantCultureIgnoreCase))
 					{
-						if (array3.Length == 2)
+						if (tokens.Length == 2)
 						{
-							stamina = Convert.ToInt32(array3[1]);
+							stamina = Convert.ToInt32(tokens[1]);
 						}
 						else
 						{
-							UnityEngine.Debug.LogWarning("Missing reward amount value for " + array3[0]);
+							UnityEngine.Debug.LogWarning("Missing reward amount value for " + tokens[0]);
 						}
 					}
-					else if (array3[0].Equals("RandomItems", StringComparison.InvariantCultureIgnoreCase))
+					else if (tokens[0].Equals("RandomItems", StringComparison.InvariantCultureIgnoreCase))
 					{
-						int num = (array3.Length == 2) ? Convert.ToInt32(array3[1]) : 1;
-						randomItems += num;
+						int randomItemsCount = (tokens.Length == 2) ? Convert.ToInt32(tokens[1]) : 1;
+						randomItems += randomItemsCount;
 					}
-					else if (array3[0].Equals("RandomBuffs", StringComparison.InvariantCultureIgnoreCase))
+					else if (tokens[0].Equals("RandomBuffs", StringComparison.InvariantCultureIgnoreCase))
 					{
-						int num2 = (array3.Length == 2) ? Convert.ToInt32(array3[1]) : 1;
-						randomBuffs += num2;
+						int randomBuffsCount = (tokens.Length == 2) ? Convert.ToInt32(tokens[1]) : 1;
+						randomBuffs += randomBuffsCount;
 					}
-					else if (ItemStorage.Instance.IsValidItemId(array3[0]))
+					else if (ItemStorage.Instance.IsValidItemId(tokens[0]))
 					{
-						int value2 = (array3.Length == 2) ? Convert.ToInt32(array3[1]) : 1;
-						CollectableItem abstractItem = ItemStorage.Instance.GetAbstractItem(array3[0], true);
-						dictionary.Add(abstractItem, value2);
+						int itemCount = (tokens.Length == 2) ? Convert.ToInt32(tokens[1]) : 1;
+						CollectableItem abstractItem = ItemStorage.Instance.GetAbstractItem(tokens[0], true);
+						items.Add(abstractItem, itemCount);
 					}
-					else if (Shop.Instance.HasCargoInfo(array3[0]))
+					else if (Shop.Instance.HasCargoInfo(tokens[0]))
 					{
-						if (array3.Length == 2)
+						if (tokens.Length == 2)
 						{
-							int num3 = Convert.ToInt32(array3[1]);
-							if (sortedDictionary.ContainsKey(array3[0]))
+							int packCount = Convert.ToInt32(tokens[1]);
+							if (packs.ContainsKey(tokens[0]))
 							{
-								sortedDictionary[array3[0]] += num3;
+								packs[tokens[0]] += packCount;
 							}
 							else
 							{
-								sortedDictionary.Add(array3[0], num3);
+								packs.Add(tokens[0], packCount);
 							}
 						}
 						else
 						{
-							UnityEngine.Debug.LogWarning("Missing reward amount value for " + array3[0]);
+							UnityEngine.Debug.LogWarning("Missing reward amount value for " + tokens[0]);
 						}
 					}
 					else
 					{
-						CarPartId carPartId = CarPartsManager.ParsePartFromJson(array3[0]);
+						CarPartId carPartId = CarPartsManager.ParsePartFromJson(tokens[0]);
 						if (carPartId != CarPartId.none)
 						{
-							int value3 = (array3.Length == 2) ? Convert.ToInt32(array3[1]) : 1;
-							dictionary2.Add(carPartId, value3);
+							int partCount = (tokens.Length == 2) ? Convert.ToInt32(tokens[1]) : 1;
+							carParts.Add(carPartId, partCount);
 						}
 						else
 						{
-							UnityEngine.Debug.LogWarning("Mission reward parsing failed, unknown item: " + array3[0]);
+							UnityEngine.Debug.LogWarning("Mission reward parsing failed, unknown item: " + tokens[0]);
 						}
 					}
 					continue;
 				}
-				UnityEngine.Debug.LogWarning("Too many tokens for " + array3[0]);
+				UnityEngine.Debug.LogWarning("Too many tokens for " + tokens[0]);
 			}
 		}
-		return new QuestReward(xp, stamina, inGameCurrenciesList, dictionary, dictionary2, sortedDictionary, sortedDictionary2, randomItems, randomBuffs);
+		return new QuestReward(xp, stamina, currencies, items, carParts, packs, buffs, randomItems, randomBuffs);
 	}
 
 	public static QuestReward operator +(QuestReward r1, QuestReward r2)
@@ -344,9 +343,9 @@ public partial class QuestReward
 			for (int i = 0; i < this.RandomItems; i++)
 			{
 				CollectableItem randomItem = ItemStorage.Instance.GetRandomItem(null, false);
-				int num;
-				this.Items.TryGetValue(randomItem, out num);
-				this.Items[randomItem] = num + 1;
+				int itemCount;
+				this.Items.TryGetValue(randomItem, out itemCount);
+				this.Items[randomItem] = itemCount + 1;
 			}
 			this.RandomItems = 0;
 		}
@@ -355,9 +354,9 @@ public partial class QuestReward
 			for (int j = 0; j < this.RandomBuffs; j++)
 			{
 				BuffManager.Type randomBuffType = BuffManager.Instance.GetRandomBuffType();
-				int num2;
-				this.Buffs.TryGetValue(randomBuffType, out num2);
-				this.Buffs[randomBuffType] = num2 + 1;
+				int buffCount;
+				this.Buffs.TryGetValue(randomBuffType, out buffCount);
+				this.Buffs[randomBuffType] = buffCount + 1;
 			}
 			this.RandomBuffs = 0;
 		}
@@ -396,9 +395,9 @@ public partial class QuestReward
 		{
 			ItemStorage.Instance.SuspendEventItemAdded();
 		}
-        foreach (KeyValuePair<CollectableItem, int> current in this.Items)
+        foreach (KeyValuePair<CollectableItem, int> item in this.Items)
 		{
-			ItemStorage.Instance.AddItem(current.Key.Id, current.Value);
+			ItemStorage.Instance.AddItem(item.Key.Id, item.Value);
 		}
 		if (animate)
 		{
@@ -409,17 +408,17 @@ public partial class QuestReward
 		{
 			Shop.Instance.SuspendEventPacksChanged();
 		}
-        foreach (KeyValuePair<string, int> current3 in this.Packs)
+        foreach (KeyValuePair<string, int> pack in this.Packs)
 		{
-            Shop.Instance.AddUnopenedPack(current3.Key, current3.Value);
+            Shop.Instance.AddUnopenedPack(pack.Key, pack.Value);
 		}
 		if (animate)
 		{
 			BuffManager.Instance.SuspendEventItemAdded();
 		}
-        foreach (KeyValuePair<BuffManager.Type, int> current4 in this.Buffs)
+        foreach (KeyValuePair<BuffManager.Type, int> buff in this.Buffs)
 		{
-            BuffManager.Instance.AddBuffToStorage(current4.Key, current4.Value);
+            BuffManager.Instance.AddBuffToStorage(buff.Key, buff.Value);
 		}
 	}
 }
