@@ -19,32 +19,32 @@ public static class HttpUtils
         {
             return 0;
         }
-        string value;
-        if (!responseHeaders.TryGetValue("STATUS", out value))
+        string statusLine;
+        if (!responseHeaders.TryGetValue("STATUS", out statusLine))
         {
             return 0;
         }
-        if (string.IsNullOrEmpty(value))
+        if (string.IsNullOrEmpty(statusLine))
         {
             return 0;
         }
-        if (!value.StartsWith("HTTP/"))
+        if (!statusLine.StartsWith("HTTP/"))
         {
             return 0;
         }
-        int num = value.IndexOf(' ');
-        if (num == -1)
+        int firstSpace = statusLine.IndexOf(' ');
+        if (firstSpace == -1)
         {
             return 0;
         }
-        int num2 = value.IndexOf(' ', num + 1);
-        if (num2 == -1)
+        int secondSpace = statusLine.IndexOf(' ', firstSpace + 1);
+        if (secondSpace == -1)
         {
             return 0;
         }
-        string text = value.Substring(num + 1, num2 - num - 1);
+        string statusCode = statusLine.Substring(firstSpace + 1, secondSpace - firstSpace - 1);
         int result = 0;
-        if (!int.TryParse(text, out result))
+        if (!int.TryParse(statusCode, out result))
         {
             return 0;
         }
@@ -53,57 +53,56 @@ public static class HttpUtils
 
     public static UnityWebRequest PostFile(string url, string filePath, string fieldName, string serverFilename, string contentType)
     {
-        byte[] array = UnityWebRequest.GenerateBoundary();
-        byte[] boundaryDelimeter = GetBoundaryDelimeter(array, false);
-        byte[] boundaryDelimeter2 = GetBoundaryDelimeter(array, true);
-        List<byte[]> obj = new List<byte[]>
+        byte[] boundary = UnityWebRequest.GenerateBoundary();
+        byte[] boundaryDelimeter = GetBoundaryDelimeter(boundary, false);
+        byte[] lastBoundaryDelimeter = GetBoundaryDelimeter(boundary, true);
+        List<byte[]> parts = new List<byte[]>
         {
             boundaryDelimeter,
             Encoding.UTF8.GetBytes($"Content-Disposition: form-data; name=\"{fieldName}\"; filename=\"{serverFilename}\"\r\n"),
             Encoding.UTF8.GetBytes($"Content-Type: {contentType}\r\n"),
             Crlf,
             File.ReadAllBytes(filePath),
-            boundaryDelimeter2
+            lastBoundaryDelimeter
         };
-        List<byte[]> list = obj;
-        byte[] array2 = new byte[list.Sum((byte[] b) => b.Length)];
-        int num = 0;
-        for (int i = 0; i < list.Count; i++)
+        byte[] body = new byte[parts.Sum((byte[] b) => b.Length)];
+        int offset = 0;
+        for (int i = 0; i < parts.Count; i++)
         {
-            byte[] array3 = list[i];
-            Buffer.BlockCopy(array3, 0, array2, num, array3.Length);
-            num += array3.Length;
+            byte[] part = parts[i];
+            Buffer.BlockCopy(part, 0, body, offset, part.Length);
+            offset += part.Length;
         }
         UnityWebRequest request = new UnityWebRequest(url, "POST");
-        request.SetRequestHeader("Content-Type", "multipart/form-data; boundary=\"" + Encoding.ASCII.GetString(array) + '"');
-        request.uploadHandler = new UploadHandlerRaw(array2);
+        request.SetRequestHeader("Content-Type", "multipart/form-data; boundary=\"" + Encoding.ASCII.GetString(boundary) + '"');
+        request.uploadHandler = new UploadHandlerRaw(body);
         request.useHttpContinue = false;
         return request;
     }
 
     private static byte[] GetBoundaryDelimeter(byte[] boundary, bool isLast)
     {
-        byte[] array = new byte[boundary.Length + (isLast ? 6 : 4)];
-        int num = 0;
+        byte[] delimeter = new byte[boundary.Length + (isLast ? 6 : 4)];
+        int offset = 0;
         if (isLast)
         {
-            Buffer.BlockCopy(Crlf, 0, array, num, Crlf.Length);
-            num += Crlf.Length;
+            Buffer.BlockCopy(Crlf, 0, delimeter, offset, Crlf.Length);
+            offset += Crlf.Length;
         }
-        array[num++] = 45;
-        array[num++] = 45;
-        Buffer.BlockCopy(boundary, 0, array, num, boundary.Length);
-        num += boundary.Length;
+        delimeter[offset++] = 45;
+        delimeter[offset++] = 45;
+        Buffer.BlockCopy(boundary, 0, delimeter, offset, boundary.Length);
+        offset += boundary.Length;
         if (!isLast)
         {
-            Buffer.BlockCopy(Crlf, 0, array, num, Crlf.Length);
-            num += Crlf.Length;
+            Buffer.BlockCopy(Crlf, 0, delimeter, offset, Crlf.Length);
+            offset += Crlf.Length;
         }
         else
         {
-            array[num++] = 45;
-            array[num++] = 45;
+            delimeter[offset++] = 45;
+            delimeter[offset++] = 45;
         }
-        return array;
+        return delimeter;
     }
 }
