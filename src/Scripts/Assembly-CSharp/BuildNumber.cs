@@ -15,31 +15,29 @@ public static class BuildNumber
         string text = textAsset.text;
         using (StringReader stringReader = new StringReader(text))
         {
-            List<string> list = new List<string>();
-            string text2;
-            while ((text2 = stringReader.ReadLine()) != null)
+            List<string> lines = new List<string>();
+            string line;
+            while ((line = stringReader.ReadLine()) != null)
             {
-                if (text2.Length > 0 && text2[0] != '#')
+                if (line.Length > 0 && line[0] != '#')
                 {
-                    list.Add(text2);
+                    lines.Add(line);
                 }
             }
-            if (list.Count <= 1)
+            if (lines.Count <= 1)
             {
-                throw new InvalidOperationException("lines.Count is " + list.Count);
+                throw new InvalidOperationException("lines.Count is " + lines.Count);
             }
-            string text3 = list[0];
-            string text4 = list[1];
-            int num = text3.IndexOf('=');
-            int num2 = text4.IndexOf("=");
-            if (num == -1 || num2 == -1)
+            string versionLine = lines[0];
+            string dateLine = lines[1];
+            int posVersion = versionLine.IndexOf('=');
+            int posDate = dateLine.IndexOf("=");
+            if (posVersion == -1 || posDate == -1)
             {
                 throw new InvalidOperationException("posVersion == -1 || posDate == -1");
             }
-            text2 = text3.Substring(num + 1);
-            Number = text2;
-            text2 = text4.Substring(num2 + 1);
-            Date = text2.Replace("\\", string.Empty).Replace("\"", string.Empty);
+            Number = versionLine.Substring(posVersion + 1);
+            Date = dateLine.Substring(posDate + 1).Replace("\\", string.Empty).Replace("\"", string.Empty);
         }
     }
 }
