@@ -5,17 +5,17 @@ public static class GridLayoutGroupExtensions
     public static void AddChildRenderOrderRightToLeft(this GridLayoutGroupReverse group, RectTransform t)
     {
         Transform transform = group.transform;
-        int num = 0;
-        foreach (Transform item in transform)
+        int aliveCount = 0;
+        foreach (Transform child in transform)
         {
-            if (!DestroyListener.IsDestroyCalled(item.gameObject))
+            if (!DestroyListener.IsDestroyCalled(child.gameObject))
             {
-                num++;
+                aliveCount++;
             }
         }
         t.SetParent(transform, worldPositionStays: false);
-        int num2 = num / group.constraintCount;
-        int realSibling = GetRealSibling(transform, num2 * group.constraintCount);
+        int fullRows = aliveCount / group.constraintCount;
+        int realSibling = GetRealSibling(transform, fullRows * group.constraintCount);
         t.SetSiblingIndex(realSibling);
     }
 
@@ -25,18 +25,18 @@ public static class GridLayoutGroupExtensions
         {
             return 0;
         }
-        int num = 0;
+        int aliveCount = 0;
         for (int i = 0; i < t.childCount; i++)
         {
             if (!DestroyListener.IsDestroyCalled(t.GetChild(i).gameObject))
             {
-                num++;
-                if (num == indexExceptDeleted)
+                aliveCount++;
+                if (aliveCount == indexExceptDeleted)
                 {
                     return i + 1;
                 }
             }
         }
-        return num;
+        return aliveCount;
     }
 }
