@@ -110,18 +110,18 @@ internal class LeaderBoardMenu : WindowMenu
         this.badgesStartButton.onClick.AddListener(new UnityAction(this.OnBadgesStartButtonClicked));
         this.freeStartButton.onClick.AddListener(new UnityAction(this.OnFreeStartButtonClicked));
         this.fullScreenCloseButton.onClick.AddListener(new UnityAction(this.RaiseMenuClosed));
-        float num = 1f / ScreenUtils.GetZoomForHUD() * MapController.Instance.ScaleFactor;
-        this.backgroundImage.rectTransform.sizeDelta = new Vector2((float)Screen.width, (float)Screen.height) / MapController.Instance.ScaleFactor;
-        this.backgroundImage.transform.localScale = new Vector3(num, num, 1f);
+        float backgroundScale = 1f / ScreenUtils.GetZoomForHUD() * MapController.Instance.ScaleFactor;
+        this.backgroundImage.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height) / MapController.Instance.ScaleFactor;
+        this.backgroundImage.transform.localScale = new Vector3(backgroundScale, backgroundScale, 1f);
         this.rewardPanel.Set(WeeklyEventsManager.Instance.WeeklyEvent.Reward, false, false);
         this.gameCenter = (Leaderboards.IGameCenter)Leaderboards.LeaderboardService.Instance.Leaderboard;
         this.toggleInfoBalloonMessageBackground.onClick.AddListener(delegate()
         {
             this.toggleInfo.isOn = false;
         });
-        this.toggleInfo.onValueChanged.AddListener(delegate(bool x)
+        this.toggleInfo.onValueChanged.AddListener(delegate(bool isOn)
         {
-            this.toggleInfoBalloonMessageBackground.gameObject.SetActive(x);
+            this.toggleInfoBalloonMessageBackground.gameObject.SetActive(isOn);
             this.TuneToggleInfoBalloon();
         });
         this.gameCenter.AuthenticationChanged += new Action(this.GameCenter_AuthenticationChanged);
@@ -139,11 +139,11 @@ internal class LeaderBoardMenu : WindowMenu
     
     private void TuneToggleInfoBalloon()
     {
-        Vector3[] array = new Vector3[4];
-        ((RectTransform)this.toggleInfo.transform).GetWorldCorners(array);
+        Vector3[] corners = new Vector3[4];
+        ((RectTransform)this.toggleInfo.transform).GetWorldCorners(corners);
         this.toggleInfoBalloonMessage.Init(Corners.CornerType.top, this.infoText.text, true, false);
         this.toggleInfoBalloonMessage.OverrideChildAlignment(TextAnchor.UpperRight);
-        this.toggleInfoBalloonMessage.AnchoredPosition = this.toggleInfoBalloonMessageBackground.transform.InverseTransformPoint((array[0] + array[3]) / 2f + new Vector3(20f, 3f, 0f));
+        this.toggleInfoBalloonMessage.AnchoredPosition = this.toggleInfoBalloonMessageBackground.transform.InverseTransformPoint((corners[0] + corners[3]) / 2f + new Vector3(20f, 3f, 0f));
         RectTransform balloonTransform = (RectTransform)this.toggleInfoBalloonMessage.transform;
         balloonTransform.anchoredPosition = new Vector2(106f, balloonTransform.anchoredPosition.y);
     }
@@ -303,10 +303,10 @@ internal class LeaderBoardMenu : WindowMenu
     
     private void CommandsExecuted()
     {
-        bool fromInfoPanelScene = WeeklyEventsManager.Instance.Me.Attempt < WeeklyEventsManager.Instance.WeeklyEvent.FreeAttempts;
-        this.badgesStartButton.gameObject.SetActive(!fromInfoPanelScene);
-        this.freeStartButton.gameObject.SetActive(fromInfoPanelScene);
-        this.badgesBarPlace.SetActive(!fromInfoPanelScene);
+        bool hasFreeAttempts = WeeklyEventsManager.Instance.Me.Attempt < WeeklyEventsManager.Instance.WeeklyEvent.FreeAttempts;
+        this.badgesStartButton.gameObject.SetActive(!hasFreeAttempts);
+        this.freeStartButton.gameObject.SetActive(hasFreeAttempts);
+        this.badgesBarPlace.SetActive(!hasFreeAttempts);
         this.SetFreeTriesText();
         this.UpdateBar();
         this.OnEventStateChanged(WeeklyEventsManager.Instance.WeeklyEvent.EventState);
@@ -349,8 +349,8 @@ internal class LeaderBoardMenu : WindowMenu
     
     private void OnEventStateChanged(WeeklyEvent.EventStates state)
     {
-        bool fromInfoPanelScene = WeeklyEventsManager.Instance.Me.Attempt <= 0 && WeeklyEventsManager.Instance.Top.Length <= 0;
-        int num = Screen.height / ScreenUtils.GetZoomForHUD();
+        bool noScoresYet = WeeklyEventsManager.Instance.Me.Attempt <= 0 && WeeklyEventsManager.Instance.Top.Length <= 0;
+        int hudHeight = Screen.height / ScreenUtils.GetZoomForHUD();
         switch (state)
         {
             case WeeklyEvent.EventStates.Preparation:
@@ -365,15 +365,15 @@ internal class LeaderBoardMenu : WindowMenu
                 this.toggleInfo.isOn = false;
                 this.toggleInfo.gameObject.SetActive(false);
                 this.zombiesBar.gameObject.SetActive(false);
-                this.infoPanelContent.SetSizeDeltaY((float)num - 116f - 56f);
+                this.infoPanelContent.SetSizeDeltaY(hudHeight - 116f - 56f);
                 break;
             case WeeklyEvent.EventStates.Active:
-                this.panels.gameObject.SetActive(!fromInfoPanelScene);
-                this.infoPanel.gameObject.SetActive(fromInfoPanelScene);
-                this.scroller.enabled = !fromInfoPanelScene;
+                this.panels.gameObject.SetActive(!noScoresYet);
+                this.infoPanel.gameObject.SetActive(noScoresYet);
+                this.scroller.enabled = !noScoresYet;
                 this.toggleInfo.isOn = false;
-                this.toggleInfo.gameObject.SetActive(!fromInfoPanelScene);
-                if (fromInfoPanelScene)
+                this.toggleInfo.gameObject.SetActive(!noScoresYet);
+                if (noScoresYet)
                 {
                     this.scrollContent.anchoredPosition = new Vector2(0f, -60f);
                 }
@@ -382,15 +382,15 @@ internal class LeaderBoardMenu : WindowMenu
                 this.globalKillsCounter.gameObject.SetActive(true);
                 this.startButtonPlace.gameObject.SetActive(this.gameCenter.IsAuthenticated);
                 this.zombiesBar.gameObject.SetActive(true);
-                this.infoPanelContent.SetSizeDeltaY((float)num - 116f - 56f - 19f);
+                this.infoPanelContent.SetSizeDeltaY(hudHeight - 116f - 56f - 19f);
                 break;
             case WeeklyEvent.EventStates.Inactive:
-                this.panels.gameObject.SetActive(!fromInfoPanelScene);
-                this.infoPanel.gameObject.SetActive(fromInfoPanelScene);
-                this.scroller.enabled = !fromInfoPanelScene;
+                this.panels.gameObject.SetActive(!noScoresYet);
+                this.infoPanel.gameObject.SetActive(noScoresYet);
+                this.scroller.enabled = !noScoresYet;
                 this.toggleInfo.isOn = false;
-                this.toggleInfo.gameObject.SetActive(!fromInfoPanelScene);
-                if (fromInfoPanelScene)
+                this.toggleInfo.gameObject.SetActive(!noScoresYet);
+                if (noScoresYet)
                 {
                     this.scrollContent.anchoredPosition = new Vector2(0f, -60f);
                 }
@@ -399,7 +399,7 @@ internal class LeaderBoardMenu : WindowMenu
                 this.globalKillsCounter.gameObject.SetActive(true);
                 this.startButtonPlace.gameObject.SetActive(false);
                 this.zombiesBar.gameObject.SetActive(true);
-                this.infoPanelContent.SetSizeDeltaY((float)num - 116f - 56f - 19f);
+                this.infoPanelContent.SetSizeDeltaY(hudHeight - 116f - 56f - 19f);
                 break;
         }
         if (base.gameObject.activeInHierarchy)
