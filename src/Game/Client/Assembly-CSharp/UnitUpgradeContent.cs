@@ -137,20 +137,18 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 		}
 		TextNextLevel.text = LocalizationManager.Instance.Get("gui.menu.upgrade.nextLevel");
 		gridDebugButtonsStats.gameObject.SetActive(Settings.Instance.LocalSave.DebugSimulation);
-		foreach (Button button in debugButtonsMinus)
+		foreach (Button minusButton in debugButtonsMinus)
 		{
-			Button b3 = button;
-			button.onClick.AddListener(delegate
+			minusButton.onClick.AddListener(delegate
 			{
-				OnDebugButtonStatClicked(b3, add: false);
+				OnDebugButtonStatClicked(minusButton, add: false);
 			});
 		}
-		foreach (Button button2 in debugButtonsPlus)
+		foreach (Button plusButton in debugButtonsPlus)
 		{
-			Button b2 = button2;
-			button2.onClick.AddListener(delegate
+			plusButton.onClick.AddListener(delegate
 			{
-				OnDebugButtonStatClicked(b2, add: true);
+				OnDebugButtonStatClicked(plusButton, add: true);
 			});
 		}
 		CreateSlots(3);
@@ -277,8 +275,8 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 		CommonRefresh(denyDebugButtons: true);
 		UpdateLevelText(0);
 		unitIconMaterial.enabled = true;
-		bool flag = UnitsManager.Instance.CanGetLockedUnitByInGameCurrency(creature);
-		if (flag)
+		bool canHireByCurrency = UnitsManager.Instance.CanGetLockedUnitByInGameCurrency(creature);
+		if (canHireByCurrency)
 		{
 			RefreshMiddleButton(UnitUpgradeContent.MiddleButtonType.Hire);
 		}
@@ -286,10 +284,10 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 		{
 			RefreshMiddleButton(UnitUpgradeContent.MiddleButtonType.None);
 		}
-		bool flag2 = UnitsManager.Instance.CanGetLockedUnitByBundle(creature);
-		if (flag2)
+		bool canGetByBundle = UnitsManager.Instance.CanGetLockedUnitByBundle(creature);
+		if (canGetByBundle)
 		{
-			RefreshBottomExclusive(flag);
+			RefreshBottomExclusive(canHireByCurrency);
 		}
 		else
 		{
@@ -549,19 +547,19 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 			return;
 		}
 		UnitUpgradeManager.UnitUpgradeRequirement nextRequirement = UnitUpgradeManager.Instance.GetNextRequirement(UnitId);
-		bool value = nextRequirement != null && nextRequirement.UpgradeLevel <= BusManager.Instance.Level;
-		Dictionary<UnitUpgradeManager.UpgradeType, TextV2> dictionary = new Dictionary<UnitUpgradeManager.UpgradeType, TextV2>();
+		bool nextUpgradeAvailable = nextRequirement != null && nextRequirement.UpgradeLevel <= BusManager.Instance.Level;
+		Dictionary<UnitUpgradeManager.UpgradeType, TextV2> nextValueTexts = new Dictionary<UnitUpgradeManager.UpgradeType, TextV2>();
 		for (int i = 0; i < 3; i++)
 		{
-			dictionary.Add(UnitUpgradeManager.GetUpgradeTypeForSlot(i, creature), smallCharPanels[i].Text);
+			nextValueTexts.Add(UnitUpgradeManager.GetUpgradeTypeForSlot(i, creature), smallCharPanels[i].Text);
 		}
-		AnimateUpgrade(true, value, dictionary);
+		AnimateUpgrade(true, nextUpgradeAvailable, nextValueTexts);
 	}
 
 	private void OnUpgradeItemButtonClicked()
 	{
-		bool flag = BattleItemUpgradeManager.Instance.NeedNewBusLevelToUpgrade(UnitId);
-		if (flag)
+		bool needBusLevel = BattleItemUpgradeManager.Instance.NeedNewBusLevelToUpgrade(UnitId);
+		if (needBusLevel)
 		{
 			WarningMessageManager.Instance.ShowMessage(string.Format(LocalizationManager.Instance.Get("gui.menu.upgrade.needBusLevel"), BusManager.Instance.Level + 1));
 		}
@@ -573,9 +571,9 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 
 	private void OnDebugButtonStatClicked(Button button, bool add)
 	{
-		List<Button> list = (add ? debugButtonsPlus : debugButtonsMinus);
-		int num = list.IndexOf(button);
-		UnitParamPanel unitParamPanel = ParamPanels[num];
+		List<Button> buttons = (add ? debugButtonsPlus : debugButtonsMinus);
+		int index = buttons.IndexOf(button);
+		UnitParamPanel unitParamPanel = ParamPanels[index];
 		if (!unitParamPanel.gameObject.activeSelf || unitParamPanel.CurrentPanelType != UnitParamPanel.PanelType.UnitUpgradableParam)
 		{
 			return;
@@ -630,8 +628,8 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 	protected override void OnUpgradeAnimationCompleted()
 	{
 		base.OnUpgradeAnimationCompleted();
-		bool data = UnitsManager.IsHumanPerson(UnitId);
-		if (data)
+		bool isHumanPerson = UnitsManager.IsHumanPerson(UnitId);
+		if (isHumanPerson)
 		{
 			OnHumanUpgradeAnimationCompleted();
 		}
@@ -676,9 +674,9 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 			WarningMessageManager.Instance.ShowMessage(LocalizationManager.Instance.Get("gui.menu.putitem.unsuitable"));
 			return;
 		}
-		string text = LocalizationManager.Instance.Get("gui.menu.putitem.needItemWithParam");
-		string text2 = LocalizationManager.Instance.Get("gui.menu.upgrade." + UnitUpgradeManager.GetUpgradeTypeForSlot(slotIndex, creature));
-		WarningMessageManager.Instance.ShowMessage(string.Format(text, text2));
+		string format = LocalizationManager.Instance.Get("gui.menu.putitem.needItemWithParam");
+		string paramName = LocalizationManager.Instance.Get("gui.menu.upgrade." + UnitUpgradeManager.GetUpgradeTypeForSlot(slotIndex, creature));
+		WarningMessageManager.Instance.ShowMessage(string.Format(format, paramName));
 	}
 
 	protected override void OnActivated()
