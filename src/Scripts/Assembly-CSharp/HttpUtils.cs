@@ -89,8 +89,8 @@ public static class HttpUtils
             Buffer.BlockCopy(Crlf, 0, delimeter, offset, Crlf.Length);
             offset += Crlf.Length;
         }
-        delimeter[offset++] = 45;
-        delimeter[offset++] = 45;
+        delimeter[offset++] = Hyphen;
+        delimeter[offset++] = Hyphen;
         Buffer.BlockCopy(boundary, 0, delimeter, offset, boundary.Length);
         offset += boundary.Length;
         if (!isLast)
@@ -100,8 +100,8 @@ public static class HttpUtils
         }
         else
         {
-            delimeter[offset++] = 45;
-            delimeter[offset++] = 45;
+            delimeter[offset++] = Hyphen;
+            delimeter[offset++] = Hyphen;
         }
         return delimeter;
     }
