@@ -124,7 +124,10 @@ public class PushManager
 
     public virtual void SetPushTweener(ICommonBehaviour unit, Tweener tweener)
     {
-        CompletePush(unit);
+        if (tweeners.ContainsKey(unit))
+        {
+            CompletePush(unit);
+        }
         tweeners.Add(unit, tweener);
     }
 

@@ -43,8 +43,8 @@ public class ZombieAbilityBTests
     }
 
     // Mission 4-3 fields the psy and the pre-alien: the psy's telekinetic blast pushes the fighters coming at it
-    // (PushManager), the nearer the farther, and hurts them in proportion (up to its melee damage, 20); the pre-alien,
-    // killed, bursts and leaves no corpse.
+    // (PushManager), the nearer the farther, and hurts them in proportion (up to its melee damage, 20), a pushed fighter
+    // frozen till its push ends; the pre-alien, killed, bursts and leaves no corpse.
     [Fact]
     public void ThePsyPushesTheFightersAwayAndThePreAlienBursts()
     {
@@ -59,6 +59,7 @@ public class ZombieAbilityBTests
             Assert.InRange(dist, 3, 97);
             Assert.InRange(damage, 0, 20);
         }
+        Assert.Matches(@"\[Animator\] (h_[a-z]+)(_[0-9]+) stands still\n\[Log\] Psy pushes \1 by .*\n(.*\n)*?\[Log\] \[Animator\] \1\2 moves again", run.Log);
         Assert.Contains("PreAlien bursts, leaving no corpse", run.Log);
         Assert.DoesNotContain("[Exception]", run.Log);
     }

@@ -36,8 +36,14 @@ namespace UnityEngine
 		public float speed
 		{
 			get { return speedValue; }
-			// An animator brought to a stand (a frozen unit's): the stand-in's trace, as nothing on the screen shows it.
-			set { Sync(); if (value == 0f && speedValue != 0f) Debug.Log("[Animator] " + Engine.RootOf(transform).name + " stands still"); speedValue = value; }
+			// An animator brought to a stand (a frozen unit's) or set going again: the stand-in's trace, as nothing on the screen shows it.
+			set
+			{
+				Sync();
+				if (value == 0f && speedValue != 0f) Debug.Log("[Animator] " + Engine.RootOf(transform).name + " stands still");
+				if (value != 0f && speedValue == 0f) Debug.Log("[Animator] " + Engine.RootOf(transform).name + " moves again");
+				speedValue = value;
+			}
 		}
 
 		// Any string gives the same number for the whole run; never 0 but for "".
