@@ -83,6 +83,7 @@ public class NativeAlert
     {
         var text = CreateChild(parent, name, typeof(Text)).GetComponent<Text>();
         text.text = value;
+        text.font = Resources.GetBuiltinResource<Font>("Arial.ttf");
         text.raycastTarget = false;
         return text;
     }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources and UnityEngine.TextAsset (Unity engine): text assets read from the game's
-// Resources folder (UNITY_RESOURCES_DIR, default "Resources" next to the assemblies); an audio clip is a text asset giving its length.
+// Resources folder (UNITY_RESOURCES_DIR, default "Resources" next to the assemblies); an audio clip is a text asset giving its length;
+// the engine's built-in assets (its default font) are blank assets of the name asked for.
 using System;
 using System.IO;
 using System.Text;
@@ -59,6 +60,11 @@ namespace UnityEngine
             if (data == null || !float.TryParse(data.text.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out length))
                 return null;
             return new AudioClip { name = Path.GetFileName(path), clipLength = length };
+        }
+
+        public static T GetBuiltinResource<T>(string path) where T : Object, new()
+        {
+            return new T { name = path };
         }
 
         public static void UnloadAsset(Object assetToUnload) { }
